@@ -95,6 +95,7 @@ namespace Services.DAL.Common
         StartStock,
         ArriveMain,
         Finished,
+        RegSuc = NonPick, Pickup = Picked, Delivery = Picked, Delivery_Out = StartMain, Arrive = StartStock, SignSuc = ArriveMain, Sign = Finished,
     }
 
     public enum Department

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Services.DAL.NoticeProject;
 using Services.DAL.Common;
 using Services.MODEL;
 using Services.MODEL.Models;

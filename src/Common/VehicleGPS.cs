@@ -5,7 +5,6 @@ using Services.MODEL;
 using Services.MODEL.Models;
 using System.Data;
 using Services.PUBLIC;
-using Services.DAL.VehiclesProject;
 using System.Reflection;
 
 namespace Services.DAL.Common
@@ -116,7 +115,7 @@ WHERE  ID IN (
             return value == null ? null : value.Replace("'", "''");
         }
 
-        private static T LoadModeValue<T>(DataRow row) where T : new()
+        internal static T LoadModeValue<T>(DataRow row) where T : new()
         {
             T modle = new T();
             Type typeModel = typeof(T);

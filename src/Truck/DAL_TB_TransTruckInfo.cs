@@ -3328,7 +3328,7 @@ UPDATE dbo.TB_InvitTruckInfo SET PC_STATUS='0' WHERE ID={0}", id);
         {
             if (DBMethod.IsNullOrEmpty(ds))
                 throw new Exception("DataSet is null,SaveStartArrveTime");
-            DbHelper.ExecuteSql(CommonClass.getUpdateQry(ds.Tables[TableName].Rows[0], "PC_RETURN_AddGood", "PC_OUT_STOCK"));
+            DbHelper.ExecuteSql(CommonClass.getUpdateQry(ds.Tables[TableName].Rows[0], new string[] { "PC_RETURN_AddGood", "PC_OUT_STOCK" }));
         }
 
 

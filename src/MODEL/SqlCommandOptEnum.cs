@@ -1,0 +1,10 @@
+namespace Services.MODEL
+{
+    public enum SqlCommandOptEnum
+    {
+        SELECT = 0,
+        INSERT,
+        UPDATE,
+        DELETE,
+    }
+}
