@@ -231,6 +231,17 @@ CREATE TABLE dbo.TB_CustPlan_TruckDetail (
     PRIMARY KEY (TC_NO, TC_WB_NO)
 )
 GO
+CREATE TABLE dbo.TB_TruckDeliForPlt (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    TC_NO VARCHAR(30) NOT NULL,
+    BK_WB_NO VARCHAR(30) NULL,
+    BK_CARGO_ID VARCHAR(50) NULL,
+    BK_INSTOCK_CODE NVARCHAR(50) NULL,
+    BK_PACKFLAG VARCHAR(1) NULL,
+    BK_New_CARGO_ID VARCHAR(50) NULL,
+    BK_ACTION VARCHAR(1) NULL
+)
+GO
 
 -- waybills and labels (运单)
 CREATE TABLE dbo.TB_CustBookingInfo (
@@ -251,6 +262,62 @@ CREATE TABLE dbo.TB_LabelList (
     BK_CARGO_ID VARCHAR(50) NOT NULL PRIMARY KEY,
     BK_WB_NO VARCHAR(30) NULL,
     BK_Label_Status VARCHAR(1) NULL
+)
+GO
+CREATE TABLE dbo.TB_CustBookingDetail (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BK_WB_NO VARCHAR(30) NOT NULL,
+    BK_LINENO INT NOT NULL,
+    BK_OLD_NO VARCHAR(50) NULL,
+    BK_ITM_NO VARCHAR(50) NULL,
+    BK_ITM_NAME NVARCHAR(200) NULL,
+    BK_PO_NO VARCHAR(50) NULL,
+    BK_INV_NO VARCHAR(50) NULL,
+    BK_ITM_QTY DECIMAL(18,3) NULL,
+    BK_ITM_QTY_UNIT NVARCHAR(10) NULL,
+    BK_ITM_PRICE DECIMAL(18,4) NULL,
+    BK_ITM_AMT DECIMAL(18,2) NULL,
+    BK_ITM_CcyCode VARCHAR(10) NULL,
+    BK_ITM_PLT INT NULL,
+    BK_ITM_CTN INT NULL,
+    BK_ITM_WT DECIMAL(18,3) NULL,
+    BK_ITM_NT DECIMAL(18,3) NULL,
+    BK_ITM_VOL DECIMAL(18,3) NULL,
+    BK_RPT_WT DECIMAL(18,3) NULL,
+    BK_RPT_VOL DECIMAL(18,3) NULL,
+    BK_RPT_CTN INT NULL,
+    BK_RPT_PCS INT NULL,
+    BK_RPT_PLT INT NULL
+)
+GO
+CREATE TABLE dbo.TB_CustBookingPacking (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BK_WB_NO VARCHAR(30) NOT NULL,
+    BK_Line INT NOT NULL,
+    BK_PK_TYPE NVARCHAR(20) NULL,
+    BK_PLT_NO VARCHAR(50) NULL,
+    BK_PK_LH DECIMAL(18,3) NULL,
+    BK_PK_WH DECIMAL(18,3) NULL,
+    BK_PK_HH DECIMAL(18,3) NULL,
+    BK_PK_QTY INT NULL,
+    BK_PK_VOL DECIMAL(18,3) NULL
+)
+GO
+CREATE TABLE dbo.TB_CustBookingSignStatus (
+    BK_WB_NO VARCHAR(30) NOT NULL PRIMARY KEY,
+    AR_OPT_STATUS VARCHAR(1) NULL,
+    AR_OPT_NAME NVARCHAR(30) NULL,
+    AR_OPT_DATE DATETIME NULL,
+    System_LockStatus VARCHAR(1) NULL,
+    System_LockDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_InStockLabelList (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BK_WB_NO VARCHAR(30) NOT NULL,
+    BK_CARGO_ID VARCHAR(50) NULL,
+    BK_IN_SCAN VARCHAR(1) NULL,
+    BK_SCAN_INTIME DATETIME NULL
 )
 GO
 
@@ -288,6 +355,12 @@ CREATE TABLE dbo.T_TransVehicle_Info (
     SystemState VARCHAR(1) NULL
 )
 GO
+CREATE TABLE dbo.T_TransCompany_Info (
+    Company_Code VARCHAR(20) NOT NULL PRIMARY KEY,
+    Company_Name NVARCHAR(100) NULL,
+    company_kind NVARCHAR(10) NULL
+)
+GO
 
 -- payables and bills (对账单)
 CREATE TABLE dbo.T_AttemBlanceBill (
@@ -305,6 +378,45 @@ CREATE TABLE dbo.T_AttemBlanceBill (
     WayB_Audit VARCHAR(1) NULL,
     WayB_AuditingMan NVARCHAR(30) NULL,
     WayB_AuditingDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_TruckManageFee (
+    COST_CODE VARCHAR(20) NOT NULL,
+    COST_YYMM VARCHAR(7) NOT NULL,
+    Car_Name NVARCHAR(20) NOT NULL,
+    COST_Name NVARCHAR(20) NULL,
+    COST_AMT DECIMAL(18,2) NULL,
+    COST_CCY VARCHAR(10) NULL,
+    Bill_Code VARCHAR(20) NULL,
+    PRIMARY KEY (COST_CODE, COST_YYMM, Car_Name)
+)
+GO
+CREATE TABLE dbo.T_Balance_PayableInfoOfTrans (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BillNo VARCHAR(20) NOT NULL,
+    PayDate DATETIME NULL,
+    CurrencyType VARCHAR(10) NOT NULL,
+    PayMoney DECIMAL(18,2) NULL,
+    PayedMoney DECIMAL(18,2) NULL,
+    RequestMoney DECIMAL(18,2) NULL
+)
+GO
+CREATE TABLE dbo.T_OperateCost_DP (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    PC_NO VARCHAR(30) NULL,
+    COST_CODE VARCHAR(20) NULL,
+    COST_Name NVARCHAR(20) NULL,
+    COST_AMT DECIMAL(18,2) NULL,
+    COST_CCY VARCHAR(10) NULL,
+    COST_RMK NVARCHAR(200) NULL,
+    Recorder NVARCHAR(30) NULL,
+    RecordDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_LoansAudit (
+    PC_NO VARCHAR(30) NOT NULL PRIMARY KEY,
+    Auditor NVARCHAR(30) NULL,
+    AuditDate DATETIME NULL
 )
 GO
 
@@ -331,6 +443,196 @@ CREATE TABLE dbo.TB_SalesPriceRouteTime (
 )
 GO
 
+-- numbering (单号)
+CREATE TABLE dbo.TB_SysInNum (
+    NUM_TYPE VARCHAR(30) NOT NULL PRIMARY KEY,
+    NUM_DESC NVARCHAR(50) NULL,
+    NUM_START VARCHAR(10) NULL,
+    NUM_DATE VARCHAR(10) NULL,
+    NUM_MD_DATE DATETIME NULL
+)
+GO
+
+-- master data
+CREATE TABLE dbo.TB_BaseAddressInfo (
+    Addr_Code VARCHAR(10) NOT NULL PRIMARY KEY,
+    Addr_Name NVARCHAR(50) NULL,
+    Addr_CodeName NVARCHAR(60) NULL,
+    AdminCode VARCHAR(10) NULL,
+    STK_Code VARCHAR(10) NULL,
+    BussinArea NVARCHAR(20) NULL,
+    City_CodeName NVARCHAR(60) NULL
+)
+GO
+CREATE TABLE dbo.TB_BaseWareHouseInfo (
+    STK_CODE VARCHAR(10) NOT NULL PRIMARY KEY,
+    STK_DESC NVARCHAR(50) NULL
+)
+GO
+CREATE TABLE dbo.TB_BaseCostItemInfo (
+    CostCode VARCHAR(20) NOT NULL PRIMARY KEY,
+    CostName NVARCHAR(20) NULL,
+    CostTypeName NVARCHAR(50) NULL,
+    CostType VARCHAR(10) NULL,
+    CostActType VARCHAR(10) NULL,
+    CostCcyCode VARCHAR(10) NULL,
+    CostClass VARCHAR(10) NULL,
+    BK_STATUS VARCHAR(1) NULL
+)
+GO
+CREATE TABLE dbo.T_baseAttem_Area (
+    Area_Code VARCHAR(10) NOT NULL PRIMARY KEY,
+    Area_Name NVARCHAR(50) NULL,
+    Area_ParentCode VARCHAR(10) NULL,
+    Area_Level VARCHAR(1) NULL
+)
+GO
+CREATE TABLE dbo.T_baseBalanceExchange_Rate (
+    Rate_Date VARCHAR(7) NOT NULL,
+    Balance_Currency NVARCHAR(10) NOT NULL,
+    Contract_Currency NVARCHAR(10) NOT NULL,
+    Exchange_Rate DECIMAL(18,6) NULL,
+    PRIMARY KEY (Rate_Date, Balance_Currency, Contract_Currency)
+)
+GO
+CREATE TABLE dbo.T_custExisting (
+    Cust_Code VARCHAR(20) NOT NULL PRIMARY KEY,
+    Cust_Name NVARCHAR(100) NULL
+)
+GO
+
+-- own fleet and GPS
+CREATE TABLE dbo.TB_transVehicleOil (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Landmass_Mark NVARCHAR(20) NULL,
+    AddOil_Date DATETIME NULL,
+    Oil_Num DECIMAL(18,3) NULL,
+    Oil_Money DECIMAL(18,2) NULL,
+    Oil_CurrencyType VARCHAR(10) NULL,
+    Oil_Rmk NVARCHAR(200) NULL,
+    Recorder NVARCHAR(30) NULL,
+    RecordDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_transVehicleRepair (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Landmass_Mark NVARCHAR(20) NULL,
+    Repair_Date DATETIME NULL,
+    Repair_Item NVARCHAR(200) NULL,
+    Repair_Money DECIMAL(18,2) NULL,
+    Repair_CurrencyType VARCHAR(10) NULL,
+    Repair_Rmk NVARCHAR(200) NULL,
+    Recorder NVARCHAR(30) NULL,
+    RecordDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_TransVehicleInsurance (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Landmass_Mark NVARCHAR(20) NULL,
+    Vehicle_Part NVARCHAR(20) NULL,
+    Insurance_Type NVARCHAR(30) NULL,
+    InsuranceStartDate DATETIME NULL,
+    InsuranceEndDate DATETIME NULL,
+    Insurance_Money DECIMAL(18,2) NULL,
+    Insurance_Rmk NVARCHAR(200) NULL,
+    Audit_Status VARCHAR(1) NULL,
+    Auditor NVARCHAR(30) NULL,
+    AuditDate DATETIME NULL,
+    Recorder NVARCHAR(30) NULL,
+    RecordDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_OilInfo (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Car_No NVARCHAR(20) NULL,
+    Oil_QTY DECIMAL(18,3) NULL,
+    Oil_AMT DECIMAL(18,2) NULL,
+    Oil_Date DATETIME NULL
+)
+GO
+CREATE TABLE dbo.T_VehicleGPSRecorder (
+    ID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Vehicle NVARCHAR(20) NULL,
+    GPSTime DATETIME NULL,
+    Speed INT NULL,
+    Lat DECIMAL(18,6) NULL,
+    Lon DECIMAL(18,6) NULL,
+    PlaceName NVARCHAR(200) NULL,
+    RoadName NVARCHAR(200) NULL,
+    VisitTms INT NULL,
+    VisitDateTime DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_GpsRecorderForQunZhi (
+    ID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    VehicleNo NVARCHAR(20) NULL,
+    BeginDate DATETIME NULL,
+    EndDate DATETIME NULL,
+    Rstate VARCHAR(1) NULL,
+    Modifier NVARCHAR(30) NULL,
+    ModifyDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_GpsRecorderQunZhiBindings (
+    ID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    ParentID INT NOT NULL,
+    VehicleNo NVARCHAR(20) NULL
+)
+GO
+
+-- attachments
+CREATE TABLE dbo.TB_AttachFileInfo (
+    ID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    F_Class NVARCHAR(20) NULL,
+    F_Key NVARCHAR(50) NULL,
+    F_Key2 NVARCHAR(50) NULL,
+    F_Name NVARCHAR(200) NULL,
+    F_Type NVARCHAR(20) NULL,
+    F_Path NVARCHAR(500) NULL,
+    F_FileList NVARCHAR(MAX) NULL,
+    Recorder NVARCHAR(30) NULL,
+    RecordDate DATETIME NULL
+)
+GO
+CREATE TABLE dbo.TB_CustOrderMessage (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BK_No NVARCHAR(50) NULL,
+    BK_InOut_Type NVARCHAR(50) NULL,
+    BK_Act_Type VARCHAR(10) NULL,
+    BK_FileList NVARCHAR(500) NULL,
+    Recorder NVARCHAR(30) NULL,
+    RecordDate DATETIME NULL
+)
+GO
+
+-- receivables (应收)
+CREATE TABLE dbo.TB_AR_Info (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BK_WB_NO VARCHAR(30) NOT NULL,
+    BK_CHG_WB_NO VARCHAR(30) NULL,
+    BK_CHG_WB_NO_S INT NULL
+)
+GO
+CREATE TABLE dbo.TB_BillReceiptForDetailAll (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BK_NO VARCHAR(30) NOT NULL,
+    BK_Rec_Code VARCHAR(20) NULL,
+    BK_Rec_Name NVARCHAR(50) NULL,
+    BK_CcyCode VARCHAR(10) NULL,
+    BK_TaxRate DECIMAL(18,6) NULL,
+    BK_Amt DECIMAL(18,2) NULL
+)
+GO
+CREATE TABLE dbo.T_Balance_ReceivableInfo (
+    RowID INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BillNo VARCHAR(20) NULL,
+    TermOfPayment DATETIME NULL,
+    CurrencyType VARCHAR(10) NOT NULL,
+    AmountReceivable DECIMAL(18,2) NULL,
+    ReceivedMoney DECIMAL(18,2) NULL
+)
+GO
+
 -- views
 CREATE VIEW dbo.V_TB_CustPlan_TruckInfo_AndDtl
 AS
@@ -349,3 +651,81 @@ SELECT  t.*, v.Vehicle_Manage_Type, v.TiChengFee, v.Veh_Owner_Name, t.PC_CAR_NO 
 FROM    dbo.TB_TransTruckInfo t
         LEFT JOIN dbo.T_TransVehicle_Info v ON v.Landmass_Mark = t.PC_CAR_NO
 GO
+CREATE VIEW dbo.V_TransTruckInfo_Visited
+AS
+SELECT  t.*
+FROM    dbo.TB_TransTruckInfo t
+WHERE   t.PC_NO IN (SELECT i.PC_NO FROM dbo.TB_InvitTruckInfo i)
+GO
+CREATE VIEW dbo.V_TransTruckDet_RPT
+AS
+SELECT  d.*, t.PC_DATE, t.PC_LONG_SHORT, t.PC_OPT_TYPE, t.PC_TYPE, t.PC_STATUS, t.PC_BussinType, t.PC_BeginName,
+        t.PC_TransName, t.PC_EndName, t.PC_OUT_STOCK, t.PC_Plan_StartDateTime, t.PC_StartDateTime, t.PC_ArriveDateTime,
+        t.PC_CARTYPE, t.PC_CAR_NO, t.PC_SJ_NAME, t.PC_VENCODE, t.PC_VENNAME, t.PC_AMT, t.PC_AMT_CCY, t.PC_TOTAL_AMT_RMB,
+        t.PC_OPT_CODE, t.Recorder, t.RecordDate
+FROM    dbo.TB_TransTruckDet d
+        INNER JOIN dbo.TB_TransTruckInfo t ON t.PC_NO = d.PC_NO
+GO
+CREATE VIEW dbo.V_AttemBlanceBill
+AS
+SELECT  b.*
+FROM    dbo.T_AttemBlanceBill b
+GO
+CREATE VIEW dbo.V_TB_AR_Info_B0809
+AS
+SELECT  a.BK_CHG_WB_NO, a.BK_CHG_WB_NO_S, b.*
+FROM    dbo.TB_AR_Info a
+        INNER JOIN dbo.TB_CustBookingInfo b ON b.BK_WB_NO = a.BK_WB_NO
+GO
+CREATE VIEW dbo.V_ReceivableByInfoFollow
+AS
+SELECT  r.TermOfPayment, r.AmountReceivable, r.ReceivedMoney, r.CurrencyType, ISNULL(er.Exchange_Rate, 1) AS rate
+FROM    dbo.T_Balance_ReceivableInfo r
+        LEFT JOIN dbo.T_baseBalanceExchange_Rate er ON er.Rate_Date = CONVERT(VARCHAR(7), r.TermOfPayment, 120)
+            AND er.Balance_Currency = N'人民币'
+            AND er.Contract_Currency = (CASE r.CurrencyType WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE r.CurrencyType END)
+GO
+CREATE VIEW dbo.V_PayforByInfoFollow
+AS
+SELECT  MAX(p.PayDate) AS payDate,
+        SUM(CASE p.CurrencyType WHEN 'RMB' THEN ISNULL(p.PayMoney, 0) ELSE 0 END) AS payRMB,
+        SUM(CASE p.CurrencyType WHEN 'RMB' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END) AS payedRMB,
+        SUM(CASE p.CurrencyType WHEN 'HKD' THEN ISNULL(p.PayMoney, 0) ELSE 0 END) AS payHKD,
+        SUM(CASE p.CurrencyType WHEN 'HKD' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END) AS payedHKD,
+        SUM(CASE p.CurrencyType WHEN 'USD' THEN ISNULL(p.PayMoney, 0) ELSE 0 END) AS payUSD,
+        SUM(CASE p.CurrencyType WHEN 'USD' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END) AS payedUSD,
+        MAX(ISNULL(h.Exchange_Rate, 1)) AS rateHKD,
+        MAX(ISNULL(u.Exchange_Rate, 1)) AS rateUSD
+FROM    dbo.T_Balance_PayableInfoOfTrans p
+        LEFT JOIN dbo.T_baseBalanceExchange_Rate h ON h.Rate_Date = CONVERT(VARCHAR(7), p.PayDate, 120)
+            AND h.Balance_Currency = N'人民币' AND h.Contract_Currency = N'港币'
+        LEFT JOIN dbo.T_baseBalanceExchange_Rate u ON u.Rate_Date = CONVERT(VARCHAR(7), p.PayDate, 120)
+            AND u.Balance_Currency = N'人民币' AND u.Contract_Currency = N'美元'
+WHERE   p.PayDate IS NOT NULL
+GROUP BY CONVERT(VARCHAR(7), p.PayDate, 120)
+GO
+
+-- procedures: issue 3 (cost items, numbers, lookups)
+
+-- procedures: issue 4 (read/list orders)
+
+-- procedures: issue 5 (standard orders, shared goods procedures)
+
+-- procedures: issue 6
+
+-- procedures: issue 7
+
+-- procedures: issue 8 (payables)
+
+-- procedures: issue 9 (receivables, bookings)
+
+-- procedures: issue 10 (fleet, GPS)
+
+-- procedures: issue 11 (attachments, message)
+
+-- procedures: issue 12 (partner push)
+
+-- procedures: issue 13 (reports)
+
+-- procedures: issue 14 (generic)
+
