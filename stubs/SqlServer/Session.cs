@@ -117,6 +117,11 @@ sealed class Session
         try { a(); }
         catch (SqlErr e) { O.Msg(true, e.Num, 1, e.Class, e.Message); }
         catch (SqliteException e) { var x = Map(e); O.Msg(true, x.Num, 1, x.Class, x.Message); }
+        catch (Exception e) when (e is not IOException)
+        {
+            Console.Error.WriteLine(e);
+            O.Msg(true, 50000, 1, 16, "SQL Server stand-in internal error: " + e.Message);
+        }
     }
 
     public void SqlBatch(byte[] p)
@@ -258,14 +263,18 @@ sealed class Session
             try
             {
                 using var c = Db.CreateCommand();
-                c.CommandText = $"INSERT INTO {tb.Sql} ({string.Join(", ", cols.Select(x => Tr.Qn(x.Name)))}) VALUES ({string.Join(", ", cols.Select((x, i) => "@a" + i))})";
                 while (r.More)
                 {
                     byte tok = r.U8();
                     if (tok == 0xFD) break;
                     if (tok != 0xD1) throw new SqlErr(4804, $"Unexpected token 0x{tok:X2} in bulk load data.");
+                    // NULLs are left out, so that the columns' defaults apply (no KEEP_NULLS)
+                    var vals = tis.Select((t, i) => V.To(r.Value(t), cols[i].T)).ToList();
+                    var use = Enumerable.Range(0, vals.Count).Where(i => vals[i] != null).ToList();
+                    c.CommandText = use.Count == 0 ? $"INSERT INTO {tb.Sql} DEFAULT VALUES"
+                        : $"INSERT INTO {tb.Sql} ({string.Join(", ", use.Select(i => Tr.Qn(cols[i].Name)))}) VALUES ({string.Join(", ", use.Select(i => "@a" + i))})";
                     c.Parameters.Clear();
-                    for (int i = 0; i < tis.Length; i++) c.Parameters.AddWithValue("@a" + i, V.Bind(V.To(r.Value(tis[i]), cols[i].T)));
+                    foreach (int i in use) c.Parameters.AddWithValue("@a" + i, V.Bind(vals[i]));
                     Sql(() => c.ExecuteNonQuery());
                     n++;
                 }
@@ -306,7 +315,12 @@ sealed class Session
     public Flow Run(TSqlStatement st, Frame f)
     {
         int mark = drop.Count;
-        try { return Exec(st, f); }
+        try
+        {
+            var r = Exec(st, f);
+            if (st is not (RaiseErrorStatement or IfStatement or WhileStatement or BeginEndBlockStatement)) Error = 0L;
+            return r;
+        }
         finally
         {
             for (int i = drop.Count - 1; i >= mark; i--) Exec("DROP TABLE IF EXISTS " + drop[i]);
@@ -329,7 +343,8 @@ sealed class Session
                 {
                     if (e.DataType is SqlDataTypeReference { SqlDataTypeOption: SqlDataTypeOption.Cursor }) throw Tr.NotSupported(e);
                     var t = T.From(e.DataType);
-                    f.Vars[e.VariableName.Value] = new Var { T = t, V = e.Value == null ? null : V.To(Eval(e.Value, f), t) };
+                    if (e.Value != null || !f.Vars.ContainsKey(e.VariableName.Value))
+                        f.Vars[e.VariableName.Value] = new Var { T = t, V = e.Value == null ? null : V.To(Eval(e.Value, f), t) };
                 }
                 break;
             case DeclareTableVariableStatement dt: TableVar(dt.Body, f); break;

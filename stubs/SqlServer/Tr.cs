@@ -136,8 +136,7 @@ sealed class Tr
             if (s.TopRowFilter.Percent || s.TopRowFilter.WithTies) throw NotSupported(s.TopRowFilter);
             limit = " LIMIT " + Ex(s.TopRowFilter.Expression, sc).S;
         }
-        if (s.OffsetClause != null)
-            limit = " LIMIT " + (s.OffsetClause.FetchExpression == null ? "-1" : Ex(s.OffsetClause.FetchExpression, sc).S) + " OFFSET " + Ex(s.OffsetClause.OffsetExpression, sc).S;
+        if (s.OffsetClause != null) throw NotSupported(s.OffsetClause);
         string distinct = s.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "";
         if (s.ForClause != null)
         {
@@ -484,17 +483,12 @@ sealed class Tr
             case "LEN": Need(1, 1); r = new E($"len({A(0).S})", T.Int); break;
             case "CHARINDEX": Need(2, 3); r = new E($"charindex({Args()})", T.Int); break;
             case "SUBSTRING": Need(3, 3); r = new E($"substr({Args()})", StrOf(A(0).T)); break;
-            case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "TRIM":
+            case "UPPER": case "LOWER": case "LTRIM": case "RTRIM":
                 Need(1, 1); r = new E($"{n.ToLowerInvariant()}({A(0).S})", StrOf(A(0).T)); break;
             case "REPLACE": Need(3, 3); r = new E($"replace({Args()})", T.Str(-1, StrOf(A(0).T).Name)); break;
-            case "STUFF": Need(4, 4); r = new E($"stuff({Args()})", T.Str(-1, StrOf(A(0).T).Name)); break;
-            case "REPLICATE": Need(2, 2); r = new E($"replicate({Args()})", T.Str(-1, StrOf(A(0).T).Name)); break;
-            case "SPACE": Need(1, 1); r = new E($"space({Args()})", T.Str(-1)); break;
             case "CONCAT": r = new E($"concat({Args()})", T.NMax); break;
             case "ABS": Need(1, 1); r = new E($"abs({A(0).S})", A(0).T); break;
             case "ROUND": Need(2, 2); r = new E($"tsql_round({Args()})", A(0).T); break;
-            case "FLOOR": case "CEILING": { Need(1, 1); var t = A(0).T; r = new E($"{n.ToLowerInvariant()}({A(0).S})", t.K == K.Dec ? T.Dec(t.P, 0) : t); break; }
-            case "ISDATE": Need(1, 1); r = new E($"isdate({A(0).S})", T.Int); break;
             case "SCOPE_IDENTITY": Need(0, 0); r = new E(Par("@@IDENTITY"), T.Dec(38, 0, "numeric")); break;
             default: throw new SqlErr(195, $"'{f.FunctionName.Value}' is not a recognized built-in function name.");
         }

@@ -110,6 +110,7 @@ static class V
     public const string DF = "yyyy-MM-dd HH:mm:ss.fff";
     static readonly string[] Formats = { DF, "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF",
         "yyyyMMdd", "yyyyMMdd HH:mm:ss", "yyyy/M/d H:mm:ss", "yyyy/M/d H:mm", "yyyy/M/d", "yyyy-M-d H:mm:ss", "yyyy-M-d", "yyyy.M.d", "yyyy.M.d H:mm:ss" };
+    static readonly string[] DayFirst = { "d/M/yyyy H:mm:ss", "d/M/yyyy H:mm", "d/M/yyyy", "d.M.yyyy H:mm:ss", "d.M.yyyy H:mm", "d.M.yyyy" };
 
     public static object N(object v) => v is DBNull ? null : v;
 
@@ -122,7 +123,8 @@ static class V
         bool pm = s.Contains("下午"), am = s.Contains("上午");
         if (pm || am) s = s.Replace("下午", "").Replace("上午", "").Replace("  ", " ") + (pm ? " PM" : " AM");
         return DateTime.TryParseExact(s, Formats, Inv, DateTimeStyles.AllowWhiteSpaces, out d)
-            || DateTime.TryParse(s, Inv, DateTimeStyles.AllowWhiteSpaces, out d);
+            || DateTime.TryParse(s, Inv, DateTimeStyles.AllowWhiteSpaces, out d)
+            || DateTime.TryParseExact(s, DayFirst, Inv, DateTimeStyles.AllowWhiteSpaces, out d);
     }
 
     public static string Dt(object v)
@@ -286,14 +288,6 @@ static class Fn
         return x.Substring(x.Length - (int)Math.Min(k, x.Length));
     }
 
-    public static object Stuff(object s, object st, object len, object r)
-    {
-        if (V.N(s) == null || V.N(st) == null || V.N(len) == null) return null;
-        string x = V.Str(s); int a = (int)V.Lng(st) - 1, l = (int)V.Lng(len);
-        if (a < 0 || a >= x.Length || l < 0) return null;
-        return x.Remove(a, Math.Min(l, x.Length - a)).Insert(a, V.Str(r) ?? "");
-    }
-
     public static object Xml(object s) => V.N(s) == null ? null : V.Str(s).Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\r", "&#x0D;");
 
     public static void Register(SqliteConnection c)
@@ -313,13 +307,7 @@ static class Fn
         c.CreateFunction<object, object, object, object>("charindex", CharIndex, true);
         c.CreateFunction<object, object, object>("tsql_left", Left, true);
         c.CreateFunction<object, object, object>("tsql_right", Right, true);
-        c.CreateFunction<object, object, object, object, object>("stuff", Stuff, true);
         c.CreateFunction<object, object>("xmlesc", Xml, true);
-        c.CreateFunction<object, object>("isdate", v => V.N(v) == null ? 0L : V.TryDate(V.Str(v), out _) ? 1L : 0L, true);
-        c.CreateFunction<object, object, object>("replicate", (s, n) => V.N(s) == null || V.N(n) == null ? null : string.Concat(Enumerable.Repeat(V.Str(s), (int)Math.Max(0, V.Lng(n)))), true);
-        c.CreateFunction<object, object>("space", n => V.N(n) == null ? null : new string(' ', (int)Math.Max(0, V.Lng(n))), true);
-        c.CreateFunction<object, object>("floor", v => V.N(v) == null ? null : Math.Floor(V.Dbl(v)), true);
-        c.CreateFunction<object, object>("ceiling", v => V.N(v) == null ? null : Math.Ceiling(V.Dbl(v)), true);
         c.CreateFunction<object, object, object>("tsql_round", (v, n) => V.N(v) == null ? null : Math.Round(V.Dbl(v), (int)V.Lng(n), MidpointRounding.AwayFromZero), true);
     }
 }
