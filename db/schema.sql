@@ -716,6 +716,37 @@ GO
 -- procedures: issue 7
 
 -- procedures: issue 8 (payables)
+CREATE PROCEDURE dbo.P_T_AttemBlanceBill_AfterAudit
+    @Bill_Code VARCHAR(20)
+AS
+-- 审核后生成应付跟进表：账单上派车单的运费（自营车取提成）与费用（类型<4），减管理费与其他扣款（RMB），按币种各一行
+IF EXISTS (SELECT 1 FROM dbo.T_Balance_PayableInfoOfTrans WHERE BillNo = @Bill_Code)
+    RETURN
+DECLARE @PayDate DATETIME
+SELECT  @PayDate = Bill_Year + '-' + Bill_Month + '-01'
+FROM    dbo.T_AttemBlanceBill
+WHERE   Bill_Code = @Bill_Code AND ISNULL(Bill_Year, '') <> ''
+DECLARE @amt TABLE (CCY VARCHAR(10), AMT DECIMAL(18,2))
+INSERT INTO @amt (CCY, AMT)
+SELECT  PC_AMT_CCY, CASE WHEN Vehicle_Manage_Type LIKE '%自营%' THEN ISNULL(TiChengFee, 0) ELSE ISNULL(PC_AMT, 0) END
+FROM    dbo.V_TransTruckInfo_PayForFee
+WHERE   AP_NO = @Bill_Code
+INSERT INTO @amt (CCY, AMT)
+SELECT  c.COST_CCY, c.COST_AMT
+FROM    dbo.TB_TransTruck_Cost c
+        INNER JOIN dbo.TB_TransTruckInfo t ON t.PC_NO = c.PC_NO
+WHERE   t.AP_NO = @Bill_Code AND c.COST_Type < '4'
+INSERT INTO @amt (CCY, AMT)
+SELECT  ISNULL(COST_CCY, 'RMB'), -COST_AMT FROM dbo.TB_TruckManageFee WHERE Bill_Code = @Bill_Code
+INSERT INTO @amt (CCY, AMT)
+SELECT  'RMB', -ISNULL(OtherDeductedFee, 0) FROM dbo.T_AttemBlanceBill WHERE Bill_Code = @Bill_Code
+INSERT INTO dbo.T_Balance_PayableInfoOfTrans (BillNo, PayDate, CurrencyType, PayMoney, PayedMoney, RequestMoney)
+SELECT  @Bill_Code, ISNULL(@PayDate, GETDATE()), CCY, SUM(AMT), 0, 0
+FROM    @amt
+WHERE   ISNULL(CCY, '') <> ''
+GROUP BY CCY
+HAVING  SUM(AMT) <> 0
+GO
 
 -- procedures: issue 9 (receivables, bookings)
 

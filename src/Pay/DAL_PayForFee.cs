@@ -63,7 +63,7 @@ CLOSE cur
 DEALLOCATE cur
 SET @sql = @sql + '  
 		FROM    dbo.TB_TransTruck_Cost c GROUP BY c.PC_NO ) f ON t.PC_NO = f.PC_NO2'      
-exec ( @sql )", strWhere, pageNum, rowCounts, strWhere.Replace("'", "''"));
+exec ( @sql )", strWhere, ((int)ds.ExtendedProperties["CurrentPage"] - 1) * rowCounts + 1, (int)ds.ExtendedProperties["CurrentPage"] * rowCounts, strWhere.Replace("'", "''"));
 
             if (ds != null && ds.Tables.Count > 0)
                 ds.Tables.RemoveAt(0);
@@ -109,7 +109,7 @@ exec ( @sql )", strWhere, pageNum, rowCounts, strWhere.Replace("'", "''"));
             DataSet fee = CommonClass.GetList("TB_TruckManageFee", 
                 string.Format(" AND Bill_Code='{0}'",billCode));
 
-            if (DBMethod.IsNullOrEmpty(ds))
+            if (DBMethod.IsNullOrEmpty(ds) && DBMethod.IsNullOrEmpty(fee))
             {
                 
                 return ds;
