@@ -710,6 +710,158 @@ GO
 -- procedures: issue 4 (read/list orders)
 
 -- procedures: issue 5 (standard orders, shared goods procedures)
+-- a PC detail line from a booking line: the quantities still open (TC_Bal_* when partly dispatched, else TC_*)
+CREATE PROCEDURE dbo.P_Goods_AddPcDtlFrmTc
+    @PC_NO VARCHAR(30), @TC_NO VARCHAR(30), @BK_WB_NO VARCHAR(30), @PC_IN_STOCK NVARCHAR(50)
+AS
+INSERT INTO dbo.TB_TransTruckDet (PC_NO, TC_NO, PC_WB_NO, PC_IN_STOCK, PC_ShipperName, PC_ConsigneeName, PC_BeginCity_Name,
+        PC_DestCity_Name, PC_InvoiceNumber, PC_GoodsName, PC_PCS, PC_PLT, PC_CTN, PC_QTY, PC_QTY_UNIT, PC_VOL, PC_VOL_WT,
+        PC_WT, PC_NT, PC_CHG_WT, PC_Value, PC_CCY_Code)
+SELECT  @PC_NO, @TC_NO, @BK_WB_NO, @PC_IN_STOCK, d.TC_ShipperName, d.TC_ConsigneeName, d.TC_BeginCity_Name,
+        d.TC_DestCity_Name, d.TC_InvoiceNumber, d.TC_GoodsName,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_PCS ELSE d.TC_PCS END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_PLT ELSE d.TC_PLT END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_CTN ELSE d.TC_CTN END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_QTY ELSE d.TC_QTY END, d.TC_QTY_UNIT,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_VOL ELSE ISNULL(b.BK_RPT_TOTAL_VOL, d.TC_VOL) END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_VOL_WT ELSE ISNULL(b.BK_RPT_TOTAL_VOL_WT, d.TC_VOL_WT) END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_WT ELSE d.TC_WT END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_NT ELSE d.TC_NT END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_CHG_WT ELSE d.TC_CHG_WT END,
+        CASE d.PC_STATUS WHEN 'P' THEN d.TC_Bal_Value ELSE d.TC_Value END, d.TC_CCY_Code
+FROM    dbo.TB_CustPlan_TruckDetail d
+        LEFT JOIN dbo.TB_CustBookingInfo b ON b.BK_WB_NO = d.TC_WB_NO
+WHERE   d.TC_NO = @TC_NO AND d.TC_WB_NO = @BK_WB_NO
+GO
+-- a PC detail line for a waybill: from its booking line when one is named, else from the waybill
+CREATE PROCEDURE dbo.P_Goods_AddPcDtlFrmWb
+    @PC_NO VARCHAR(30), @TC_NO VARCHAR(30), @BK_WB_NO VARCHAR(30), @PC_IN_STOCK NVARCHAR(50) = NULL
+AS
+IF ISNULL(@PC_IN_STOCK, '') = ''
+    SELECT @PC_IN_STOCK = BK_INSTOCK_CODE FROM dbo.TB_CustBookingInfo WHERE BK_WB_NO = @BK_WB_NO
+IF ISNULL(@TC_NO, '') <> '' AND EXISTS (SELECT 1 FROM dbo.TB_CustPlan_TruckDetail WHERE TC_NO = @TC_NO AND TC_WB_NO = @BK_WB_NO)
+BEGIN
+    EXEC dbo.P_Goods_AddPcDtlFrmTc @PC_NO = @PC_NO, @TC_NO = @TC_NO, @BK_WB_NO = @BK_WB_NO, @PC_IN_STOCK = @PC_IN_STOCK
+    RETURN
+END
+INSERT INTO dbo.TB_TransTruckDet (PC_NO, TC_NO, PC_WB_NO, PC_IN_STOCK, PC_BeginCity_Name, PC_DestCity_Name, PC_VOL,
+        PC_VOL_WT, PC_CHG_WT)
+SELECT  @PC_NO, ISNULL(@TC_NO, ''), BK_WB_NO, @PC_IN_STOCK, BK_BeginCity_Name, BK_EndCity_Name, BK_RPT_TOTAL_VOL,
+        BK_RPT_TOTAL_VOL_WT, BK_ToT_CHG_WT
+FROM    dbo.TB_CustBookingInfo
+WHERE   BK_WB_NO = @BK_WB_NO
+GO
+-- a PC detail line taking part of a booking line (the quantities given)
+CREATE PROCEDURE dbo.P_Goods_AddPcDtlFrmTcDtl
+    @PC_NO VARCHAR(30), @TC_NO VARCHAR(30), @BK_WB_NO VARCHAR(30), @PC_IN_STOCK NVARCHAR(50),
+    @TC_PLT INT, @TC_CTN INT, @TC_VOL DECIMAL(18,3), @TC_PCS INT, @TC_WT DECIMAL(18,3), @TC_VOL_WT DECIMAL(18,3)
+AS
+INSERT INTO dbo.TB_TransTruckDet (PC_NO, TC_NO, PC_WB_NO, PC_IN_STOCK, PC_ShipperName, PC_ConsigneeName, PC_BeginCity_Name,
+        PC_DestCity_Name, PC_InvoiceNumber, PC_GoodsName, PC_PCS, PC_PLT, PC_CTN, PC_QTY_UNIT, PC_VOL, PC_VOL_WT, PC_WT,
+        PC_CCY_Code)
+SELECT  @PC_NO, @TC_NO, @BK_WB_NO, @PC_IN_STOCK, TC_ShipperName, TC_ConsigneeName, TC_BeginCity_Name, TC_DestCity_Name,
+        TC_InvoiceNumber, TC_GoodsName, @TC_PCS, @TC_PLT, @TC_CTN, TC_QTY_UNIT, @TC_VOL, @TC_VOL_WT, @TC_WT, TC_CCY_Code
+FROM    dbo.TB_CustPlan_TruckDetail
+WHERE   TC_NO = @TC_NO AND TC_WB_NO = @BK_WB_NO
+GO
+-- the goods still to dispatch (TC_Bal_*) of the booking lines this PC holds; the callers set their PC_STATUS
+CREATE PROCEDURE dbo.P_Goods_FreshPcGoodsFrmPcNo
+    @PC_NO VARCHAR(30)
+AS
+UPDATE  d
+SET     TC_Bal_PCS = ISNULL(d.TC_PCS, 0) - ISNULL(p.PCS, 0), TC_Bal_PLT = ISNULL(d.TC_PLT, 0) - ISNULL(p.PLT, 0),
+        TC_Bal_CTN = ISNULL(d.TC_CTN, 0) - ISNULL(p.CTN, 0), TC_Bal_QTY = ISNULL(d.TC_QTY, 0) - ISNULL(p.QTY, 0),
+        TC_Bal_VOL = ISNULL(d.TC_VOL, 0) - ISNULL(p.VOL, 0), TC_Bal_VOL_WT = ISNULL(d.TC_VOL_WT, 0) - ISNULL(p.VOL_WT, 0),
+        TC_Bal_WT = ISNULL(d.TC_WT, 0) - ISNULL(p.WT, 0), TC_Bal_NT = ISNULL(d.TC_NT, 0) - ISNULL(p.NT, 0),
+        TC_Bal_CHG_WT = ISNULL(d.TC_CHG_WT, 0) - ISNULL(p.CHG_WT, 0), TC_Bal_Value = ISNULL(d.TC_Value, 0) - ISNULL(p.Value, 0)
+FROM    dbo.TB_CustPlan_TruckDetail d
+        INNER JOIN (SELECT DISTINCT TC_NO, PC_WB_NO FROM dbo.TB_TransTruckDet WHERE PC_NO = @PC_NO) l
+            ON l.TC_NO = d.TC_NO AND l.PC_WB_NO = d.TC_WB_NO
+        LEFT JOIN (SELECT TC_NO, PC_WB_NO, SUM(PC_PCS) PCS, SUM(PC_PLT) PLT, SUM(PC_CTN) CTN, SUM(PC_QTY) QTY, SUM(PC_VOL) VOL,
+                          SUM(PC_VOL_WT) VOL_WT, SUM(PC_WT) WT, SUM(PC_NT) NT, SUM(PC_CHG_WT) CHG_WT, SUM(PC_Value) Value
+                   FROM dbo.TB_TransTruckDet GROUP BY TC_NO, PC_WB_NO) p ON p.TC_NO = d.TC_NO AND p.PC_WB_NO = d.TC_WB_NO
+GO
+-- one booking line: what is still to dispatch, and PC_STATUS N (on no PC), P (part left) or Y (all dispatched)
+CREATE PROCEDURE dbo.P_Goods_FreshTcDtlForSchedule
+    @TC_NO VARCHAR(30), @TC_WB_NO VARCHAR(30)
+AS
+UPDATE  d
+SET     TC_Bal_PCS = ISNULL(d.TC_PCS, 0) - ISNULL(p.PCS, 0), TC_Bal_PLT = ISNULL(d.TC_PLT, 0) - ISNULL(p.PLT, 0),
+        TC_Bal_CTN = ISNULL(d.TC_CTN, 0) - ISNULL(p.CTN, 0), TC_Bal_QTY = ISNULL(d.TC_QTY, 0) - ISNULL(p.QTY, 0),
+        TC_Bal_VOL = ISNULL(d.TC_VOL, 0) - ISNULL(p.VOL, 0), TC_Bal_VOL_WT = ISNULL(d.TC_VOL_WT, 0) - ISNULL(p.VOL_WT, 0),
+        TC_Bal_WT = ISNULL(d.TC_WT, 0) - ISNULL(p.WT, 0), TC_Bal_NT = ISNULL(d.TC_NT, 0) - ISNULL(p.NT, 0),
+        TC_Bal_CHG_WT = ISNULL(d.TC_CHG_WT, 0) - ISNULL(p.CHG_WT, 0), TC_Bal_Value = ISNULL(d.TC_Value, 0) - ISNULL(p.Value, 0)
+FROM    dbo.TB_CustPlan_TruckDetail d
+        LEFT JOIN (SELECT TC_NO, PC_WB_NO, SUM(PC_PCS) PCS, SUM(PC_PLT) PLT, SUM(PC_CTN) CTN, SUM(PC_QTY) QTY, SUM(PC_VOL) VOL,
+                          SUM(PC_VOL_WT) VOL_WT, SUM(PC_WT) WT, SUM(PC_NT) NT, SUM(PC_CHG_WT) CHG_WT, SUM(PC_Value) Value
+                   FROM dbo.TB_TransTruckDet WHERE TC_NO = @TC_NO AND PC_WB_NO = @TC_WB_NO
+                   GROUP BY TC_NO, PC_WB_NO) p ON p.TC_NO = d.TC_NO AND p.PC_WB_NO = d.TC_WB_NO
+WHERE   d.TC_NO = @TC_NO AND d.TC_WB_NO = @TC_WB_NO
+UPDATE  dbo.TB_CustPlan_TruckDetail
+SET     PC_STATUS = CASE WHEN NOT EXISTS (SELECT 1 FROM dbo.TB_TransTruckDet WHERE TC_NO = @TC_NO AND PC_WB_NO = @TC_WB_NO) THEN 'N'
+                         WHEN TC_Bal_PCS > 0 OR TC_Bal_PLT > 0 OR TC_Bal_CTN > 0 OR TC_Bal_VOL > 0 OR TC_Bal_WT > 0 THEN 'P'
+                         ELSE 'Y' END
+WHERE   TC_NO = @TC_NO AND TC_WB_NO = @TC_WB_NO
+GO
+-- the PC's freight and its costs (types below 4, as the payables count them) in RMB at the rate of the trip's month
+CREATE PROCEDURE dbo.P_ReCaculatePC_TOTAL_AMT_RMB
+    @PC_NO VARCHAR(30)
+AS
+DECLARE @month VARCHAR(7)
+SELECT @month = CONVERT(VARCHAR(7), PC_DATE, 120) FROM dbo.TB_TransTruckInfo WHERE PC_NO = @PC_NO
+UPDATE  c
+SET     COST_Rate = ISNULL(r.Exchange_Rate, 1), COST_AMT_RMB = ISNULL(c.COST_AMT, 0) * ISNULL(r.Exchange_Rate, 1)
+FROM    dbo.TB_TransTruck_Cost c
+        LEFT JOIN dbo.T_baseBalanceExchange_Rate r ON r.Rate_Date = @month AND r.Balance_Currency = N'人民币'
+            AND r.Contract_Currency = (CASE c.COST_CCY WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE c.COST_CCY END)
+WHERE   c.PC_NO = @PC_NO
+UPDATE  t
+SET     PC_AMT_RATE = ISNULL(r.Exchange_Rate, 1), PC_AMT_RMB = ISNULL(t.PC_AMT, 0) * ISNULL(r.Exchange_Rate, 1),
+        PC_TOTAL_AMT_RMB = ISNULL(t.PC_AMT, 0) * ISNULL(r.Exchange_Rate, 1)
+            + ISNULL((SELECT SUM(COST_AMT_RMB) FROM dbo.TB_TransTruck_Cost WHERE PC_NO = @PC_NO AND COST_Type < '4'), 0)
+FROM    dbo.TB_TransTruckInfo t
+        LEFT JOIN dbo.T_baseBalanceExchange_Rate r ON r.Rate_Date = @month AND r.Balance_Currency = N'人民币'
+            AND r.Contract_Currency = (CASE t.PC_AMT_CCY WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE t.PC_AMT_CCY END)
+WHERE   t.PC_NO = @PC_NO
+GO
+-- the schema keeps no core-line column and nothing reads one: the call has nothing to set
+CREATE PROCEDURE dbo.P_TransTruckInfoSetCoreLine
+    @PC_NO VARCHAR(30)
+AS
+RETURN
+GO
+-- the schema keeps no operation-selection value for it and nothing reads one: the call has nothing to set
+CREATE PROCEDURE dbo.P_UpdateWbOptSelByPc
+    @PC_NO VARCHAR(30)
+AS
+RETURN
+GO
+-- take a PC off before it is saved again: its header, lines and labels go, its costs stay; its bookings are released
+CREATE PROCEDURE dbo.P_Goods_DeleteSchedule_ForUpdate
+    @PC_NO VARCHAR(30)
+AS
+DECLARE @lines TABLE (TC_NO VARCHAR(30), WB_NO VARCHAR(30))
+DECLARE @tc VARCHAR(30), @wb VARCHAR(30)
+INSERT INTO @lines (TC_NO, WB_NO) SELECT DISTINCT TC_NO, PC_WB_NO FROM dbo.TB_TransTruckDet
+    WHERE PC_NO = @PC_NO AND ISNULL(TC_NO, '') <> '' AND PC_WB_NO IS NOT NULL
+DELETE dbo.TB_TransTruckDet WHERE PC_NO = @PC_NO
+DELETE dbo.TB_TruckForPlt WHERE PC_NO = @PC_NO
+DELETE dbo.TB_TransTruckInfo WHERE PC_NO = @PC_NO
+UPDATE dbo.TB_CustPlan_TruckInfo SET TC_PC_NO = '', TC_PC_CAR_NO = '', TC_PC_CAR_TYPE = '', TC_STATUS = 'N' WHERE TC_PC_NO = @PC_NO
+WHILE EXISTS (SELECT 1 FROM @lines)
+BEGIN
+    SELECT TOP 1 @tc = TC_NO, @wb = WB_NO FROM @lines
+    EXEC dbo.P_Goods_FreshTcDtlForSchedule @TC_NO = @tc, @TC_WB_NO = @wb
+    DELETE @lines WHERE TC_NO = @tc AND WB_NO = @wb
+END
+GO
+-- delete a PC with its costs and release its bookings
+CREATE PROCEDURE dbo.P_Goods_DeleteSchedule
+    @PC_NO VARCHAR(30)
+AS
+EXEC dbo.P_Goods_DeleteSchedule_ForUpdate @PC_NO = @PC_NO
+DELETE dbo.TB_TransTruck_Cost WHERE PC_NO = @PC_NO
+GO
 
 -- procedures: issue 6
 
