@@ -34,12 +34,13 @@ namespace Services.PUBLIC
         }
 
         /// <summary>
-        /// 把 ds 的第一个表（无表名查询的 table0）载入 t 中名为 tableName 的表
+        /// 把 ds 的第一个表（无表名查询的 table0）按列名载入 t 中名为 tableName 的表（值转成该表的列类型，表中没有的列不载入）
         /// </summary>
-        public static T LoadDataSetFrmDS<T>(this T t, DataSet ds, string tableName) where T : DataSet
+        public static T LoadDataSetFrmDS<T>(this T t, DataSet ds, string tableName) where T : DataSet, new()
         {
             ds.Tables[0].TableName = tableName;
-            return CommonClass.LoadDataSetFrmDS(t, ds);
+            CommonClass.LoadDataRowFrmDS(t, ds);
+            return t;
         }
 
         public static T LoadDataRowFrmDS<T>(this T t, DataSet ds) where T : DataSet, new()

@@ -33,7 +33,7 @@ namespace Services.MODEL.Truck
                 BK_INSTOCK_CODE s50,BK_PACKFLAG s1,BK_New_CARGO_ID s50,BK_ACTION s1", "RowID"));
             Tables.Add(new TypedTable<DataRow>("TB_CustBookingInfo", TableColumns.TB_CustBookingInfo, "BK_WB_NO"));
             // GetOutStockList 的汇总结果，不是数据库表
-            Tables.Add(new TypedTable<DataRow>("TV_DC_Summary", "TC_WB_BeginDate s,TC_DestCity_Name s,TC_OUT_STOCK s,TC_IN_STOCK s,Classes i", null));
+            Tables.Add(new TypedTable<DataRow>("TV_DC_Summary", "TC_WB_BeginDate s,TC_DestCity_Name s,TC_OUT_STOCK s,TC_IN_STOCK s,TC_PCS i,TC_PLT i,TC_CTN i,TC_QTY m,TC_VOL m,TC_WT m,Classes i", null));
         }
 
         public TypedTable<TB_TransTruckInfoRow> TB_TransTruckInfo { get { return (TypedTable<TB_TransTruckInfoRow>)Tables["TB_TransTruckInfo"]; } }
