@@ -415,7 +415,7 @@ sealed class Tr
                 string s = v.T.K switch
                 {
                     K.Date => style == null ? $"convdate({v.S}, 0)" : $"convdate({v.S}, {style.S})",
-                    K.Dec => $"printf('%.{v.T.S}f', {v.S})",
+                    K.Dec => $"(CASE WHEN {v.S} IS NULL THEN NULL ELSE printf('%.{v.T.S}f', {v.S}) END)",
                     K.Float => $"CAST({v.S} AS TEXT)",
                     _ => $"CAST({v.S} AS TEXT)"
                 };

@@ -10,9 +10,9 @@ namespace Services.MODEL.Truck
         public DataSet_TransTruckInfo()
         {
             DataSetName = "DataSet_TransTruckInfo";
-            Tables.Add(new TypedTable<DataRow>("TB_TransTruckInfo", TableColumns.TB_TransTruckInfo, "PC_NO"));
             Tables.Add(new TypedTable<DataRow>("TB_InvitTruckInfo", "ID a,PC_NO s30,PC_STATUS s2,PC_ConfirmedID i", "ID"));
             Tables.Add(new TypedTable<DataRow>("TB_InvitTruck_Quote", "ID a,InvitID i,Qstatus s1", "ID"));
+            Tables.Add(new TypedTable<DataRow>("TB_TransTruckInfo", TableColumns.TB_TransTruckInfo, "PC_NO"));
         }
 
         public TypedTable<DataRow> TB_TransTruckInfo { get { return (TypedTable<DataRow>)Tables["TB_TransTruckInfo"]; } }
