@@ -720,6 +720,14 @@ GO
 -- procedures: issue 9 (receivables, bookings)
 
 -- procedures: issue 10 (fleet, GPS)
+CREATE PROCEDURE dbo.P_TransVehicleInsuranceAudit @rowID INT, @userName NVARCHAR(30)
+AS
+UPDATE dbo.TB_TransVehicleInsurance SET Audit_Status = 'Y', Auditor = @userName, AuditDate = GETDATE() WHERE RowID = @rowID
+GO
+CREATE PROCEDURE dbo.P_TransVehicleInsuranceReAudit @rowID INT, @userName NVARCHAR(30)
+AS
+UPDATE dbo.TB_TransVehicleInsurance SET Audit_Status = 'N', Auditor = @userName, AuditDate = GETDATE() WHERE RowID = @rowID
+GO
 
 -- procedures: issue 11 (attachments, message)
 
