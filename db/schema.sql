@@ -687,22 +687,21 @@ FROM    dbo.T_Balance_ReceivableInfo r
 GO
 CREATE VIEW dbo.V_PayforByInfoFollow
 AS
-SELECT  MAX(p.PayDate) AS payDate,
-        SUM(CASE p.CurrencyType WHEN 'RMB' THEN ISNULL(p.PayMoney, 0) ELSE 0 END) AS payRMB,
-        SUM(CASE p.CurrencyType WHEN 'RMB' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END) AS payedRMB,
-        SUM(CASE p.CurrencyType WHEN 'HKD' THEN ISNULL(p.PayMoney, 0) ELSE 0 END) AS payHKD,
-        SUM(CASE p.CurrencyType WHEN 'HKD' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END) AS payedHKD,
-        SUM(CASE p.CurrencyType WHEN 'USD' THEN ISNULL(p.PayMoney, 0) ELSE 0 END) AS payUSD,
-        SUM(CASE p.CurrencyType WHEN 'USD' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END) AS payedUSD,
-        MAX(ISNULL(h.Exchange_Rate, 1)) AS rateHKD,
-        MAX(ISNULL(u.Exchange_Rate, 1)) AS rateUSD
+SELECT  p.PayDate AS payDate,
+        CASE p.CurrencyType WHEN 'RMB' THEN ISNULL(p.PayMoney, 0) ELSE 0 END AS payRMB,
+        CASE p.CurrencyType WHEN 'RMB' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END AS payedRMB,
+        CASE p.CurrencyType WHEN 'HKD' THEN ISNULL(p.PayMoney, 0) ELSE 0 END AS payHKD,
+        CASE p.CurrencyType WHEN 'HKD' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END AS payedHKD,
+        CASE p.CurrencyType WHEN 'USD' THEN ISNULL(p.PayMoney, 0) ELSE 0 END AS payUSD,
+        CASE p.CurrencyType WHEN 'USD' THEN ISNULL(p.PayedMoney, 0) ELSE 0 END AS payedUSD,
+        ISNULL(h.Exchange_Rate, 1) AS rateHKD,
+        ISNULL(u.Exchange_Rate, 1) AS rateUSD
 FROM    dbo.T_Balance_PayableInfoOfTrans p
         LEFT JOIN dbo.T_baseBalanceExchange_Rate h ON h.Rate_Date = CONVERT(VARCHAR(7), p.PayDate, 120)
             AND h.Balance_Currency = N'人民币' AND h.Contract_Currency = N'港币'
         LEFT JOIN dbo.T_baseBalanceExchange_Rate u ON u.Rate_Date = CONVERT(VARCHAR(7), p.PayDate, 120)
             AND u.Balance_Currency = N'人民币' AND u.Contract_Currency = N'美元'
 WHERE   p.PayDate IS NOT NULL
-GROUP BY CONVERT(VARCHAR(7), p.PayDate, 120)
 GO
 
 -- procedures: issue 3 (cost items, numbers, lookups)
@@ -726,6 +725,21 @@ GO
 -- procedures: issue 12 (partner push)
 
 -- procedures: issue 13 (reports)
+-- money converted from one currency to another (RMB/HKD/USD or 人民币/港币/美元) at the month's rate, else the latest earlier one, else 1
+CREATE FUNCTION dbo.getRateMoney_V2 (@FromCcy NVARCHAR(10), @ToCcy NVARCHAR(10), @Date VARCHAR(10), @Money DECIMAL(18,4))
+RETURNS DECIMAL(18,4)
+AS
+BEGIN
+    DECLARE @from NVARCHAR(10), @to NVARCHAR(10), @rate DECIMAL(18,6)
+    SET @from = CASE @FromCcy WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE @FromCcy END
+    SET @to = CASE @ToCcy WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE @ToCcy END
+    IF ISNULL(@from, '') = '' OR @from = @to RETURN @Money
+    SELECT TOP 1 @rate = Exchange_Rate FROM dbo.T_baseBalanceExchange_Rate
+    WHERE Balance_Currency = @to AND Contract_Currency = @from AND Rate_Date <= LEFT(@Date, 7)
+    ORDER BY Rate_Date DESC
+    RETURN @Money * ISNULL(@rate, 1)
+END
+GO
 
 -- procedures: issue 14 (generic)
 

@@ -27,7 +27,7 @@ namespace Services.DAL.Report
 
             //按月汇总数量重量
             string sSql = string.Format(
-  @"SELECT LEFT([_i].bk_Date,4) Bk_year,  RIGHT(_i.bk_Date,2) Bk_Month,_i.InCts,[_i].InWts,[_o].OutCts,[_o].OutWts
+  @"SELECT LEFT(ISNULL([_i].bk_Date,_o.bk_Date),4) Bk_year,  RIGHT(ISNULL([_i].bk_Date,_o.bk_Date),2) Bk_Month,_i.InCts,[_i].InWts,[_o].OutCts,[_o].OutWts
 FROM (SELECT    pc.PC_StartDateTime bk_Date
 		,COUNT(BK_WB_NO) InCts, SUM(ISNULL(BK_ToT_CHG_WT,0)) / 1000 InWts
 	FROM      dbo.TB_CustBookingInfo i
@@ -49,7 +49,7 @@ FULL JOIN
 	WHERE 1=1 AND pc.PC_StartDateTime IS NOT NULL
 		AND i.BK_EndCity_Name='HKG-香港' {1}
 	GROUP BY pc.PC_StartDateTime ) _o  ON _i.bk_Date = [_o].bk_Date 
-ORDER by _i.bk_Date"
+ORDER by ISNULL([_i].bk_Date,_o.bk_Date)"
 , year, businessCode);
 
             DataSet ds = CommonClass.GetListNoneTableName(sSql, "InOutHKStockAnalyze");
@@ -554,17 +554,18 @@ ORDER BY tbl.sumT+ tbl.sumC + tbl2.sumT + tbl2.sumC DESC", PC_TRUCK_TYPE);
                 {
                     if (p.payDate.Month == i)
                     {
-                        rp = rmvReceived ? p.payRMB - p.payedRMB : p.payRMB;
-                        hp = rmvReceived ? p.payHKD - p.payedHKD : p.payHKD;
-                        up = rmvReceived ? p.payUSD - p.payedUSD : p.payUSD;
-                        rsp = rp + hp * p.rateHKD + up * p.rateUSD;
+                        decimal pr = rmvReceived ? p.payRMB - p.payedRMB : p.payRMB;
+                        decimal ph = rmvReceived ? p.payHKD - p.payedHKD : p.payHKD;
+                        decimal pu = rmvReceived ? p.payUSD - p.payedUSD : p.payUSD;
+                        decimal prs = pr + ph * p.rateHKD + pu * p.rateUSD;
+                        rp += pr; hp += ph; up += pu; rsp += prs;
 
                         dt.Rows[1]["c_" + i + "R"] = rp / 10000;
                         dt.Rows[1]["c_" + i + "H"] = hp / 10000;
                         dt.Rows[1]["c_" + i + "U"] = up / 10000;
                         dt.Rows[1]["c_" + i + "RS"] = rsp / 10000;
 
-                        rSp += rp; hSp += hp; uSp += up; rsSp += rsp;
+                        rSp += pr; hSp += ph; uSp += pu; rsSp += prs;
                     }
                 });
 

@@ -391,10 +391,15 @@ sealed class Tr
             return new E($"dateadd('day', {(k == BinaryExpressionType.Subtract ? "-" : "")}({r.S}), {l.S})", T.Date);
         T t = T.Max(l.T, r.T);
         if (t.IsStr) t = T.Int;
-        if (t.K == K.Dec && (k == BinaryExpressionType.Multiply || k == BinaryExpressionType.Divide))
-        {
-            int s1 = l.T.K == K.Dec ? l.T.S : 0, s2 = r.T.K == K.Dec ? r.T.S : 0, p2 = r.T.K == K.Dec ? r.T.P : 10;
-            t = T.Dec(38, k == BinaryExpressionType.Multiply ? Math.Min(18, s1 + s2) : Math.Min(20, Math.Max(6, s1 + p2 + 1)));
+        if (t.K == K.Dec && k != BinaryExpressionType.Modulo)
+        {   // SQL Server's precision and scale of decimal arithmetic; past 38 digits the scale gives way
+            T x = T.Max(l.T, T.Dec(1, 0)), y = T.Max(r.T, T.Dec(1, 0));
+            int ip = Math.Max(x.P - x.S, y.P - y.S), ds = Math.Max(x.S, y.S), pr = ip + ds + 1;
+            if (k == BinaryExpressionType.Multiply) { ds = x.S + y.S; pr = x.P + y.P + 1; }
+            if (k == BinaryExpressionType.Divide) { ds = Math.Max(6, x.S + y.P + 1); pr = x.P - x.S + y.S + ds; }
+            if (pr > 38) ds = k != BinaryExpressionType.Multiply && k != BinaryExpressionType.Divide ? Math.Min(ds, 38 - ip)
+                : pr - ds < 32 ? Math.Min(ds, 38 - (pr - ds)) : Math.Min(ds, 6);
+            t = T.Dec(Math.Min(38, pr), ds);
         }
         string op = k switch
         {
