@@ -866,6 +866,125 @@ GO
 -- procedures: issue 6
 
 -- procedures: issue 7
+-- a TC (booking) line for a waybill: its goods from the waybill, stock as given or the waybill's, not yet on a PC
+CREATE PROCEDURE dbo.P_Goods_AddDcDtlFrmWb
+    @TC_NO VARCHAR(30), @BK_WB_NO VARCHAR(30), @TC_IN_STOCK NVARCHAR(50) = NULL
+AS
+INSERT INTO dbo.TB_CustPlan_TruckDetail (TC_NO, TC_WB_NO, TC_IN_STOCK, TC_OUT_STOCK, TC_BeginCity_Name, TC_DestCity_Name,
+        TC_GoodsName, TC_PCS, TC_PLT, TC_CTN, TC_WT, TC_VOL, TC_VOL_WT, TC_CHG_WT, PC_STATUS)
+SELECT  @TC_NO, b.BK_WB_NO, ISNULL(NULLIF(@TC_IN_STOCK, ''), b.BK_INSTOCK_CODE),
+        (SELECT TC_OUT_STOCK FROM dbo.TB_CustPlan_TruckInfo WHERE TC_NO = @TC_NO), b.BK_BeginCity_Name, b.BK_EndCity_Name,
+        (SELECT MAX(BK_ITM_NAME) FROM dbo.TB_CustBookingDetail WHERE BK_WB_NO = @BK_WB_NO),
+        (SELECT SUM(BK_RPT_PCS) FROM dbo.TB_CustBookingDetail WHERE BK_WB_NO = @BK_WB_NO),
+        (SELECT SUM(BK_RPT_PLT) FROM dbo.TB_CustBookingDetail WHERE BK_WB_NO = @BK_WB_NO),
+        (SELECT SUM(BK_RPT_CTN) FROM dbo.TB_CustBookingDetail WHERE BK_WB_NO = @BK_WB_NO),
+        (SELECT SUM(BK_RPT_WT) FROM dbo.TB_CustBookingDetail WHERE BK_WB_NO = @BK_WB_NO),
+        b.BK_RPT_TOTAL_VOL, b.BK_RPT_TOTAL_VOL_WT, b.BK_ToT_CHG_WT, 'N'
+FROM    dbo.TB_CustBookingInfo b
+WHERE   b.BK_WB_NO = @BK_WB_NO
+GO
+-- every line of a TC: what is still to dispatch, and its PC_STATUS
+CREATE PROCEDURE dbo.P_Goods_FreshTcGoodsFrmTcNo
+    @TC_NO VARCHAR(30)
+AS
+DECLARE @lines TABLE (WB_NO VARCHAR(30))
+DECLARE @wb VARCHAR(30)
+INSERT INTO @lines (WB_NO) SELECT TC_WB_NO FROM dbo.TB_CustPlan_TruckDetail WHERE TC_NO = @TC_NO
+WHILE EXISTS (SELECT 1 FROM @lines)
+BEGIN
+    SELECT TOP 1 @wb = WB_NO FROM @lines
+    EXEC dbo.P_Goods_FreshTcDtlForSchedule @TC_NO = @TC_NO, @TC_WB_NO = @wb
+    DELETE @lines WHERE WB_NO = @wb
+END
+GO
+-- undo TransTpType (quote to plan): drop the trunk TC it made and the pickup PC with its local TC; the PC's status
+-- follows its times and car again
+CREATE PROCEDURE dbo.P_PcReTransTc
+    @PC_NO VARCHAR(30)
+AS
+DECLARE @status VARCHAR(2), @pick VARCHAR(30), @next VARCHAR(30)
+SELECT @status = PC_STATUS, @pick = ISNULL(PC_Pick_NO, ''), @next = ISNULL(PC_Next_NO, '') FROM dbo.TB_TransTruckInfo WHERE PC_NO = @PC_NO
+IF ISNULL(@status, '') <> '6'
+BEGIN
+    RAISERROR('派车单未转计划，不能撤销。', 16, 1)
+    RETURN
+END
+IF @pick <> ''
+BEGIN
+    DELETE dbo.TB_CustPlan_TruckDetail WHERE TC_NO IN (SELECT TC_NO FROM dbo.TB_CustPlan_TruckInfo WHERE TC_PC_NO = @pick)
+    DELETE dbo.TB_CustPlan_TruckInfo WHERE TC_PC_NO = @pick
+    EXEC dbo.P_Goods_DeleteSchedule @PC_NO = @pick
+END
+DELETE dbo.TB_CustPlan_TruckDetail WHERE TC_NO = @next
+DELETE dbo.TB_CustPlan_TruckInfo WHERE TC_NO = @next
+UPDATE  dbo.TB_TransTruckInfo
+SET     PC_Pick_NO = '', PC_Next_NO = '',
+        PC_STATUS = CASE WHEN PC_ArriveDateTime IS NOT NULL THEN '3' WHEN PC_StartDateTime IS NOT NULL THEN '2'
+                         WHEN ISNULL(PC_CAR_NO, '') <> '' THEN '1' ELSE '0' END
+WHERE   PC_NO = @PC_NO
+GO
+CREATE PROCEDURE dbo.P_TB_TransTruckDet_ADD
+    @PC_NO VARCHAR(30), @TC_NO VARCHAR(30), @PC_WB_NO VARCHAR(30), @PC_ShipperName NVARCHAR(100),
+    @PC_ConsigneeName NVARCHAR(100), @PC_BeginCity_Name NVARCHAR(50), @PC_DestCity_Name NVARCHAR(50),
+    @PC_InvoiceNumber NVARCHAR(200), @PC_GoodsName NVARCHAR(200), @PC_PCS INT, @PC_PLT INT, @PC_CTN INT,
+    @PC_QTY DECIMAL(18,3), @PC_QTY_UNIT NVARCHAR(10), @PC_VOL DECIMAL(18,3), @PC_VOL_WT DECIMAL(18,3), @PC_WT DECIMAL(18,3),
+    @PC_NT DECIMAL(18,3), @PC_CHG_WT DECIMAL(18,3), @PC_Value DECIMAL(18,2), @PC_CCY_Code VARCHAR(10)
+AS
+INSERT INTO dbo.TB_TransTruckDet (PC_NO, TC_NO, PC_WB_NO, PC_ShipperName, PC_ConsigneeName, PC_BeginCity_Name, PC_DestCity_Name,
+        PC_InvoiceNumber, PC_GoodsName, PC_PCS, PC_PLT, PC_CTN, PC_QTY, PC_QTY_UNIT, PC_VOL, PC_VOL_WT, PC_WT, PC_NT, PC_CHG_WT,
+        PC_Value, PC_CCY_Code)
+VALUES (@PC_NO, @TC_NO, @PC_WB_NO, @PC_ShipperName, @PC_ConsigneeName, @PC_BeginCity_Name, @PC_DestCity_Name,
+        @PC_InvoiceNumber, @PC_GoodsName, @PC_PCS, @PC_PLT, @PC_CTN, @PC_QTY, @PC_QTY_UNIT, @PC_VOL, @PC_VOL_WT, @PC_WT, @PC_NT,
+        @PC_CHG_WT, @PC_Value, @PC_CCY_Code)
+GO
+-- one line of the PC: the booking and waybill it carries
+CREATE PROCEDURE dbo.P_TB_TransTruckDet_Update
+    @PC_NO VARCHAR(30), @TC_NO VARCHAR(30), @PC_WB_NO VARCHAR(30), @PC_ShipperName NVARCHAR(100),
+    @PC_ConsigneeName NVARCHAR(100), @PC_BeginCity_Name NVARCHAR(50), @PC_DestCity_Name NVARCHAR(50),
+    @PC_InvoiceNumber NVARCHAR(200), @PC_GoodsName NVARCHAR(200), @PC_PCS INT, @PC_PLT INT, @PC_CTN INT,
+    @PC_QTY DECIMAL(18,3), @PC_QTY_UNIT NVARCHAR(10), @PC_VOL DECIMAL(18,3), @PC_VOL_WT DECIMAL(18,3), @PC_WT DECIMAL(18,3),
+    @PC_NT DECIMAL(18,3), @PC_CHG_WT DECIMAL(18,3), @PC_Value DECIMAL(18,2), @PC_CCY_Code VARCHAR(10)
+AS
+UPDATE  dbo.TB_TransTruckDet
+SET     PC_ShipperName = @PC_ShipperName, PC_ConsigneeName = @PC_ConsigneeName, PC_BeginCity_Name = @PC_BeginCity_Name,
+        PC_DestCity_Name = @PC_DestCity_Name, PC_InvoiceNumber = @PC_InvoiceNumber, PC_GoodsName = @PC_GoodsName,
+        PC_PCS = @PC_PCS, PC_PLT = @PC_PLT, PC_CTN = @PC_CTN, PC_QTY = @PC_QTY, PC_QTY_UNIT = @PC_QTY_UNIT, PC_VOL = @PC_VOL,
+        PC_VOL_WT = @PC_VOL_WT, PC_WT = @PC_WT, PC_NT = @PC_NT, PC_CHG_WT = @PC_CHG_WT, PC_Value = @PC_Value,
+        PC_CCY_Code = @PC_CCY_Code
+WHERE   PC_NO = @PC_NO AND ISNULL(TC_NO, '') = ISNULL(@TC_NO, '') AND PC_WB_NO = @PC_WB_NO
+GO
+CREATE PROCEDURE dbo.P_TB_TransTruckDet_Delete
+    @PC_NO VARCHAR(30)
+AS
+DELETE FROM dbo.TB_TransTruckDet WHERE PC_NO = @PC_NO
+GO
+CREATE PROCEDURE dbo.P_TB_TransTruck_Cost_ADD
+    @PC_NO VARCHAR(30), @COST_CODE VARCHAR(20), @COST_Name NVARCHAR(20), @COST_Type VARCHAR(2), @COST_AMT DECIMAL(18,2),
+    @COST_CCY VARCHAR(10), @COST_Rate DECIMAL(18,6), @COST_AMT_RMB DECIMAL(18,2), @COST_RMK NVARCHAR(200),
+    @COST_OPT_CODE VARCHAR(20), @Recorder NVARCHAR(30), @RecordDate DATETIME, @Modifier NVARCHAR(30), @ModifyDate DATETIME
+AS
+INSERT INTO dbo.TB_TransTruck_Cost (PC_NO, COST_CODE, COST_Name, COST_Type, COST_AMT, COST_CCY, COST_Rate, COST_AMT_RMB,
+        COST_RMK, COST_OPT_CODE, Recorder, RecordDate, Modifier, ModifyDate)
+VALUES (@PC_NO, @COST_CODE, @COST_Name, @COST_Type, @COST_AMT, @COST_CCY, @COST_Rate, @COST_AMT_RMB,
+        @COST_RMK, @COST_OPT_CODE, @Recorder, @RecordDate, @Modifier, @ModifyDate)
+GO
+-- one cost line of the PC, by its cost code
+CREATE PROCEDURE dbo.P_TB_TransTruck_Cost_Update
+    @PC_NO VARCHAR(30), @COST_CODE VARCHAR(20), @COST_Name NVARCHAR(20), @COST_Type VARCHAR(2), @COST_AMT DECIMAL(18,2),
+    @COST_CCY VARCHAR(10), @COST_Rate DECIMAL(18,6), @COST_AMT_RMB DECIMAL(18,2), @COST_RMK NVARCHAR(200),
+    @COST_OPT_CODE VARCHAR(20), @Recorder NVARCHAR(30), @RecordDate DATETIME, @Modifier NVARCHAR(30), @ModifyDate DATETIME
+AS
+UPDATE  dbo.TB_TransTruck_Cost
+SET     COST_Name = @COST_Name, COST_Type = @COST_Type, COST_AMT = @COST_AMT, COST_CCY = @COST_CCY, COST_Rate = @COST_Rate,
+        COST_AMT_RMB = @COST_AMT_RMB, COST_RMK = @COST_RMK, COST_OPT_CODE = @COST_OPT_CODE, Recorder = @Recorder,
+        RecordDate = @RecordDate, Modifier = @Modifier, ModifyDate = @ModifyDate
+WHERE   PC_NO = @PC_NO AND COST_CODE = @COST_CODE
+GO
+CREATE PROCEDURE dbo.P_TB_TransTruck_Cost_Delete
+    @PC_NO VARCHAR(30)
+AS
+DELETE FROM dbo.TB_TransTruck_Cost WHERE PC_NO = @PC_NO
+GO
 
 -- procedures: issue 8 (payables)
 CREATE PROCEDURE dbo.P_T_AttemBlanceBill_AfterAudit

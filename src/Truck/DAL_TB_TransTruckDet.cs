@@ -178,7 +178,7 @@ namespace Services.DAL.Truck
             strSql.Append(" [PC_NT] =" + SqlNumber(dr["PC_NT"]) + ",");
             strSql.Append(" [PC_CHG_WT] =" + SqlNumber(dr["PC_CHG_WT"]) + ",");
             strSql.Append(" [PC_Value] =" + SqlNumber(dr["PC_Value"]) + ",");
-            strSql.Append(" [PC_CCY_Code] =" + "'" + EscapeSql(dr["PC_CCY_Code"]) + "'");            strSql.Append(string.Format(" where PC_NO='{0}'", EscapeSql(dr["PC_NO"])));
+            strSql.Append(" [PC_CCY_Code] =" + "'" + EscapeSql(dr["PC_CCY_Code"]) + "'");            strSql.Append(string.Format(" where PC_NO='{0}' and ISNULL(TC_NO,'')='{1}' and PC_WB_NO='{2}'", EscapeSql(dr["PC_NO"]), EscapeSql(dr["TC_NO"]), EscapeSql(dr["PC_WB_NO"])));
             return strSql.ToString();
         }
 

@@ -2446,7 +2446,7 @@ VALUES  ( '{0}' ,
            
             return CommonClass.HelpExecSql(delegate(SqlCommand cmd)
             {
-                row["PC_NO"] = CommonClass.GetWbSplitSeqNoWithTrans(cmd.Transaction, StringMethod.ParseDelemeter(pcNo));
+                row["PC_NO"] = pcNo = CommonClass.GetWbSplitSeqNoWithTrans(cmd.Transaction, StringMethod.ParseDelemeter(pcNo));
                 cmd.CommandText = CommonClass.getInsertQry(row);
                 cmd.ExecuteNonQuery();
                 DBMethod.DtForEach(ds.Tables["TB_TransTruckDet"], r =>
@@ -3121,7 +3121,7 @@ WHERE   t.PC_NO = '{0}'
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             DBMethod.LoadDataSetFrmDS(enty, ds);
             if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
-            string sql = CommonClass.getUpdateQry(enty.TB_TransTruckInfo.Rows[0], "PC_ContNo");
+            string sql = CommonClass.getUpdateQry(enty.TB_TransTruckInfo.Rows[0], new[] { "PC_ContNo" });
             string errMsg = "OK";
             try
             {

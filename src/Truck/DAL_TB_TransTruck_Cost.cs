@@ -106,7 +106,7 @@ namespace Services.DAL.Truck
             strSql.Append(" [RecordDate] ='" + EscapeSql(dr["RecordDate"]) + "',");
             strSql.Append(" [Modifier] ='" + EscapeSql(dr["Modifier"]) + "',");
             strSql.Append(" [ModifyDate] ='" + EscapeSql(dr["ModifyDate"]) + "'");
-            strSql.Append(string.Format(" where PC_NO='{0}'", EscapeSql(dr["PC_NO"])));
+            strSql.Append(string.Format(" where PC_NO='{0}' and COST_CODE='{1}'", EscapeSql(dr["PC_NO"]), EscapeSql(dr["COST_CODE"])));
             return strSql.ToString();
         }
 
