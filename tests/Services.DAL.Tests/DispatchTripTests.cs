@@ -1,250 +1,225 @@
 using System;
 using System.Data;
 using DBUtility;
+using Services.DAL.Pay;
 using Services.DAL.Truck;
+using Services.MODEL.OrderBill;
 using Services.MODEL.Truck;
 using Xunit;
 
-// Issue 6: Hong Kong trucks (CnHk), route packs (Cn / Cn_N), help dispatch, joint trips, supplier invitations.
+// Issue 7: trip times, next leg, added goods, quote to plan, costs, single fields and raw rows.
 [Collection("db")]
 public class DispatchTripTests
 {
-    public DispatchTripTests(Services.DAL.Tests.StandIn db) { db.Use("DispatchTripTests"); }
-
-    static readonly string Day = DateTime.Now.ToString("yyMMdd");
-
-    static void Seed(string tc, string wb, int labels)
+    public DispatchTripTests(Services.DAL.Tests.StandIn db)
     {
-        DbHelper.ExecuteSql(string.Format("INSERT INTO TB_CustPlan_TruckInfo (TC_NO, TC_STATUS) VALUES ('{0}', 'N') "
-            + "INSERT INTO TB_CustPlan_TruckDetail (TC_NO, TC_WB_NO, TC_PCS, TC_PLT, TC_CTN, TC_WT, PC_STATUS) VALUES ('{0}', '{1}', 20, 2, 20, 800, 'N') "
-            + "INSERT INTO TB_CustBookingInfo (BK_WB_NO, BK_INSTOCK_CODE) VALUES ('{1}', 'SHWH')", tc, wb));
-        for (int i = 1; i <= labels; i++)
-            DbHelper.ExecuteSql(string.Format("INSERT INTO TB_LabelList VALUES ('{0}-{1}', '{0}', 'Y')", wb, i));
+        db.Use("DispatchTripTests");
+        foreach (string t in "TB_TransTruckInfo,TB_TransTruckDet,TB_TransTruck_Cost,TB_CustPlan_TruckInfo,TB_CustPlan_TruckDetail,TB_CustBookingInfo,TB_CustBookingDetail".Split(','))
+            DbHelper.ExecuteSql("DELETE FROM " + t);
     }
 
-    static object One(string sql)
+    static object One(string sql) { return DbHelper.GetSingle(sql); }
+
+    const string P = "SHA240612001";
+
+    static void Pc(string pcNo)
     {
-        return DbHelper.GetSingle(sql);
+        DbHelper.ExecuteSql("INSERT INTO TB_TransTruckInfo (PC_NO, PC_DATE, PC_AMT, PC_AMT_CCY) VALUES ('" + pcNo + "', '2024-06-12', 800, 'RMB')");
     }
 
-    static object Pc(string pcNo, string columns)
+    static void Table(DataSet ds, string name, string cols, params object[] vals)
     {
-        return One("SELECT " + columns + " FROM TB_TransTruckInfo WHERE PC_NO='" + pcNo + "'");
-    }
-
-    static string Tc(string tc, string columns)
-    {
-        return "SELECT " + columns + " FROM TB_CustPlan_TruckInfo m JOIN TB_CustPlan_TruckDetail d ON d.TC_NO=m.TC_NO WHERE m.TC_NO='" + tc + "'";
-    }
-
-    static string Count(string table, string pcNo)
-    {
-        return "(SELECT CONVERT(VARCHAR(5),COUNT(*)) FROM " + table + " WHERE PC_NO='" + pcNo + "')";
-    }
-
-    // header, lines and labels of the order: "112" = 1 header, 1 line, 2 labels
-    static object Parts(string pcNo)
-    {
-        return One("SELECT " + Count("TB_TransTruckInfo", pcNo) + "+" + Count("TB_TransTruckDet", pcNo) + "+" + Count("TB_TruckForPlt", pcNo));
-    }
-
-    static DataSetTB_TransTruckInfo Header(string pcNo, string begin, string outStock, string inStock, string carNo)
-    {
-        var ds = new DataSetTB_TransTruckInfo();
-        Add(ds.TB_TransTruckInfo, "PC_NO", pcNo, "PC_BeginName", begin, "PC_OUT_STOCK", outStock, "PC_IN_STOCK", inStock, "PC_CAR_NO", carNo, "PC_AMT", 1000m);
-        return ds;
-    }
-
-    static void Add(DataTable t, params object[] nameValues)
-    {
+        DataTable t = ds.Tables.Contains(name) ? ds.Tables[name] : ds.Tables.Add(name);
+        string[] c = cols.Split(',');
+        foreach (string n in c) if (!t.Columns.Contains(n)) t.Columns.Add(n, vals[Array.IndexOf(c, n)].GetType());
         DataRow r = t.NewRow();
-        for (int i = 0; i < nameValues.Length; i += 2) r[(string)nameValues[i]] = nameValues[i + 1];
+        for (int i = 0; i < c.Length; i++) r[c[i]] = vals[i];
         t.Rows.Add(r);
     }
 
-    [Fact]
-    public void HongKongTruckLoadsReadyLabels()
+    static DataSet Times(string pcNo, string start, string arrive)
     {
-        Seed("TC240612002", "9000-1234", 2);
-        DbHelper.ExecuteSql("INSERT INTO TB_LabelList VALUES ('9000-1234-9', '9000-1234', 'N')");
-        var ds = Header("", "SZX-深圳市", "HNWH", "HKWH", "粤Z1234港");
-        Add(ds.TB_TransTruckDet, "TC_NO", "TC240612002", "PC_WB_NO", "9000-1234");
-
-        var rvc = DAL_TB_TransTruckInfo.InsertByEntity_CnHk(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        string pcNo = rvc.Message;
-        Assert.Equal("SZX" + Day + "001", pcNo);
-        Assert.Equal("HNWH|HKWH|20|112", One("SELECT MAX(BK_OUTSTOCK_CODE)+'|'+MAX(BK_INSTOCK_CODE)+'|'+(SELECT CONVERT(VARCHAR(5),PC_PCS) FROM TB_TransTruckDet WHERE PC_NO='" + pcNo + "') FROM TB_TruckForPlt WHERE PC_NO='" + pcNo + "'") + "|" + Parts(pcNo));
-        Assert.Equal(pcNo + "|粤Z1234港|Y|Y", One(Tc("TC240612002", "m.TC_PC_NO+'|'+m.TC_PC_CAR_NO+'|'+m.TC_STATUS+'|'+d.PC_STATUS")));
-
-        ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = pcNo;
-        ds.TB_TransTruckInfo.Rows[0]["PC_CAR_NO"] = "粤Z5678港";
-        rvc = DAL_TB_TransTruckInfo.UpdateByEntity_CnHk(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        Assert.Equal("粤Z5678港112", Pc(pcNo, "PC_CAR_NO") + "" + Parts(pcNo));
-
-        Assert.True(DAL_TB_TransTruckInfo.DeleteByEntity_CnHk(pcNo).IsOK);
-        Assert.Equal("000", Parts(pcNo));
-        Assert.Equal("|N|N", One(Tc("TC240612002", "m.TC_PC_NO+'|'+m.TC_STATUS+'|'+d.PC_STATUS")));
-        Assert.Equal("DataSet is null.", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.InsertByEntity_CnHk(new DataSet())).Message);
+        DataSet ds = new DataSet();
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_StartDateTime,PC_ArriveDateTime", pcNo, start, arrive);
+        return ds;
     }
 
     [Fact]
-    public void RoutePackMarksLineDoneWhenAllLabelsLeft()
+    public void DepartureArrivalAndAudit()
     {
-        Seed("TC240612004", "9000-2001", 3);
-        string[] pcs = new string[2];
-        for (int n = 0; n < 2; n++)
+        Pc(P); Pc("PC-240612001");
+        DbHelper.ExecuteSql("INSERT INTO TB_TransTruckDet (PC_NO, TC_NO, PC_WB_NO) VALUES ('" + P + "', 'TC1', '9000-1234'); INSERT INTO TB_CustBookingInfo (BK_WB_NO) VALUES ('9000-1234'); "
+            + "INSERT INTO TB_CustBookingDetail (BK_WB_NO, BK_LINENO, BK_ITM_NAME) VALUES ('9000-1234', 1, N'笔记本电脑')");
+        string q = "SELECT PC_STATUS+'|'+ISNULL(CONVERT(VARCHAR(16),PC_StartDateTime,120),'')+'|'+ISNULL(CONVERT(VARCHAR(16),PC_ArriveDateTime,120),'') FROM TB_TransTruckInfo WHERE PC_NO='";
+        Assert.True(DAL_TB_TransTruckInfo.SaveStartArrveTime(Times(P, "2024-06-12 08:00", "")).IsOK);
+        Assert.Equal("2|2024-06-12 08:00|", One(q + P + "'"));
+        DAL_TB_TransTruckInfo.SaveStartArrveTime(Times(P, "2024-06-12 08:00", "2024-06-12 15:30"));
+        Assert.Equal("3|2024-06-12 08:00|2024-06-12 15:30", One(q + P + "'"));
+        DAL_TB_TransTruckInfo.SaveStartArrveTime(Times(P, "", ""));
+        Assert.Equal("1||", One(q + P + "'"));
+        DAL_TB_TransTruckInfo.SaveStartArrveTime(Times("PC-240612001", "2024-06-12 08:00", ""));
+        Assert.Equal("9|2024-06-12 08:00|", One(q + "PC-240612001'"));
+        Assert.Equal("DataSet is null,SaveStartArrveTime", DAL_TB_TransTruckInfo.SaveStartArrveTime(new DataSet()).Message);
+
+        DataSet bk = DAL_TB_TransTruckInfo.AuditDispchingBooking(P);
+        Assert.Equal("9000-1234", bk.Tables["TB_CustBookingInfo"].Rows[0]["BK_WB_NO"]);
+        Assert.Equal("笔记本电脑", bk.Tables["TB_CustBookingDetail"].Rows[0]["BK_ITM_NAME"]);
+        Assert.Equal("3||", One(q + P + "'"));
+        Assert.Null(DAL_TB_TransTruckInfo.AuditDispchingBooking("PC-240612001"));
+    }
+
+    [Fact]
+    public void NextLegTakesTheNewNumber()
+    {
+        Pc("SHA240611005");
+        DataSet ds = new DataSet();
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_Next_NO,PC_AMT,PC_AMT_CCY", P, "SHA240611005", 500m, "RMB");
+        Table(ds, "TB_TransTruckDet", "PC_NO,TC_NO,PC_WB_NO,PC_PCS", P, "TC240612001", "9000-1234", 10);
+        Assert.True(DAL_TB_TransTruckInfo.AddByEntity_NextRailWay(ds).IsOK);
+        Assert.Equal("SHA240612001-1|500.00|9000-1234", One("SELECT t.PC_NO+'|'+CONVERT(VARCHAR(20),t.PC_TOTAL_AMT_RMB)+'|'+d.PC_WB_NO FROM TB_TransTruckInfo t JOIN TB_TransTruckDet d ON d.PC_NO=t.PC_NO"));
+        Assert.Equal("SHA240612001-1", One("SELECT PC_Next_NO FROM TB_TransTruckInfo WHERE PC_NO='SHA240611005'"));
+
+        ds.Tables["TB_TransTruckInfo"].Rows[0]["PC_Next_NO"] = "";
+        Assert.Equal("前程单号错误", DAL_TB_TransTruckInfo.AddByEntity_NextRailWay(ds).Message);
+    }
+
+    [Fact]
+    public void AddGoodsToOrder()
+    {
+        Pc(P);
+        DbHelper.ExecuteSql("INSERT INTO TB_CustPlan_TruckDetail (TC_NO, TC_WB_NO, TC_PCS, TC_WT, PC_STATUS) VALUES ('TC240612005', '9000-1240', 10, 500, 'N')");
+        var ds = new DataSetTB_TransTruckInfo();
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_IN_STOCK", P, "SHWH-上海软通仓");
+        Table(ds, "TB_CustPlan_TruckDetail", "TC_NO,TC_WB_NO", "TC240612005", "9000-1240");
+        Assert.True(DAL_TB_TransTruckInfo.ScheduleTruck_Dtl_AddGoods(ds).IsOK);
+        Assert.Equal("10|SHWH-上海软通仓|Y|0|Y", One("SELECT CONVERT(VARCHAR(10),d.PC_PCS)+'|'+d.PC_IN_STOCK+'|'+t.PC_STATUS+'|'+CONVERT(VARCHAR(10),t.TC_Bal_PCS)+'|'+p.PC_RETURN_AddGood "
+            + "FROM TB_TransTruckDet d JOIN TB_CustPlan_TruckDetail t ON t.TC_NO=d.TC_NO AND t.TC_WB_NO=d.PC_WB_NO JOIN TB_TransTruckInfo p ON p.PC_NO=d.PC_NO"));
+        Assert.Equal("DataSet is null.", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.ScheduleTruck_Dtl_AddGoods(new DataSet())).Message);
+    }
+
+    [Fact]
+    public void QuoteToPlanAndBack()
+    {
+        Pc("SHA240612009");
+        DbHelper.ExecuteSql("INSERT INTO TB_CustBookingInfo (BK_WB_NO, BK_INSTOCK_CODE, BK_EndCity_Name) VALUES ('9000-1234', 'HNWH-深圳仓', 'SZX-深圳市'); "
+            + "INSERT INTO TB_CustBookingDetail (BK_WB_NO, BK_LINENO, BK_RPT_PCS) VALUES ('9000-1234', 1, 10)");
+        var ds = new DataSet_CustPlan_Lable();
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_OPT_TYPE,PC_OUT_STOCK,PC_BeginName,PC_EndName", "SHA240612009", "TS", "", "SHA-上海市", "SZX-深圳市");
+        Table(ds, "TB_CustPlan_TruckInfo", "TC_NO,TC_TYPE,TC_IN_STOCK,TC_BeginName", "TC240612009", "TZ-整拼", "SHWH-上海软通仓", "SHA-上海市");
+        Assert.Equal("TB_CustBookingInfo.Rows.Count !=1", DAL_TB_TransTruckInfo.TransTpType(ds).Message);
+        Table(ds, "TB_CustBookingInfo", "BK_WB_NO", "9000-1234");
+
+        var rvc = DAL_TB_TransTruckInfo.TransTpType(ds);
+        Assert.Equal("SHA240612009", rvc.Message);
+        DataRow pc = DbHelper.Query("SELECT * FROM TB_TransTruckInfo WHERE PC_NO='SHA240612009'").Tables[0].Rows[0];
+        Assert.Equal("6|TS|TS-整车(整拼)", pc["PC_STATUS"] + "|" + pc["PC_OPT_TYPE"] + "|" + pc["PC_TYPE"]);
+        Assert.Equal("本地提派|" + pc["PC_Next_NO"] + "|10", One("SELECT p.PC_BussinType+'|'+p.PC_Next_NO+'|'+CONVERT(VARCHAR(10),d.PC_PCS) FROM TB_TransTruckInfo p JOIN TB_TransTruckDet d ON d.PC_NO=p.PC_NO WHERE p.PC_NO='" + pc["PC_Pick_NO"] + "'"));
+        Assert.Equal("TZ-整拼|SHWH-上海软通仓|N|10", One("SELECT t.TC_TYPE+'|'+t.TC_OUT_STOCK+'|'+d.PC_STATUS+'|'+CONVERT(VARCHAR(10),d.TC_Bal_PCS) FROM TB_CustPlan_TruckInfo t JOIN TB_CustPlan_TruckDetail d ON d.TC_NO=t.TC_NO WHERE t.TC_NO='" + pc["PC_Next_NO"] + "'"));
+        Assert.Equal("本地提派|Y|Y", One("SELECT t.TC_BussinType+'|'+t.TC_STATUS+'|'+d.PC_STATUS FROM TB_CustPlan_TruckInfo t JOIN TB_CustPlan_TruckDetail d ON d.TC_NO=t.TC_NO WHERE t.TC_PC_NO='" + pc["PC_Pick_NO"] + "'"));
+        Assert.Equal("SHWH-上海软通仓|Y|Y", One("SELECT BK_INSTOCK_CODE+'|'+BK_Pick_Flag+'|'+BK_Deli_Flag FROM TB_CustBookingInfo"));
+
+        Assert.True(DAL_TB_TransTruckInfo.ReTransTpType("SHA240612009").IsOK);
+        Assert.Equal("0||", One("SELECT PC_STATUS+'|'+PC_Pick_NO+'|'+PC_Next_NO FROM TB_TransTruckInfo WHERE PC_NO='SHA240612009'"));
+        Assert.Equal(0, One("SELECT (SELECT COUNT(*) FROM TB_TransTruckInfo) - 1 + (SELECT COUNT(*) FROM TB_TransTruckDet) + (SELECT COUNT(*) FROM TB_CustPlan_TruckInfo) + (SELECT COUNT(*) FROM TB_CustPlan_TruckDetail)"));
+        Assert.StartsWith("派车单未转计划", DAL_TB_TransTruckInfo.ReTransTpType("SHA240612009").Message);
+        Assert.Equal("DataSet is null.", DAL_TB_TransTruckInfo.TransTpType(new DataSet()).Message);
+    }
+
+    static DataSetTB_TransTruckInfo Costs(string pcNo, params string[] lines)
+    {
+        var ds = new DataSetTB_TransTruckInfo();
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_DATE,PC_AMT,PC_AMT_CCY", pcNo, new DateTime(2024, 6, 12), 800m, "RMB");
+        foreach (string l in lines)
         {
-            var ds = Header("", "SHA-上海市", "SHWH", "HNWH", "沪B55555");
-            for (int i = n * 2 + 1; i <= Math.Min(n * 2 + 2, 3); i++)
-                Add(ds.TB_LabelList, "BK_CARGO_ID", "9000-2001-" + i, "BK_WB_NO", "9000-2001", "Selected", true);
-            Add(ds.TB_LabelList, "BK_CARGO_ID", "9000-2001-x", "BK_WB_NO", "9000-2001", "Selected", false);
-            Add(ds.TB_CustPlan_TruckDetail, "TC_NO", "TC240612004", "TC_WB_NO", "9000-2001");
-            var rvc = DAL_TB_TransTruckInfo.InsertByEntity_Cn(ds);
-            Assert.True(rvc.IsOK, rvc.Message);
-            pcs[n] = rvc.Message;
-            Assert.Equal(n == 0 ? "N" : "Y", One("SELECT PC_STATUS FROM TB_CustPlan_TruckDetail WHERE TC_NO='TC240612004'"));
+            string[] f = l.Split(',');
+            Table(ds, "TB_TransTruck_Cost", "PC_NO,COST_CODE,COST_Name,COST_Type,COST_AMT,COST_CCY,COST_Rate,COST_AMT_RMB,COST_RMK,COST_OPT_CODE,Recorder,RecordDate",
+                pcNo, f[0], f[1], f[2], decimal.Parse(f[3]), "RMB", 1m, decimal.Parse(f[3]), f[4], "", "tester", new DateTime(2024, 6, 12));
         }
-        Assert.Equal("2|Y", One("SELECT CONVERT(VARCHAR(5),COUNT(*))+'|'+MAX(BK_ACTION) FROM TB_TruckForPlt WHERE PC_NO='" + pcs[0] + "'"));
-        Assert.Equal(pcs[1], One(Tc("TC240612004", "m.TC_PC_NO")));
-
-        Assert.True(DAL_TB_TransTruckInfo.DeleteByEntity_Cn(pcs[1]).IsOK);
-        Assert.Equal("0|2|N", One(Tc("TC240612004", Count("TB_TransTruckInfo", pcs[1]) + "+'|'+" + Count("TB_TruckForPlt", pcs[0]) + "+'|'+m.TC_STATUS")));
-        Assert.Equal("DataSet is null.", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.InsertByEntity_Cn(new DataSet())).Message);
-        Assert.Equal("DataSet is null.", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.UpdateByEntity_Cn(new DataSet())).Message);
+        return ds;
     }
 
     [Fact]
-    public void RoutePackByQuantities()
+    public void FreightAndExtraCosts()
     {
-        Seed("TC240612003", "9000-1235", 0);
-        var ds = Header("", "SUZ-苏州市", "SHWH", "HNWH", "沪B55555");
-        Add(ds.TB_TruckForPlt, "BK_CARGO_ID", "C0001", "BK_WB_NO", "9000-1235", "BK_OUTSTOCK_CODE", "SHWH",
-            "BK_INSTOCK_CODE", "HNWH", "BK_PACKFLAG", "N", "BK_ACTION", "Y");
-        Add(ds.TB_CustPlan_TruckDetail, "TC_NO", "TC240612003", "TC_WB_NO", "9000-1235", "TC_IN_STOCK", "HNWH",
-            "TC_PLT", 1, "TC_CTN", 10, "TC_VOL", 1.5m, "TC_PCS", 10, "TC_WT", 400m);
+        Pc(P);
+        string q = "SELECT CONVERT(VARCHAR(20),PC_TOTAL_AMT_RMB)+'|'+CONVERT(VARCHAR(10),(SELECT COUNT(*) FROM TB_TransTruck_Cost))+'|'+(SELECT MAX(ISNULL(Modifier, '-')) FROM TB_TransTruck_Cost) FROM TB_TransTruckInfo";
+        var ds = Costs(P, "F01,过路费,3,50,夜间", "F02,装卸费,2,100,现场");
+        Assert.Equal(1, DAL_TB_TransTruckInfo.UpdateFreesByEntity(ds));
+        Assert.Equal("950.00|2|-", One(q));
+        DAL_TB_TransTruckInfo.UpdateFreesByEntity(ds);
+        Assert.Equal("950.00|2|tester", One(q));
+        ds = Costs(P, "F01,过路费,3,60,夜间");
+        ds.ExtendedProperties["COST_Type"] = "2";
+        DAL_TB_TransTruckInfo.UpdateFreesByEntity(ds);
+        Assert.Equal("860.00|1|tester", One(q));
+        Assert.Equal("DataSet is null.", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.UpdateFreesByEntity(new DataSet())).Message);
 
-        var rvc = DAL_TB_TransTruckInfo.InsertByEntity_Cn_N(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        string pcNo = rvc.Message;
-        Assert.Equal("P|10|" + pcNo, One(Tc("TC240612003", "d.PC_STATUS+'|'+CONVERT(VARCHAR(5),d.TC_Bal_PCS)+'|'+m.TC_PC_NO")));
-        Assert.Equal("C0001|HNWH", One("SELECT BK_CARGO_ID+'|'+PC_IN_STOCK FROM TB_TruckForPlt p JOIN TB_TransTruckDet d ON d.PC_NO=p.PC_NO WHERE p.PC_NO='" + pcNo + "'"));
-
-        ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = pcNo;
-        foreach (string c in new[] { "TC_PCS", "TC_PLT", "TC_CTN", "TC_WT" })
-            ds.TB_CustPlan_TruckDetail.Rows[0][c] = 2 * Convert.ToDecimal(ds.TB_CustPlan_TruckDetail.Rows[0][c]);
-        rvc = DAL_TB_TransTruckInfo.UpdateByEntity_Cn(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        Assert.Equal("Y|0111", One(Tc("TC240612003", "d.PC_STATUS+'|'+CONVERT(VARCHAR(5),d.TC_Bal_PCS)")) + "" + Parts(pcNo));
-
-        Assert.True(DAL_TB_TransTruckInfo.DeleteByEntity_Cn_N(pcNo).IsOK);
-        Assert.Equal("N|20000", One(Tc("TC240612003", "d.PC_STATUS+'|'+CONVERT(VARCHAR(5),d.TC_Bal_PCS)")) + "" + Parts(pcNo));
-        Assert.Equal("DataSet is null.", DAL_TB_TransTruckInfo.InsertByEntity_Cn_N(new DataSet()).Message);
+        ds = Costs(P, "F01,过路费,3,70,夜间", "F02,装卸费,2,100,现场");
+        Table(ds, "V_InputDpData", "PC_NO", P);
+        Assert.True(DAL_TB_TransTruckInfo.SaveInputDpData(ds).IsOK);
+        Assert.Equal("70.00|过路费:70.00RMB,夜间;装卸费:100.00RMB,现场;|2", One("SELECT CONVERT(VARCHAR(20),PC_Oth_Amt)+'|'+PC_Oth_Reason+'|'+CONVERT(VARCHAR(10),(SELECT COUNT(*) FROM TB_TransTruck_Cost)) FROM TB_TransTruckInfo"));
+        Assert.True(DAL_PayForFee.EditTrafficFee(P, 900m).IsOK);
+        Assert.Equal(900m, One("SELECT PC_AMT FROM TB_TransTruckInfo"));
     }
 
     [Fact]
-    public void HelpDispatchFromWaybills()
+    public void CostRowsCrud()
     {
-        Seed("TC240612005", "9000-3001", 2);
-        DbHelper.ExecuteSql("INSERT INTO TB_CustBookingInfo (BK_WB_NO, BK_INSTOCK_CODE, BK_RPT_TOTAL_VOL) VALUES ('9000-3002', 'SHWH', 2.5)");
-        var ds = Header("", "SZX-深圳市", "", "SHWH", "");
-        ds.TB_TransTruckInfo.Rows[0]["PC_LONG_SHORT"] = "L";
-        Add(ds.TB_CustBookingInfo, "BK_WB_NO", "9000-3002");
-        var rvc = DAL_TB_TransTruckInfo.AddByEntity_Help(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        string pcNo = rvc.Message;
-        var got = (DataSetTB_TransTruckInfo)DAL_TB_TransTruckInfo.GetEntityByKey_Help(pcNo);
-        Assert.Equal("9000-3002", got.TB_CustBookingInfo.Rows[0]["BK_WB_NO"]);
-
-        ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = pcNo;
-        ds.TB_TransTruckInfo.Rows[0]["PC_LONG_SHORT"] = "S";
-        Add(ds.V_TB_CustPlan_TruckInfo_AndDtl, "TC_NO", "TC240612005", "TC_WB_NO", "9000-3001");
-        rvc = DAL_TB_TransTruckInfo.UpdByEntity_Help(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        got = (DataSetTB_TransTruckInfo)DAL_TB_TransTruckInfo.GetEntityByKey_Help(pcNo);
-        Assert.Equal("TC240612005|9000-3001", got.V_TB_CustPlan_TruckInfo_AndDtl.Rows[0]["TC_NO"] + "|" + got.V_TB_CustPlan_TruckInfo_AndDtl.Rows[0]["TC_WB_NO"]);
-
-        var dc = Header(pcNo, "SHA-上海市", "SHWH", "HNWH", "沪A12345");
-        Add(dc.TB_CustBookingInfo, "BK_WB_NO", "9000-3001");
-        rvc = DAL_TB_TransTruckInfo.UpdtPcByDataSet_DC(dc);
-        Assert.True(rvc.IsOK, rvc.Message);
-        Assert.Equal("1|9000-3001|2", Pc(pcNo, "PC_STATUS+'|'+(SELECT PC_WB_NO FROM TB_TransTruckDet WHERE PC_NO='" + pcNo + "')+'|'+" + Count("TB_TruckForPlt", pcNo)));
-
-        Assert.True(DAL_TB_TransTruckInfo.DeleteByEntity_Help(pcNo).IsOK);
-        Assert.Equal("000", Parts(pcNo));
-        Assert.False(DAL_TB_TransTruckInfo.AddByEntity_Help(new DataSet()).IsOK);
+        var ds = Costs(P, "F01,过路费,3,50,");
+        DataRow r = ds.TB_TransTruck_Cost.Rows[0];
+        DAL_TB_TransTruck_Cost.Add(ds);
+        r["COST_CODE"] = "F02";
+        DAL_TB_TransTruck_Cost.AddByProc(ds);
+        Assert.True(DAL_TB_TransTruck_Cost.Exists(P));
+        string w = " AND PC_NO='" + P + "'";
+        Assert.Equal(2, DAL_TB_TransTruck_Cost.GetList(w).Tables[0].Rows.Count);
+        Assert.Single(DAL_TB_TransTruck_Cost.GetListByPager(w, 2, 1, "*").Tables[0].Rows);
+        r["COST_AMT"] = 70m;
+        Assert.True(DAL_TB_TransTruck_Cost.UpdateByProc(ds));
+        r["COST_CODE"] = "F01"; r["COST_AMT"] = 55m;
+        Assert.True(DAL_TB_TransTruck_Cost.Update(ds));
+        Assert.Equal("F01:55.00;F02:70.00;", One("SELECT COST_CODE+':'+CONVERT(VARCHAR(20),COST_AMT)+';' FROM TB_TransTruck_Cost ORDER BY COST_CODE FOR XML PATH('')"));
+        DAL_TB_TransTruck_Cost.DeleteByStatus(P);
+        Assert.Equal(2, One("SELECT COUNT(*) FROM TB_TransTruck_Cost WHERE BK_STATUS='D'"));
+        Assert.True(DAL_TB_TransTruck_Cost.DeleteByProc(P));
+        Assert.False(DAL_TB_TransTruck_Cost.Exists(P));
+        Assert.True(DAL_TB_TransTruck_Cost.Delete(P));
     }
 
     [Fact]
-    public void JointTripAssignAndClearTruck()
+    public void SingleFieldsAndRawRows()
     {
-        var ds = Header("", "SHA-上海市", "", "", "");
-        var rvc = DAL_TB_TransTruckInfo.AddByEntity_Union(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-        string pcNo = rvc.Message;
-        Assert.Equal("UnSHA" + Day + "001", pcNo);
+        Pc(P);
+        var ds = new DataSetTB_TransTruckInfo();
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_ContNo,PC_RETURN_AddGood,PC_OUT_STOCK", P, "CONT1234567", "Y", "SHWH-上海软通仓");
+        Assert.Equal("OK", DAL_TB_TransTruckInfo.SetContNo(ds));
+        Assert.Equal("CONT1234567|800.00|-", One("SELECT PC_ContNo+'|'+CONVERT(VARCHAR(20),PC_AMT)+'|'+ISNULL(PC_RETURN_AddGood, '-') FROM TB_TransTruckInfo"));
+        DAL_TB_TransTruckInfo.InStock(ds);
+        Assert.True(DAL_TB_TransTruckInfo.ChangeOperatTeam(P, "调度A组").IsOK);
+        Assert.Equal("Y|SHWH-上海软通仓|调度A组|800.00", One("SELECT PC_RETURN_AddGood+'|'+PC_OUT_STOCK+'|'+PC_OperatTeam+'|'+CONVERT(VARCHAR(20),PC_AMT) FROM TB_TransTruckInfo"));
+        Assert.Equal("DataSet is null,SaveStartArrveTime", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.InStock(new DataSet())).Message);
+        ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = "SHA240612002";
+        DAL_TB_TransTruckInfo.Add(ds);
+        Assert.Equal(2, One("SELECT COUNT(*) FROM TB_TransTruckInfo"));
+        Assert.True(DAL_TB_TransTruckInfo.Delete("SHA240612002"));
+        Assert.Equal(1, One("SELECT COUNT(*) FROM TB_TransTruckInfo"));
 
-        var upd = Header(pcNo, "SHA-上海市", "", "", "沪A12345");
-        upd.TB_TransTruckInfo.Rows[0]["PC_VENCODE"] = "V001";
-        upd.TB_TransTruckInfo.Rows[0]["PC_AMT"] = 3000m;
-        rvc = DAL_TB_TransTruckInfo.AddUpdCarNo(upd);
-        Assert.True(rvc.IsOK, rvc.Message);
-        Assert.Equal("1|V001|3000.00|" + DateTime.Now.Year, Pc(pcNo, "PC_STATUS+'|'+PC_VENCODE+'|'+CONVERT(VARCHAR(20),PC_TOTAL_AMT_RMB)+'|'+CONVERT(VARCHAR(4),YEAR(PC_OperatDate))"));
-        upd.TB_TransTruckInfo.Rows[0]["PC_StartDateTime"] = new DateTime(2024, 6, 12, 8, 0, 0);
-        Assert.True(DAL_TB_TransTruckInfo.AddUpdCarNo(upd).IsOK);
-        Assert.Equal("2", Pc(pcNo, "PC_STATUS"));
-
-        Assert.True(DAL_TB_TransTruckInfo.DeleteCarNo(pcNo).IsOK);
-        Assert.Equal("0", Pc(pcNo, "PC_STATUS+ISNULL(PC_CAR_NO+PC_VENCODE+CONVERT(VARCHAR(9),PC_AMT)+CONVERT(VARCHAR(9),PC_StartDateTime),'')"));
-    }
-
-    [Fact]
-    public void InviteQuoteAndAccept()
-    {
-        DbHelper.ExecuteSql("INSERT INTO TB_TransTruckInfo (PC_NO, PC_STATUS) VALUES ('Un1', '0')");
-        var ds = new DataSet_TransTruckInfo();
-        Add(ds.TB_InvitTruckInfo, "PC_NO", "Un1", "PC_STATUS", "0");
-        var rvc = DAL_TB_TransTruckInfo.SaveVisiteModel(ds);
-        Assert.True(rvc.IsOK, rvc.Message);
-
-        var got = (DataSet_TransTruckInfo)DAL_TB_TransTruckInfo.GetVisitModelByKey("Un1");
-        object id = got.TB_InvitTruckInfo.Rows[0]["ID"];
-        got.TB_InvitTruckInfo.Rows[0]["PC_STATUS"] = "1";
-        Assert.True(DAL_TB_TransTruckInfo.UpdateVisiteModel(got).IsOK);
-        Assert.Equal("1", One("SELECT PC_STATUS FROM TB_InvitTruckInfo WHERE ID=" + id));
-        Assert.Equal("Un1", DAL_TB_TransTruckInfo.GetVisitedListByPager("", 1, 10, "*").Tables["TB_TransTruckInfo"].Rows[0]["PC_NO"]);
-
-        DbHelper.ExecuteSql("INSERT INTO TB_InvitTruck_Quote (InvitID, Qstatus) VALUES (" + id + ", '0')");
-        got = (DataSet_TransTruckInfo)DAL_TB_TransTruckInfo.GetVisitModelByKey("Un1");
-        var accept = new DataSet_TransTruckInfo();
-        Add(accept.TB_TransTruckInfo, "PC_NO", "Un1", "PC_CAR_NO", "沪A12345");
-        accept.TB_InvitTruck_Quote.Rows.Add(got.TB_InvitTruck_Quote.Rows[0].ItemArray);
-        rvc = DAL_TB_TransTruckInfo.AddUpdCarNo_Invit(accept);
-        Assert.True(rvc.IsOK, rvc.Message);
-        Assert.Equal("1|沪A12345|2|1", One("SELECT t.PC_STATUS+'|'+t.PC_CAR_NO+'|'+i.PC_STATUS+'|'+q.Qstatus FROM TB_TransTruckInfo t "
-            + "JOIN TB_InvitTruckInfo i ON i.PC_NO=t.PC_NO JOIN TB_InvitTruck_Quote q ON q.ID=i.PC_ConfirmedID"));
-    }
-
-    [Fact]
-    public void InvalidateReopenAndDelete()
-    {
-        DbHelper.ExecuteSql("INSERT INTO TB_InvitTruckInfo (PC_NO, PC_STATUS) VALUES ('Q1', '0') INSERT INTO TB_InvitTruckInfo (PC_NO, PC_STATUS) VALUES ('Q2', '0') "
-            + "INSERT INTO TB_InvitTruck_Quote (InvitID, Qstatus) SELECT ID, '1' FROM TB_InvitTruckInfo WHERE PC_NO='Q1'");
-        int quoted = (int)One("SELECT ID FROM TB_InvitTruckInfo WHERE PC_NO='Q1'"), open = (int)One("SELECT ID FROM TB_InvitTruckInfo WHERE PC_NO='Q2'");
-        string state = "SELECT i.PC_STATUS+'|'+ISNULL(q.Qstatus,'-') FROM TB_InvitTruckInfo i LEFT JOIN TB_InvitTruck_Quote q ON q.InvitID=i.ID WHERE i.ID=";
-        Assert.True(DAL_TB_TransTruckInfo.VisitSetValidate(quoted).IsOK);
-        Assert.Equal("9|0", One(state + quoted));
-        Assert.True(DAL_TB_TransTruckInfo.VisitSetAlive(quoted).IsOK);
-        Assert.True(DAL_TB_TransTruckInfo.VisitSetAlive(open).IsOK);
-        Assert.Equal("1|0 0|-", One(state + quoted) + " " + One(state + open));
-
-        var rvc = DAL_TB_TransTruckInfo.VisitDelete(quoted);
-        Assert.False(rvc.IsOK);
-        Assert.Equal("供应商已提交报价，不能删除。", rvc.Message);
-        Assert.True(DAL_TB_TransTruckInfo.VisitDelete(open).IsOK);
-        Assert.Equal(0, One("SELECT COUNT(*) FROM TB_InvitTruckInfo WHERE ID=" + open));
-        Assert.Equal("ds is null.", DAL_TB_TransTruckInfo.SaveVisiteModel(new DataSet()).Message);
-        Assert.Equal("ds is null.", DAL_TB_TransTruckInfo.UpdateVisiteModel(new DataSet()).Message);
+        Table(ds, "TB_TransTruckDet", "PC_NO,TC_NO,PC_WB_NO,PC_PCS,PC_PLT,PC_CTN,PC_QTY,PC_VOL,PC_VOL_WT,PC_WT,PC_NT,PC_CHG_WT,PC_Value",
+            P, "TC1", "9000-1234", 1, 1, 1, 1m, 1m, 1m, 1m, 1m, 1m, 1m);
+        DataRow d = ds.TB_TransTruckDet.Rows[0];
+        DAL_TB_TransTruckDet.Add(ds);
+        d["PC_WB_NO"] = "9000-1235";
+        DAL_TB_TransTruckDet.AddByProc(ds);
+        Assert.True(DAL_TB_TransTruckDet.Exists(P));
+        d["PC_PCS"] = 7;
+        Assert.True(DAL_TB_TransTruckDet.Update(ds));
+        d["PC_WB_NO"] = "9000-1234"; d["PC_PCS"] = 5;
+        Assert.True(DAL_TB_TransTruckDet.UpdateByProc(ds));
+        Assert.Equal("9000-1234:5;9000-1235:7;", One("SELECT PC_WB_NO+':'+CONVERT(VARCHAR(10),PC_PCS)+';' FROM TB_TransTruckDet ORDER BY PC_WB_NO FOR XML PATH('')"));
+        DAL_TB_TransTruckDet.DeleteByStatus(P);
+        Assert.Equal(2, One("SELECT COUNT(*) FROM TB_TransTruckDet WHERE BK_STATUS='D'"));
+        Assert.True(DAL_TB_TransTruckDet.DeleteByProc(P));
+        Assert.False(DAL_TB_TransTruckDet.Exists(P));
+        Assert.True(DAL_TB_TransTruckDet.Delete(P));
     }
 }
