@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using DBUtility;
@@ -15,58 +14,6 @@ namespace Services.DAL.Tests
         public AttachmentMessageTests(StandIn db) { db.Use("AttachmentMessageTests"); }
 
         static object One(string sql) { return DbHelper.GetSingle(sql); }
-
-        // MONO_IOMAP no longer works for Mono 6.8's Directory/File (mono/mono#17231)
-        const string NoIomap = "blocked: Mono 6.8 does not map the \\ paths of FileUpDown";
-
-        static void Clear(string folder)
-        {
-            if (Directory.Exists(Path.Combine("AttachFiles", folder))) Directory.Delete(Path.Combine("AttachFiles", folder), true);
-        }
-
-        [Fact(Skip = NoIomap)]
-        public void J34_FolderFiles_UploadListDownloadDelete_RefusePathOutsideTheBase()
-        {
-            Clear("plain");
-            byte[] bytes = { 1, 2, 3, 4, 5 };
-            Assert.Equal("", FileUpDown.fileUpload(bytes, "a.txt", "plain"));
-            Assert.Equal("", FileUpDown.fileUpload(bytes, "b.txt", "plain"));
-            Assert.Equal(new[] { "a.txt", "b.txt" }, FileUpDown.getFileNames("plain").Split(';').OrderBy(n => n));
-            Assert.Equal(bytes, FileUpDown.fileDownload("a.txt", "plain"));
-            Assert.Equal("", FileUpDown.fileDelete("a.txt", "plain"));
-            Assert.Equal("b.txt", FileUpDown.getFileNames("plain"));
-            Assert.Empty(FileUpDown.fileDownload("a.txt", "plain"));
-            Assert.Equal("文件路径无效。", FileUpDown.fileUpload(bytes, "x.txt", "..\\out"));
-            Assert.Equal("文件路径无效。", FileUpDown.fileUpload(bytes, "..\\..\\x.txt", "plain"));
-        }
-
-        const string Invoice = "{\"F_Class\":\"order\",\"F_Key\":\"9000-1234\",\"F_Key2\":\"I\",\"F_Name\":\"invoice.pdf\",\"Recorder\":\"tester\"}";
-
-        [Fact(Skip = NoIomap)]
-        public void J34_AttachFileInfo_NumberedNames_FileList_OrderMessages()
-        {
-            Clear("order");
-            byte[] bytes = { 1, 2, 3, 4, 5 };
-            Assert.Equal("", FileUpDown.fileUpload(bytes, Invoice));
-            Assert.Equal("", FileUpDown.fileUpload(new byte[] { 9 }, Invoice));
-            Assert.Equal("", FileUpDown.fileUpload(bytes, Invoice.Replace("9000-1234", "9000-1235")));
-            Assert.Equal("invoice-1.pdf;invoice.pdf", One("SELECT MAX(F_FileList) FROM TB_AttachFileInfo WHERE F_Key='9000-1234'"));
-            Assert.Equal(2, Convert.ToInt32(One("SELECT COUNT(*) FROM TB_AttachFileInfo WHERE F_Key='9000-1234' AND F_FileList='invoice-1.pdf;invoice.pdf'")));
-
-            Assert.Equal(new byte[] { 9 }, FileUpDown.fileDownload(Invoice.Replace("invoice.pdf", "invoice-1.pdf")));
-            int id = Convert.ToInt32(One("SELECT ID FROM TB_AttachFileInfo WHERE F_Name='invoice.pdf' AND F_Key='9000-1234'"));
-            Assert.Equal("", FileUpDown.fileDelete(Invoice.Replace("{", "{\"ID\":" + id + ",")));
-            Assert.Empty(FileUpDown.fileDownload(Invoice));
-            Assert.Equal("invoice-1.pdf", One("SELECT F_FileList FROM TB_AttachFileInfo WHERE F_Key='9000-1234'"));
-            Assert.Equal("DOWNLOAD|invoice-1.pdf;DELETE|invoice.pdf", One(
-                "SELECT BK_Act_Type+'|'+BK_FileList+';' FROM TB_CustOrderMessage WHERE BK_No='9000-1234' AND BK_InOut_Type='I' ORDER BY RowID FOR XML PATH('')").ToString().TrimEnd(';'));
-
-            FileUpDown.fileDeleteByKey("9000-1234", "order");
-            Assert.Equal(1, Convert.ToInt32(One("SELECT COUNT(*) FROM TB_AttachFileInfo")));
-            Assert.Empty(FileUpDown.fileDownload(Invoice.Replace("invoice.pdf", "invoice-1.pdf")));
-
-            Assert.Equal("文件路径无效。", FileUpDown.fileUpload(bytes, Invoice.Replace("9000-1234", "..\\\\..\\\\..")));
-        }
 
         [Fact]
         public void J34_UploadRefusesAModelWithoutClassOrKey()
