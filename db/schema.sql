@@ -706,6 +706,62 @@ GROUP BY CONVERT(VARCHAR(7), p.PayDate, 120)
 GO
 
 -- procedures: issue 3 (cost items, numbers, lookups)
+CREATE PROCEDURE dbo.P_TB_BaseCostItemInfo_ADD
+    @CostCode VARCHAR(20), @CostName NVARCHAR(20), @CostTypeName NVARCHAR(50), @CostType VARCHAR(10),
+    @CostActType VARCHAR(10), @CostCcyCode VARCHAR(10), @CostClass VARCHAR(10)
+AS
+INSERT INTO dbo.TB_BaseCostItemInfo (CostCode, CostName, CostTypeName, CostType, CostActType, CostCcyCode, CostClass)
+VALUES (@CostCode, @CostName, @CostTypeName, @CostType, @CostActType, @CostCcyCode, @CostClass)
+GO
+CREATE PROCEDURE dbo.P_TB_BaseCostItemInfo_Update
+    @CostCode VARCHAR(20), @CostName NVARCHAR(20), @CostTypeName NVARCHAR(50), @CostType VARCHAR(10),
+    @CostActType VARCHAR(10), @CostCcyCode VARCHAR(10), @CostClass VARCHAR(10)
+AS
+UPDATE dbo.TB_BaseCostItemInfo SET CostName = @CostName, CostTypeName = @CostTypeName, CostType = @CostType,
+    CostActType = @CostActType, CostCcyCode = @CostCcyCode, CostClass = @CostClass
+WHERE CostCode = @CostCode
+GO
+CREATE PROCEDURE dbo.P_TB_BaseCostItemInfo_Delete
+    @CostCode VARCHAR(20)
+AS
+DELETE FROM dbo.TB_BaseCostItemInfo WHERE CostCode = @CostCode
+GO
+-- the city (parent area) of a district: as a result set, and in @rst / @rstcode
+CREATE PROCEDURE dbo.P_baseAttem_Area_SlectCityNameandCode
+    @Area_Name NVARCHAR(50),
+    @rst NVARCHAR(100) = NULL OUTPUT,
+    @rstcode VARCHAR(100) = NULL OUTPUT
+AS
+BEGIN
+    SELECT @rst = c.Area_Name, @rstcode = c.Area_Code
+    FROM dbo.T_baseAttem_Area a INNER JOIN dbo.T_baseAttem_Area c ON c.Area_Code = a.Area_ParentCode
+    WHERE a.Area_Name = @Area_Name
+    SELECT c.Area_Name, c.Area_Code
+    FROM dbo.T_baseAttem_Area a INNER JOIN dbo.T_baseAttem_Area c ON c.Area_Code = a.Area_ParentCode
+    WHERE a.Area_Name = @Area_Name
+END
+GO
+-- tracking nodes of a waybill in time order: in-scan, then departure and arrival of each dispatch order carrying it
+CREATE FUNCTION dbo.GetExpressGoodsTrackInfo (@BusinessCode VARCHAR(30))
+RETURNS @track TABLE (TrackNodeDate VARCHAR(19), TrackNode NVARCHAR(200))
+AS
+BEGIN
+    INSERT INTO @track (TrackNodeDate, TrackNode)
+    SELECT CONVERT(VARCHAR(19), n.NodeDate, 120), n.Node
+    FROM (SELECT MIN(BK_SCAN_INTIME) AS NodeDate, N'已入仓' AS Node
+          FROM dbo.TB_InStockLabelList WHERE BK_WB_NO = @BusinessCode
+          UNION ALL
+          SELECT p.PC_StartDateTime, ISNULL(p.PC_BeginName, '') + N' 已发车 ' + p.PC_NO
+          FROM dbo.TB_TransTruckInfo p WHERE p.PC_NO IN (SELECT PC_NO FROM dbo.TB_TransTruckDet WHERE PC_WB_NO = @BusinessCode)
+          UNION ALL
+          SELECT p.PC_ArriveDateTime, CASE p.PC_OPT_TYPE WHEN 'DS' THEN N'已签收' ELSE ISNULL(p.PC_EndName, '') + N' 已到达 ' + p.PC_NO END
+          FROM dbo.TB_TransTruckInfo p WHERE p.PC_NO IN (SELECT PC_NO FROM dbo.TB_TransTruckDet WHERE PC_WB_NO = @BusinessCode)
+         ) n
+    WHERE n.NodeDate IS NOT NULL
+    ORDER BY n.NodeDate
+    RETURN
+END
+GO
 
 -- procedures: issue 4 (read/list orders)
 
@@ -728,4 +784,25 @@ GO
 -- procedures: issue 13 (reports)
 
 -- procedures: issue 14 (generic)
+-- one page of a table or view, ordered by @OrderColumns; page count and row count out
+CREATE PROCEDURE dbo.p_pagee
+    @PageNo INT,
+    @pageSize INT,
+    @TableName NVARCHAR(1000),
+    @OrderColumns NVARCHAR(200),
+    @pagenum INT = NULL OUTPUT,
+    @totalnum INT = NULL OUTPUT
+AS
+BEGIN
+    DECLARE @sql NVARCHAR(2000), @first INT, @last INT
+    SET @sql = N'SELECT @n = COUNT(*) FROM ' + @TableName
+    EXEC sp_executesql @sql, N'@n INT OUTPUT', @n = @totalnum OUTPUT
+    SET @pagenum = (@totalnum + @pageSize - 1) / @pageSize
+    SET @first = (@PageNo - 1) * @pageSize + 1
+    SET @last = @PageNo * @pageSize
+    SET @sql = N'SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY ' + @OrderColumns + N') AS RowNo, T.* FROM '
+        + @TableName + N' T) TT WHERE TT.RowNo BETWEEN @first AND @last'
+    EXEC sp_executesql @sql, N'@first INT, @last INT', @first = @first, @last = @last
+END
+GO
 

@@ -1307,7 +1307,7 @@ WHERE Addr_Code='{0}' OR Addr_Name='{0}' OR Addr_Code+'-'+Addr_Name='{0}'", esca
         /// <param name="TableName">表名tablename</param>
         /// <param name="OrderColumns">要排序的列名</param>
         /// <returns></returns>
-        public DataSet Page(out int pagenum, out int totalnum, int PageNo, int pageSize, int TableName, int OrderColumns)
+        public DataSet Page(out int pagenum, out int totalnum, int PageNo, int pageSize, string TableName, string OrderColumns)
         {
             SqlCommand cmd = new SqlCommand();
             cmd.CommandType = CommandType.StoredProcedure;
@@ -1317,6 +1317,8 @@ WHERE Addr_Code='{0}' OR Addr_Name='{0}' OR Addr_Code+'-'+Addr_Name='{0}'", esca
             cmd.Parameters.AddWithValue("@pageSize", pageSize);
             cmd.Parameters.AddWithValue("@TableName", TableName);
             cmd.Parameters.AddWithValue("@OrderColumns", OrderColumns);
+            cmd.Parameters.Add("@pagenum", SqlDbType.Int).Direction = ParameterDirection.Output;
+            cmd.Parameters.Add("@totalnum", SqlDbType.Int).Direction = ParameterDirection.Output;
 
             DALL.ExecuteNonQuery(cmd);
 
@@ -1339,6 +1341,7 @@ WHERE Addr_Code='{0}' OR Addr_Name='{0}' OR Addr_Code+'-'+Addr_Name='{0}'", esca
             cmd.Parameters.AddWithValue("@Area_Name", inArea_Name);
 
             cmd.Parameters["@rst"].Direction = ParameterDirection.Output;
+            cmd.Parameters.Add(new SqlParameter("@rstcode", SqlDbType.VarChar, 100)).Direction = ParameterDirection.Output;
 
             DALL.ExecuteNonQuery(cmd);
 
