@@ -213,7 +213,7 @@ namespace Services.DAL.Common
 						var bkWbNo = task.dataSet.Tables[0].Rows[i]["PC_WB_NO"].ToString();
 						// -1 makes any stage found count as a change.
 						elnevan = new ElnevanPostClass() { bkWbNo = bkWbNo, orderStatus = -1 };
-						if (ResetElnevanOrderStatus(elnevan))
+						if (ResetElnevanOrderStatus(elnevan, task.PC_NO))
 							list.Add(elnevan);
 					}
 					break;
@@ -221,7 +221,7 @@ namespace Services.DAL.Common
 			return list;
 		}
 
-		private bool ResetElnevanOrderStatus(ElnevanPostClass elnevan)
+		private bool ResetElnevanOrderStatus(ElnevanPostClass elnevan, string deletedPcNo = null)
 		{
 			string bkWbNo = elnevan.bkWbNo;
 			int orderStatus = elnevan.orderStatus;
@@ -232,6 +232,8 @@ namespace Services.DAL.Common
 			// posted.
 			List<Mdl_TransTruckInfo> pcInfos = CommonClass.getListMdlWithSql<Mdl_TransTruckInfo>(
 				string.Format("SELECT * FROM dbo.TB_TransTruckInfo WHERE PC_NO NOT LIKE 'SYS%' AND  PC_NO IN (SELECT PC_NO FROM dbo.TB_TransTruckDet WHERE PC_WB_NO='{0}')", SqlText(bkWbNo)));
+			// DelPc is queued before its truck is deleted: that truck no longer counts, deleted yet or not.
+			pcInfos.RemoveAll(pc => pc.PC_NO == deletedPcNo);
 			// Sorting by PC_DATE in ascending order means Find returns the earliest DS truck and
 			// FindLast returns the latest LCN or PS truck.
 			pcInfos.Sort((p1, p2) =>
@@ -313,9 +315,8 @@ namespace Services.DAL.Common
 			}
 			elnevan.actionTime = DateTime.Now;
 			elnevan.orderStatus = (int)ElnevanActionType.RegSuc;
-			// The fallback uses != instead of >, so a DelPc entry, which passes -1, always posts
-			// RegSuc.
-			return elnevan.orderStatus != orderStatus;
+			// A DelPc entry, which passes -1, always posts RegSuc.
+			return elnevan.orderStatus > orderStatus;
 		}
 
 		private ElnevanResultClass DoPost(string json)

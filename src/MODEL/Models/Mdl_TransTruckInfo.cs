@@ -7,6 +7,7 @@ namespace Services.MODEL.Models
     /// </summary>
     public class Mdl_TransTruckInfo
     {
+        public string PC_NO { get; set; }
         public DateTime PC_DATE { get; set; }
         public string PC_OPT_TYPE { get; set; }
         public string PC_STATUS { get; set; }
