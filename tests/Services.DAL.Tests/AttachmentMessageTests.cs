@@ -5,6 +5,7 @@ using System.Threading;
 using DBUtility;
 using Services.DAL.Common;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 namespace Services.DAL.Tests
 {
@@ -12,8 +13,6 @@ namespace Services.DAL.Tests
     public class AttachmentMessageTests
     {
         public AttachmentMessageTests(StandIn db) { db.Use("AttachmentMessageTests"); }
-
-        static object One(string sql) { return DbHelper.GetSingle(sql); }
 
         [Fact]
         public void J34_UploadRefusesAModelWithoutClassOrKey()

@@ -4,6 +4,7 @@ using DBUtility;
 using Xunit;
 using Services.DAL;
 using Services.DAL.Tests;
+using static Services.DAL.Tests.StandIn;
 
 [Collection("db")]
 public class CostItemTests
@@ -12,13 +13,8 @@ public class CostItemTests
 
     static DataSet Item(string code, string name)
     {
-        DataTable t = new DataTable("TB_BaseCostItemInfo");
-        foreach (string c in "CostCode,CostName,CostTypeName,CostType,CostActType,CostCcyCode,CostClass".Split(','))
-            t.Columns.Add(c);
-        t.Rows.Add(code, name, "other", "3", "AP", "RMB", "TRUCK");
-        DataSet ds = new DataSet();
-        ds.Tables.Add(t);
-        return ds;
+        return Table(new DataSet(), "TB_BaseCostItemInfo", "CostCode,CostName,CostTypeName,CostType,CostActType,CostCcyCode,CostClass",
+            code, name, "other", "3", "AP", "RMB", "TRUCK");
     }
 
     static string Name(string code)

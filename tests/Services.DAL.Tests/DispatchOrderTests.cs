@@ -4,6 +4,7 @@ using DBUtility;
 using Services.DAL.Truck;
 using Services.MODEL.Truck;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 // Issue 5: standard dispatch orders (DP), bulk creation from a sheet, split.
 [Collection("db")]
@@ -20,29 +21,14 @@ public class DispatchOrderTests
                 + "VALUES ('{0}', '{1}', 'SHWH-上海软通仓', 'HKG-香港', 10, 500, 'N')", tc, wb));
     }
 
-    static object One(string sql)
-    {
-        return DbHelper.GetSingle(sql);
-    }
-
     static DataSetTB_TransTruckInfo Order(string pcNo, string tc, string wb, decimal amt)
     {
         var ds = new DataSetTB_TransTruckInfo();
-        DataRow m = ds.TB_TransTruckInfo.NewRow();
-        m["PC_NO"] = pcNo; m["PC_OPT_TYPE"] = "PS"; m["PC_DATE"] = new DateTime(2024, 6, 12);
-        m["PC_BeginName"] = "SHA-上海市"; m["PC_EndName"] = "SHA-上海市"; m["PC_IN_STOCK"] = "SHWH-上海软通仓";
-        m["PC_CAR_NO"] = "沪A12345"; m["PC_CARTYPE"] = "5T"; m["PC_TruckOperator"] = "张三";
-        m["PC_AMT"] = amt; m["PC_AMT_CCY"] = "RMB"; m["Recorder"] = "tester";
-        ds.TB_TransTruckInfo.Rows.Add(m);
-        DataRow v = ds.V_TB_CustPlan_TruckInfo_AndDtl.NewRow();
-        v["TC_NO"] = tc; v["TC_WB_NO"] = wb; v["TC_IN_STOCK"] = "SHWH-上海软通仓";
-        ds.V_TB_CustPlan_TruckInfo_AndDtl.Rows.Add(v);
-        DataRow c = ds.TB_TransTruck_Cost.NewRow();
-        c["PC_NO"] = pcNo; c["COST_Name"] = "过路费"; c["COST_Type"] = "3"; c["COST_AMT"] = 50m; c["COST_CCY"] = "HKD";
-        ds.TB_TransTruck_Cost.Rows.Add(c);
-        DataRow t = ds.TB_CustPlan_TruckInfo.NewRow();
-        t["TC_NO"] = tc;
-        ds.TB_CustPlan_TruckInfo.Rows.Add(t);
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_OPT_TYPE,PC_DATE,PC_BeginName,PC_EndName,PC_IN_STOCK,PC_CAR_NO,PC_CARTYPE,PC_TruckOperator,PC_AMT,PC_AMT_CCY,Recorder",
+            pcNo, "PS", new DateTime(2024, 6, 12), "SHA-上海市", "SHA-上海市", "SHWH-上海软通仓", "沪A12345", "5T", "张三", amt, "RMB", "tester");
+        Table(ds, "V_TB_CustPlan_TruckInfo_AndDtl", "TC_NO,TC_WB_NO,TC_IN_STOCK", tc, wb, "SHWH-上海软通仓");
+        Table(ds, "TB_TransTruck_Cost", "PC_NO,COST_Name,COST_Type,COST_AMT,COST_CCY", pcNo, "过路费", "3", 50m, "HKD");
+        Table(ds, "TB_CustPlan_TruckInfo", "TC_NO", tc);
         return ds;
     }
 

@@ -4,6 +4,7 @@ using DBUtility;
 using Services.DAL.Truck;
 using Services.MODEL.Truck;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 // Issue 6: Hong Kong trucks (CnHk), route packs (Cn / Cn_N), help dispatch, joint trips, supplier invitations.
 [Collection("db")]
@@ -20,11 +21,6 @@ public class DispatchRouteTests
             + "INSERT INTO TB_CustBookingInfo (BK_WB_NO, BK_INSTOCK_CODE) VALUES ('{1}', 'SHWH')", tc, wb));
         for (int i = 1; i <= labels; i++)
             DbHelper.ExecuteSql(string.Format("INSERT INTO TB_LabelList VALUES ('{0}-{1}', '{0}', 'Y')", wb, i));
-    }
-
-    static object One(string sql)
-    {
-        return DbHelper.GetSingle(sql);
     }
 
     static object Pc(string pcNo, string columns)
@@ -51,15 +47,8 @@ public class DispatchRouteTests
     static DataSetTB_TransTruckInfo Header(string pcNo, string begin, string outStock, string inStock, string carNo)
     {
         var ds = new DataSetTB_TransTruckInfo();
-        Add(ds.TB_TransTruckInfo, "PC_NO", pcNo, "PC_BeginName", begin, "PC_OUT_STOCK", outStock, "PC_IN_STOCK", inStock, "PC_CAR_NO", carNo, "PC_AMT", 1000m);
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_BeginName,PC_OUT_STOCK,PC_IN_STOCK,PC_CAR_NO,PC_AMT", pcNo, begin, outStock, inStock, carNo, 1000m);
         return ds;
-    }
-
-    static void Add(DataTable t, params object[] nameValues)
-    {
-        DataRow r = t.NewRow();
-        for (int i = 0; i < nameValues.Length; i += 2) r[(string)nameValues[i]] = nameValues[i + 1];
-        t.Rows.Add(r);
     }
 
     [Fact]
@@ -68,7 +57,7 @@ public class DispatchRouteTests
         Seed("TC240612002", "9000-1234", 2);
         DbHelper.ExecuteSql("INSERT INTO TB_LabelList VALUES ('9000-1234-9', '9000-1234', 'N')");
         var ds = Header("", "SZX-深圳市", "HNWH", "HKWH", "粤Z1234港");
-        Add(ds.TB_TransTruckDet, "TC_NO", "TC240612002", "PC_WB_NO", "9000-1234");
+        Table(ds, "TB_TransTruckDet", "TC_NO,PC_WB_NO", "TC240612002", "9000-1234");
 
         var rvc = DAL_TB_TransTruckInfo.InsertByEntity_CnHk(ds);
         Assert.True(rvc.IsOK, rvc.Message);
@@ -98,9 +87,9 @@ public class DispatchRouteTests
         {
             var ds = Header("", "SHA-上海市", "SHWH", "HNWH", "沪B55555");
             for (int i = n * 2 + 1; i <= Math.Min(n * 2 + 2, 3); i++)
-                Add(ds.TB_LabelList, "BK_CARGO_ID", "9000-2001-" + i, "BK_WB_NO", "9000-2001", "Selected", true);
-            Add(ds.TB_LabelList, "BK_CARGO_ID", "9000-2001-x", "BK_WB_NO", "9000-2001", "Selected", false);
-            Add(ds.TB_CustPlan_TruckDetail, "TC_NO", "TC240612004", "TC_WB_NO", "9000-2001");
+                Table(ds, "TB_LabelList", "BK_CARGO_ID,BK_WB_NO,Selected", "9000-2001-" + i, "9000-2001", true);
+            Table(ds, "TB_LabelList", "BK_CARGO_ID,BK_WB_NO,Selected", "9000-2001-x", "9000-2001", false);
+            Table(ds, "TB_CustPlan_TruckDetail", "TC_NO,TC_WB_NO", "TC240612004", "9000-2001");
             var rvc = DAL_TB_TransTruckInfo.InsertByEntity_Cn(ds);
             Assert.True(rvc.IsOK, rvc.Message);
             pcs[n] = rvc.Message;
@@ -120,10 +109,10 @@ public class DispatchRouteTests
     {
         Seed("TC240612003", "9000-1235", 0);
         var ds = Header("", "SUZ-苏州市", "SHWH", "HNWH", "沪B55555");
-        Add(ds.TB_TruckForPlt, "BK_CARGO_ID", "C0001", "BK_WB_NO", "9000-1235", "BK_OUTSTOCK_CODE", "SHWH",
-            "BK_INSTOCK_CODE", "HNWH", "BK_PACKFLAG", "N", "BK_ACTION", "Y");
-        Add(ds.TB_CustPlan_TruckDetail, "TC_NO", "TC240612003", "TC_WB_NO", "9000-1235", "TC_IN_STOCK", "HNWH",
-            "TC_PLT", 1, "TC_CTN", 10, "TC_VOL", 1.5m, "TC_PCS", 10, "TC_WT", 400m);
+        Table(ds, "TB_TruckForPlt", "BK_CARGO_ID,BK_WB_NO,BK_OUTSTOCK_CODE,BK_INSTOCK_CODE,BK_PACKFLAG,BK_ACTION",
+            "C0001", "9000-1235", "SHWH", "HNWH", "N", "Y");
+        Table(ds, "TB_CustPlan_TruckDetail", "TC_NO,TC_WB_NO,TC_IN_STOCK,TC_PLT,TC_CTN,TC_VOL,TC_PCS,TC_WT",
+            "TC240612003", "9000-1235", "HNWH", 1, 10, 1.5m, 10, 400m);
 
         var rvc = DAL_TB_TransTruckInfo.InsertByEntity_Cn_N(ds);
         Assert.True(rvc.IsOK, rvc.Message);
@@ -150,7 +139,7 @@ public class DispatchRouteTests
         DbHelper.ExecuteSql("INSERT INTO TB_CustBookingInfo (BK_WB_NO, BK_INSTOCK_CODE, BK_RPT_TOTAL_VOL) VALUES ('9000-3002', 'SHWH', 2.5)");
         var ds = Header("", "SZX-深圳市", "", "SHWH", "");
         ds.TB_TransTruckInfo.Rows[0]["PC_LONG_SHORT"] = "L";
-        Add(ds.TB_CustBookingInfo, "BK_WB_NO", "9000-3002");
+        Table(ds, "TB_CustBookingInfo", "BK_WB_NO", "9000-3002");
         var rvc = DAL_TB_TransTruckInfo.AddByEntity_Help(ds);
         Assert.True(rvc.IsOK, rvc.Message);
         string pcNo = rvc.Message;
@@ -159,14 +148,14 @@ public class DispatchRouteTests
 
         ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = pcNo;
         ds.TB_TransTruckInfo.Rows[0]["PC_LONG_SHORT"] = "S";
-        Add(ds.V_TB_CustPlan_TruckInfo_AndDtl, "TC_NO", "TC240612005", "TC_WB_NO", "9000-3001");
+        Table(ds, "V_TB_CustPlan_TruckInfo_AndDtl", "TC_NO,TC_WB_NO", "TC240612005", "9000-3001");
         rvc = DAL_TB_TransTruckInfo.UpdByEntity_Help(ds);
         Assert.True(rvc.IsOK, rvc.Message);
         got = (DataSetTB_TransTruckInfo)DAL_TB_TransTruckInfo.GetEntityByKey_Help(pcNo);
         Assert.Equal("TC240612005|9000-3001", got.V_TB_CustPlan_TruckInfo_AndDtl.Rows[0]["TC_NO"] + "|" + got.V_TB_CustPlan_TruckInfo_AndDtl.Rows[0]["TC_WB_NO"]);
 
         var dc = Header(pcNo, "SHA-上海市", "SHWH", "HNWH", "沪A12345");
-        Add(dc.TB_CustBookingInfo, "BK_WB_NO", "9000-3001");
+        Table(dc, "TB_CustBookingInfo", "BK_WB_NO", "9000-3001");
         rvc = DAL_TB_TransTruckInfo.UpdtPcByDataSet_DC(dc);
         Assert.True(rvc.IsOK, rvc.Message);
         Assert.Equal("1|9000-3001|2", Pc(pcNo, "PC_STATUS+'|'+(SELECT PC_WB_NO FROM TB_TransTruckDet WHERE PC_NO='" + pcNo + "')+'|'+" + Count("TB_TruckForPlt", pcNo)));
@@ -204,7 +193,7 @@ public class DispatchRouteTests
     {
         DbHelper.ExecuteSql("INSERT INTO TB_TransTruckInfo (PC_NO, PC_STATUS) VALUES ('Un1', '0')");
         var ds = new DataSet_TransTruckInfo();
-        Add(ds.TB_InvitTruckInfo, "PC_NO", "Un1", "PC_STATUS", "0");
+        Table(ds, "TB_InvitTruckInfo", "PC_NO,PC_STATUS", "Un1", "0");
         var rvc = DAL_TB_TransTruckInfo.SaveVisiteModel(ds);
         Assert.True(rvc.IsOK, rvc.Message);
 
@@ -218,7 +207,7 @@ public class DispatchRouteTests
         DbHelper.ExecuteSql("INSERT INTO TB_InvitTruck_Quote (InvitID, Qstatus) VALUES (" + id + ", '0')");
         got = (DataSet_TransTruckInfo)DAL_TB_TransTruckInfo.GetVisitModelByKey("Un1");
         var accept = new DataSet_TransTruckInfo();
-        Add(accept.TB_TransTruckInfo, "PC_NO", "Un1", "PC_CAR_NO", "沪A12345");
+        Table(accept, "TB_TransTruckInfo", "PC_NO,PC_CAR_NO", "Un1", "沪A12345");
         accept.TB_InvitTruck_Quote.Rows.Add(got.TB_InvitTruck_Quote.Rows[0].ItemArray);
         rvc = DAL_TB_TransTruckInfo.AddUpdCarNo_Invit(accept);
         Assert.True(rvc.IsOK, rvc.Message);

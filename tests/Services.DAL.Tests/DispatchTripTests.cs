@@ -6,6 +6,7 @@ using Services.DAL.Truck;
 using Services.MODEL.OrderBill;
 using Services.MODEL.Truck;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 // Issue 7: trip times, next leg, added goods, quote to plan, costs, single fields and raw rows.
 [Collection("db")]
@@ -18,8 +19,6 @@ public class DispatchTripTests
             DbHelper.ExecuteSql("DELETE FROM " + t);
     }
 
-    static object One(string sql) { return DbHelper.GetSingle(sql); }
-
     const string P = "SHA240612001";
 
     static void Pc(string pcNo)
@@ -27,21 +26,9 @@ public class DispatchTripTests
         DbHelper.ExecuteSql("INSERT INTO TB_TransTruckInfo (PC_NO, PC_DATE, PC_AMT, PC_AMT_CCY) VALUES ('" + pcNo + "', '2024-06-12', 800, 'RMB')");
     }
 
-    static void Table(DataSet ds, string name, string cols, params object[] vals)
-    {
-        DataTable t = ds.Tables.Contains(name) ? ds.Tables[name] : ds.Tables.Add(name);
-        string[] c = cols.Split(',');
-        foreach (string n in c) if (!t.Columns.Contains(n)) t.Columns.Add(n, vals[Array.IndexOf(c, n)].GetType());
-        DataRow r = t.NewRow();
-        for (int i = 0; i < c.Length; i++) r[c[i]] = vals[i];
-        t.Rows.Add(r);
-    }
-
     static DataSet Times(string pcNo, string start, string arrive)
     {
-        DataSet ds = new DataSet();
-        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_StartDateTime,PC_ArriveDateTime", pcNo, start, arrive);
-        return ds;
+        return Table(new DataSet(), "TB_TransTruckInfo", "PC_NO,PC_StartDateTime,PC_ArriveDateTime", pcNo, start, arrive);
     }
 
     [Fact]

@@ -16,6 +16,7 @@ using Services.DAL.Tests;
 using Services.DAL.Truck;
 using Services.MODEL.Truck;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 // Issue 12: order-status posts to the partner API (J33), received by the stand-in stubs/ElnevanApi.
 [Collection("db")]
@@ -98,10 +99,8 @@ public class ElnevanPushTests : IDisposable
         DbHelper.ExecuteSql("INSERT INTO TB_CustPlan_TruckInfo (TC_NO, TC_Date, TC_OPT_TYPE, TC_STATUS, TC_IN_STOCK) VALUES ('TC240612009', '2024-06-12', 'PS', 'N', 'SHWH-上海软通仓')");
         DbHelper.ExecuteSql("INSERT INTO TB_CustPlan_TruckDetail (TC_NO, TC_WB_NO, TC_IN_STOCK, TC_PCS, TC_WT, PC_STATUS) VALUES ('TC240612009', '9000-2001', 'SHWH-上海软通仓', 10, 500, 'N'), ('TC240612009', '1000-2002', 'SHWH-上海软通仓', 5, 50, 'N')");
         var ds = new DataSetTB_TransTruckInfo();
-        DataRow m = ds.TB_TransTruckInfo.NewRow();
-        m["PC_NO"] = ""; m["PC_OPT_TYPE"] = "PS"; m["PC_STATUS"] = "1"; m["PC_DATE"] = new DateTime(2024, 6, 12); m["PC_BeginName"] = "SHA-上海市";
-        m["PC_EndName"] = "SHA-上海市"; m["PC_IN_STOCK"] = "SHWH-上海软通仓"; m["PC_CAR_NO"] = "沪A12345"; m["PC_AMT"] = 800m; m["PC_AMT_CCY"] = "RMB";
-        ds.TB_TransTruckInfo.Rows.Add(m);
+        Table(ds, "TB_TransTruckInfo", "PC_NO,PC_OPT_TYPE,PC_STATUS,PC_DATE,PC_BeginName,PC_EndName,PC_IN_STOCK,PC_CAR_NO,PC_AMT,PC_AMT_CCY",
+            "", "PS", "1", new DateTime(2024, 6, 12), "SHA-上海市", "SHA-上海市", "SHWH-上海软通仓", "沪A12345", 800m, "RMB");
         foreach (string wb in new[] { "9000-2001", "1000-2002" })
             ds.V_TB_CustPlan_TruckInfo_AndDtl.Rows.Add("TC240612009", wb, "SHWH-上海软通仓");
         ds.TB_CustPlan_TruckInfo.Rows.Add("TC240612009");
@@ -109,10 +108,7 @@ public class ElnevanPushTests : IDisposable
         Assert.True(rvc.IsOK, rvc.Message);
         Assert.StartsWith("9000-2001|6|" + DateTime.Now.ToString("yyyy-MM-dd"), Post(Received(1)[0]));
 
-        var arrive = new DataSet();
-        arrive.Tables.Add("TB_TransTruckInfo");
-        foreach (string c in new[] { "PC_NO", "PC_StartDateTime", "PC_ArriveDateTime" }) arrive.Tables[0].Columns.Add(c);
-        arrive.Tables[0].Rows.Add(rvc.Message, "2024-06-12 09:00:00", "2024-06-12 11:30:00");
+        var arrive = Table(new DataSet(), "TB_TransTruckInfo", "PC_NO,PC_StartDateTime,PC_ArriveDateTime", rvc.Message, "2024-06-12 09:00:00", "2024-06-12 11:30:00");
         Assert.True(DAL_TB_TransTruckInfo.SaveStartArrveTime(arrive).IsOK);
         Assert.Equal("9000-2001|6|2024-06-12 11:30:00|200", Post(Received(2)[1]));
 
@@ -133,10 +129,7 @@ public class ElnevanPushTests : IDisposable
         DbHelper.ExecuteSql("INSERT INTO TB_TransTruckInfo (PC_NO, PC_DATE, PC_OPT_TYPE, PC_STATUS, RecordDate) VALUES ('SHA240612005', '2024-06-12', 'PS', '1', '2024-06-12 08:00:00')");
         WebApi_Elnevan.AddElnevanTask(new ElnevanTask { sopAction = SopActionType.DelPc, PC_NO = "SYS240612001" });
         WebApi_Elnevan.AddElnevanTask(new ElnevanTask { sopAction = SopActionType.DelPc, PC_NO = "SHA240612005" });
-        var ds = new DataSet();
-        ds.Tables.Add("TB_TransTruckDet").Columns.Add("PC_WB_NO");
-        ds.Tables[0].Rows.Add("1000-3002");
-        ds.Tables[0].Rows.Add("9000-3003");
+        var ds = Table(new DataSet(), "TB_TransTruckDet", "PC_WB_NO", "1000-3002", "9000-3003");
         WebApi_Elnevan.AddElnevanTask(new ElnevanTask { sopAction = SopActionType.EditPc, dataSet = ds });
         WebApi_Elnevan.AddElnevanTask_Label(8, "9000-3009", 0); // queued last: once it is posted, the tasks before it are done
         JArray posts = Received(1);

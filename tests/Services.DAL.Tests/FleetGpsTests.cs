@@ -4,6 +4,7 @@ using DBUtility;
 using Services.DAL.Common;
 using Services.DAL.Truck;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 namespace Services.DAL.Tests
 {
@@ -12,40 +13,33 @@ namespace Services.DAL.Tests
     {
         public FleetGpsTests(StandIn db) { db.Use("FleetGpsTests"); }
 
-        // a one-row DataSet as the service layer sends it (name, value pairs)
-        static DataSet Row(string table, string pk, params object[] nv)
+        // a one-row DataSet as the service layer sends it, with primary key pk unless null
+        static DataSet Row(string table, string pk, string columns, params object[] values)
         {
-            DataTable t = new DataTable(table);
-            for (int i = 0; i < nv.Length; i += 2) t.Columns.Add((string)nv[i], nv[i + 1].GetType());
-            if (pk != null) t.PrimaryKey = new[] { t.Columns[pk] };
-            DataRow r = t.NewRow();
-            for (int i = 0; i < nv.Length; i += 2) r[(string)nv[i]] = nv[i + 1];
-            t.Rows.Add(r);
-            DataSet ds = new DataSet();
-            ds.Tables.Add(t);
+            DataSet ds = Table(new DataSet(), table, columns, values);
+            if (pk != null) ds.Tables[0].PrimaryKey = new[] { ds.Tables[0].Columns[pk] };
             return ds;
         }
 
-        static object One(string sql) { return DbHelper.GetSingle(sql); }
-        static int Int(string sql) { return Convert.ToInt32(DbHelper.GetSingle(sql)); }
+        static int Int(string sql) { return Convert.ToInt32(One(sql)); }
 
         [Fact]
         public void J29_OilAndRepairRecords_SaveUpdateDelete()
         {
-            Assert.True(DAL_OwnerVehicleManage.SaveTB_transVehicleOil(Row("TB_transVehicleOil", null, "Landmass_Mark", "沪A12345",
-                "AddOil_Date", new DateTime(2024, 6, 10), "Oil_Num", 200m, "Oil_Money", 1500m, "Oil_CurrencyType", "RMB")).IsOK);
+            Assert.True(DAL_OwnerVehicleManage.SaveTB_transVehicleOil(Row("TB_transVehicleOil", null, "Landmass_Mark,AddOil_Date,Oil_Num,Oil_Money,Oil_CurrencyType",
+                "沪A12345", new DateTime(2024, 6, 10), 200m, 1500m, "RMB")).IsOK);
             int oil = Int("SELECT RowID FROM TB_transVehicleOil WHERE Landmass_Mark=N'沪A12345'");
-            Assert.True(DAL_OwnerVehicleManage.UpdateTB_transVehicleOil(Row("TB_transVehicleOil", "RowID", "RowID", oil, "Oil_Money", 1600m)).IsOK);
+            Assert.True(DAL_OwnerVehicleManage.UpdateTB_transVehicleOil(Row("TB_transVehicleOil", "RowID", "RowID,Oil_Money", oil, 1600m)).IsOK);
             Assert.Equal(1600m, One("SELECT Oil_Money FROM TB_transVehicleOil WHERE Oil_Num=200 AND Oil_CurrencyType='RMB'"));
 
-            Assert.True(DAL_OwnerVehicleManage.SaveTB_transVehicleRepair(Row("TB_transVehicleRepair", null, "Landmass_Mark", "沪A12345",
-                "Repair_Date", new DateTime(2024, 6, 11), "Repair_Item", "换轮胎", "Repair_Money", 800m)).IsOK);
+            Assert.True(DAL_OwnerVehicleManage.SaveTB_transVehicleRepair(Row("TB_transVehicleRepair", null, "Landmass_Mark,Repair_Date,Repair_Item,Repair_Money",
+                "沪A12345", new DateTime(2024, 6, 11), "换轮胎", 800m)).IsOK);
             int rep = Int("SELECT RowID FROM TB_transVehicleRepair WHERE Landmass_Mark=N'沪A12345'");
-            Assert.True(DAL_OwnerVehicleManage.UpdateTB_transVehicleRepair(Row("TB_transVehicleRepair", "RowID", "RowID", rep, "Repair_Item", "刹车片")).IsOK);
+            Assert.True(DAL_OwnerVehicleManage.UpdateTB_transVehicleRepair(Row("TB_transVehicleRepair", "RowID", "RowID,Repair_Item", rep, "刹车片")).IsOK);
             Assert.Equal("刹车片", One("SELECT Repair_Item FROM TB_transVehicleRepair WHERE RowID=" + rep));
 
             // an update without a primary key is refused
-            Assert.Contains("表没有设主键", DAL_OwnerVehicleManage.UpdateTB_transVehicleOil(Row("TB_transVehicleOil", null, "RowID", oil, "Oil_Money", 1m)).Message);
+            Assert.Contains("表没有设主键", DAL_OwnerVehicleManage.UpdateTB_transVehicleOil(Row("TB_transVehicleOil", null, "RowID,Oil_Money", oil, 1m)).Message);
 
             Assert.True(DAL_OwnerVehicleManage.DeleteTB_transVehicleOil(oil).IsOK);
             Assert.True(DAL_OwnerVehicleManage.DeleteTB_transVehicleRepair(rep).IsOK);
@@ -54,8 +48,8 @@ namespace Services.DAL.Tests
 
         static DataSet Policy(int rowId, DateTime start, DateTime end)
         {
-            return Row("TB_TransVehicleInsurance", "RowID", "RowID", rowId, "Landmass_Mark", "沪A12345", "Vehicle_Part", "车头",
-                "Insurance_Type", "交强险", "InsuranceStartDate", start, "InsuranceEndDate", end);
+            return Row("TB_TransVehicleInsurance", "RowID", "RowID,Landmass_Mark,Vehicle_Part,Insurance_Type,InsuranceStartDate,InsuranceEndDate",
+                rowId, "沪A12345", "车头", "交强险", start, end);
         }
 
         [Fact]

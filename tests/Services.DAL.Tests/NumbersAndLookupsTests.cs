@@ -5,6 +5,7 @@ using DBUtility;
 using Xunit;
 using Services.DAL;
 using Services.DAL.Tests;
+using static Services.DAL.Tests.StandIn;
 
 [Collection("db")]
 public class NumbersAndLookupsTests
@@ -96,12 +97,7 @@ INSERT INTO TB_InStockLabelList (BK_WB_NO, BK_SCAN_INTIME) VALUES ('9000-1234', 
     [Fact]
     public void ImportData_BulkCopiesRows()
     {
-        DataTable dt = new DataTable("TB_BaseWareHouseInfo");
-        dt.Columns.Add("STK_CODE");
-        dt.Columns.Add("STK_DESC");
-        dt.Rows.Add("SZWH", "SZ");
-        dt.Rows.Add("HNWH", "HN");
-        Assert.True(new CommonClass().ImportData(dt));
+        Assert.True(new CommonClass().ImportData(Table(new DataSet(), "TB_BaseWareHouseInfo", "STK_CODE,STK_DESC", "SZWH", "SZ", "HNWH", "HN").Tables[0]));
         Assert.Equal("SZ", CommonClass.getStockNameFrmCode("SZWH"));
         Assert.Equal("HN", CommonClass.getStockNameFrmCode("HNWH"));
     }

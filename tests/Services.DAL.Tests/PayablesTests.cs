@@ -5,6 +5,7 @@ using Services.DAL;
 using Services.DAL.Pay;
 using Services.DAL.Truck;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 // Carrier payables (issue 8): freight review, payment bills, bill audit, driver loans.
 [Collection("db")]
@@ -27,23 +28,6 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
  ('M01', '2024-06', N'{0}A', 200, 'RMB'), ('M15', '2024-06', N'{0}A', 10, 'RMB'), ('M01', '2024-06', N'{0}C', 150, 'RMB')", p));
     }
 
-    static object One(string sql) { return DbHelper.GetSingle(sql); }
-
-    static DataSet Rows(string table, string columns, params object[] values)
-    {
-        DataTable dt = new DataTable(table);
-        foreach (string c in columns.Split(',')) dt.Columns.Add(c);
-        for (int i = 0; i < values.Length; i += dt.Columns.Count)
-        {
-            object[] row = new object[dt.Columns.Count];
-            Array.Copy(values, i, row, 0, row.Length);
-            dt.Rows.Add(row);
-        }
-        DataSet ds = new DataSet();
-        ds.Tables.Add(dt);
-        return ds;
-    }
-
     [Fact]
     public void J20_ReviewFreightPagesPivotsCostsAndSignsOff()
     {
@@ -62,10 +46,10 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
         Assert.Equal(80m, Convert.ToDecimal(t.Rows[0]["I_2_过夜费(HKD)"]));
         Assert.Equal(580m, Convert.ToDecimal(t.Rows[0]["Total_HKD"]));
 
-        Assert.True(DAL_PayForFee.Audit(Rows("t", "PC_NO,AP_SIGN_NAME", "F1", "财务-李四")).IsOK);
+        Assert.True(DAL_PayForFee.Audit(Table(new DataSet(), "t", "PC_NO,AP_SIGN_NAME", "F1", "财务-李四")).IsOK);
         Assert.Equal("Y财务-李四", One("SELECT AP_SIGN_STATUS + AP_SIGN_NAME FROM TB_TransTruckInfo WHERE PC_NO='F1'"));
         Assert.Equal(1, DAL_TB_TransTruckInfo.GetAuditStateByPcNoS("F1", "P").Tables[0].Rows.Count);
-        Assert.True(DAL_PayForFee.UnAudit(Rows("t", "PC_NO,AP_SIGN_NAME", "F1", "财务-李四")).IsOK);
+        Assert.True(DAL_PayForFee.UnAudit(Table(new DataSet(), "t", "PC_NO,AP_SIGN_NAME", "F1", "财务-李四")).IsOK);
         Assert.Equal("N", One("SELECT AP_SIGN_STATUS FROM TB_TransTruckInfo WHERE PC_NO='F1'"));
         Assert.Equal("DataSet is null.", DAL_PayForFee.Audit(new DataSet()).Message);
         Assert.False(DAL_PayForFee.UnAudit(null).IsOK);
@@ -76,7 +60,7 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
     {
         Seed("B");
         DataSet ds = CommonClass.GetList("V_TransTruckInfo_PayForFee", " AND PC_NO='B1'");
-        ds.Merge(Rows("T_AttemBlanceBill", "Bill_Year,Bill_Month", "2024", "06"));
+        ds.Merge(Table(new DataSet(), "T_AttemBlanceBill", "Bill_Year,Bill_Month", "2024", "06"));
         var rv = DAL_PayForFee.MakeTrafficBill(ds);
         Assert.True(rv.IsOK, rv.Message);
         string code = rv.Message;
@@ -101,7 +85,7 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
         Assert.Equal(2, fees.Tables[0].Rows.Count);                   // M15 and billed fees stay out
         DataSet ds = CommonClass.GetList("V_TransTruckInfo_PayForFee", " AND PC_NO='S1'");
         ds.Merge(fees);
-        ds.Merge(Rows("T_AttemBlanceBill_ST", "Bill_Code,FirstCarNumber,Bill_Year,Bill_Month", "", "SA ", "2024", "06", "", "SC", "2024", "06"));
+        ds.Merge(Table(new DataSet(), "T_AttemBlanceBill_ST", "Bill_Code,FirstCarNumber,Bill_Year,Bill_Month", "", "SA ", "2024", "06", "", "SC", "2024", "06"));
         Assert.True(DAL_PayForFee.MakeTrafficBill_ST(ds).IsOK);
         string a = ds.Tables["T_AttemBlanceBill_ST"].Rows[0]["Bill_Code"].ToString(), c = ds.Tables["T_AttemBlanceBill_ST"].Rows[1]["Bill_Code"].ToString();
         Assert.Equal(a, One("SELECT AP_NO FROM TB_TransTruckInfo WHERE PC_NO='S1'"));
@@ -130,7 +114,7 @@ UPDATE TB_TruckManageFee SET Bill_Code='ACA' WHERE Car_Name='AA' AND COST_CODE='
         Assert.True(DAL_PayForFee.AdjustTrafficBill("ACA", 100m, "油卡扣款").IsOK);
         Assert.Equal("100.00油卡扣款", One("SELECT CONVERT(VARCHAR(20), OtherDeductedFee)+RecMoneyRemark FROM T_AttemBlanceBill WHERE Bill_Code='ACA'"));
 
-        DataSet audit = Rows("t", "Bill_Code,WayB_AuditingMan", "ACA", "王五");
+        DataSet audit = Table(new DataSet(), "t", "Bill_Code,WayB_AuditingMan", "ACA", "王五");
         Assert.True(DAL_PayForFee.AuditTrafficBill(audit).IsOK);
         Assert.Equal("Y王五", One("SELECT WayB_Audit+WayB_AuditingMan FROM T_AttemBlanceBill WHERE Bill_Code='ACA'"));
         // freight + cost lines (type < 4) per currency, less the management fee and the deduction
@@ -140,7 +124,7 @@ UPDATE TB_TruckManageFee SET Bill_Code='ACA' WHERE Car_Name='AA' AND COST_CODE='
         Assert.True(DAL_PayForFee.AuditTrafficBill(audit).IsOK);      // audited twice: follow-up rows once
         Assert.Equal(2, One("SELECT COUNT(*) FROM T_Balance_PayableInfoOfTrans WHERE BillNo='ACA' AND RequestMoney=0"));
 
-        DataSet un = Rows("t", "Bill_Code", "ACA");
+        DataSet un = Table(new DataSet(), "t", "Bill_Code", "ACA");
         Assert.True(DAL_PayForFee.ReAuditTrafficBill(un).IsOK);
         Assert.Equal("N", One("SELECT WayB_Audit FROM T_AttemBlanceBill WHERE Bill_Code='ACA'"));
         Assert.Equal(0, One("SELECT COUNT(*) FROM T_Balance_PayableInfoOfTrans WHERE BillNo='ACA'"));

@@ -5,6 +5,7 @@ using Services.DAL.OrderBill;
 using Services.DAL.Receivable;
 using Services.DAL.SalesPrices;
 using Xunit;
+using static Services.DAL.Tests.StandIn;
 
 namespace Services.DAL.Tests
 {
@@ -13,19 +14,10 @@ namespace Services.DAL.Tests
     {
         public ReceivableBookingTests(StandIn db) { db.Use("ReceivableBookingTests"); }
 
-        private static DataTable Table(string name, string columns, params object[][] rows)
+        // a DataSet of string columns (getInsertQry then quotes every value)
+        private static DataSet Set(string name, string columns, params object[] values)
         {
-            DataTable dt = new DataTable(name);
-            foreach (string c in columns.Split(',')) dt.Columns.Add(c.Trim());
-            foreach (object[] r in rows) dt.Rows.Add(r);
-            return dt;
-        }
-
-        private static DataSet Set(DataTable dt)
-        {
-            DataSet ds = new DataSet();
-            ds.Tables.Add(dt);
-            return ds;
+            return Table(new DataSet(), name, columns, Array.ConvertAll(values, v => v == null ? null : (object)v.ToString()));
         }
 
         [Fact]
@@ -61,20 +53,19 @@ namespace Services.DAL.Tests
             DbHelper.ExecuteSql("INSERT INTO TB_SalesPriceRecItem (RP_NO, RP_Rec_Code) VALUES ('RP2406001', 'TOUT');"
                 + "INSERT INTO TB_SalesPriceRoute (RP_NO) VALUES ('RP2406001'); INSERT INTO TB_SalesPriceRouteTime (RP_NO) VALUES ('RP2406002')");
             var dal = new DAL_SalesPriceRecItem();
-            var rvc = dal.SaveRecItems(Set(Table("TB_SalesPriceRecItem", "RP_RowID,RP_NO,RP_Rec_Code",
-                new object[] { 7, "RP2406001", "TIN" }, new object[] { 8, "RP2406001", "TIN" })));
+            var rvc = dal.SaveRecItems(Set("TB_SalesPriceRecItem", "RP_RowID,RP_NO,RP_Rec_Code", 7, "RP2406001", "TIN", 8, "RP2406001", "TIN"));
             Assert.True(rvc.IsOK, rvc.Message);
             DataSet ds = dal.GetPriceRecItemInfo("RP2406001");
             Assert.Equal(2, ds.Tables["TB_SalesPriceRecItem"].Rows.Count);
             Assert.Single(ds.Tables["TB_SalesPriceRoute"].Rows);
             Assert.Empty(ds.Tables["TB_SalesPriceRouteTime"].Rows);
 
-            Assert.True(dal.SaveRecItems(Set(Table("TB_SalesPriceRecItem", "RP_NO,RP_Rec_Code", new object[] { "RP2406001", "TIN" }))).IsOK);
+            Assert.True(dal.SaveRecItems(Set("TB_SalesPriceRecItem", "RP_NO,RP_Rec_Code", "RP2406001", "TIN")).IsOK);
             Assert.Single(dal.GetPriceRecItemInfo("RP2406001").Tables["TB_SalesPriceRecItem"].Rows);
-            Assert.Equal(1, DbHelper.GetSingle("SELECT COUNT(*) FROM TB_SalesPriceRecItem WHERE RP_Rec_Code='TOUT'"));
+            Assert.Equal(1, One("SELECT COUNT(*) FROM TB_SalesPriceRecItem WHERE RP_Rec_Code='TOUT'"));
 
             Assert.Equal("参数错误。", dal.SaveRecItems(new DataSet()).Message);
-            Assert.Equal("参数错误。", dal.SaveRecItems(Set(Table("TB_SalesPriceRecItem", "RP_NO,RP_Rec_Code"))).Message);
+            Assert.Equal("参数错误。", dal.SaveRecItems(Set("TB_SalesPriceRecItem", "RP_NO,RP_Rec_Code")).Message);
         }
 
         [Fact]
@@ -82,8 +73,8 @@ namespace Services.DAL.Tests
         {
             const string cols = "BK_WB_NO,BK_LINENO,BK_OLD_NO,BK_ITM_NO,BK_ITM_NAME,BK_PO_NO,BK_INV_NO,BK_ITM_QTY,BK_ITM_QTY_UNIT,"
                 + "BK_ITM_PRICE,BK_ITM_AMT,BK_ITM_CcyCode,BK_ITM_PLT,BK_ITM_CTN,BK_ITM_WT,BK_ITM_NT,BK_ITM_VOL";
-            Func<int, string, DataSet> line = (no, name) => Set(Table("TB_CustBookingDetail", cols,
-                new object[] { "9000-1234", no, "", "P01", name, "PO1", "INV1", 10, "台", 100, 1000, "RMB", 1, 10, 120.5, 110, 0.8 }));
+            Func<int, string, DataSet> line = (no, name) => Set("TB_CustBookingDetail", cols,
+                "9000-1234", no, "", "P01", name, "PO1", "INV1", 10, "台", 100, 1000, "RMB", 1, 10, 120.5, 110, 0.8);
 
             DAL_TB_CustBookingDetail.Add(line(1, "笔记本电脑"));
             Assert.True(DAL_TB_CustBookingDetail.Exists("9000-1234"));
@@ -106,9 +97,9 @@ namespace Services.DAL.Tests
         [Fact]
         public void BookingPacking_AddUpdateListDeleteInlineAndByProc()
         {
-            Func<int, string, DataSet> line = (no, type) => Set(Table("TB_CustBookingPacking",
+            Func<int, string, DataSet> line = (no, type) => Set("TB_CustBookingPacking",
                 "BK_WB_NO,BK_Line,BK_PK_TYPE,BK_PLT_NO,BK_PK_LH,BK_PK_WH,BK_PK_HH,BK_PK_QTY,BK_PK_VOL",
-                new object[] { "9000-1234", no, type, "PLT1", 1.2, 1.0, 1.5, 2, 3.6 }));
+                "9000-1234", no, type, "PLT1", 1.2, 1.0, 1.5, 2, 3.6);
 
             DAL_TB_CustBookingPacking.Add(line(1, "木箱"));
             DAL_TB_CustBookingPacking.AddByProc(line(2, "纸箱"));
@@ -127,10 +118,9 @@ namespace Services.DAL.Tests
         [Fact]
         public void OperateCostDp_SavePageDelete()
         {
-            DataTable dt = Table("T_OperateCost_DP", "RowID,PC_NO,COST_CODE,COST_Name,COST_AMT,COST_CCY",
-                new object[] { null, "SHA240612001", "F01", "过路费", 120, "RMB" });
-            dt.Columns.Add("RecordDate", typeof(DateTime));
-            var rvc = DAL_OperateCost_DP.SaveRecorders(Set(dt));
+            DataSet ds = Set("T_OperateCost_DP", "RowID,PC_NO,COST_CODE,COST_Name,COST_AMT,COST_CCY", null, "SHA240612001", "F01", "过路费", 120, "RMB");
+            ds.Tables[0].Columns.Add("RecordDate", typeof(DateTime));
+            var rvc = DAL_OperateCost_DP.SaveRecorders(ds);
             Assert.True(rvc.IsOK, rvc.Message);
 
             DataSet page = DAL_OperateCost_DP.GetListByPager("", 1, 20);

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -55,6 +56,30 @@ namespace Services.DAL.Tests
             if (!server.HasExited) server.Kill();
             server.WaitForExit();
             try { Directory.Delete(dataDir, true); } catch (IOException) { }
+        }
+
+        public static object One(string sql)
+        {
+            return DbHelper.GetSingle(sql);
+        }
+
+        /// <summary>
+        /// Adds the values, row by row over the columns, to table name of ds (created if missing); a missing column
+        /// takes the type of its first value (string if none). Returns ds.
+        /// </summary>
+        public static DataSet Table(DataSet ds, string name, string columns, params object[] values)
+        {
+            DataTable t = ds.Tables.Contains(name) ? ds.Tables[name] : ds.Tables.Add(name);
+            string[] c = columns.Split(',');
+            for (int i = 0; i < c.Length; i++)
+                if (!t.Columns.Contains(c[i])) t.Columns.Add(c[i], i < values.Length && values[i] != null ? values[i].GetType() : typeof(string));
+            for (int i = 0; i < values.Length; i += c.Length)
+            {
+                DataRow r = t.NewRow();
+                for (int j = 0; j < c.Length; j++) r[c[j]] = values[i + j] ?? DBNull.Value;
+                t.Rows.Add(r);
+            }
+            return ds;
         }
 
         static string FindRoot(string dir)
