@@ -864,20 +864,16 @@ CREATE PROCEDURE dbo.P_ReCaculatePC_TOTAL_AMT_RMB
 AS
 DECLARE @month VARCHAR(7)
 SELECT @month = CONVERT(VARCHAR(7), PC_DATE, 120) FROM dbo.TB_TransTruckInfo WHERE PC_NO = @PC_NO
-UPDATE  c
-SET     COST_Rate = ISNULL(r.Exchange_Rate, 1), COST_AMT_RMB = ISNULL(c.COST_AMT, 0) * ISNULL(r.Exchange_Rate, 1)
-FROM    dbo.TB_TransTruck_Cost c
-        LEFT JOIN dbo.T_baseBalanceExchange_Rate r ON r.Rate_Date = @month AND r.Balance_Currency = N'人民币'
-            AND r.Contract_Currency = (CASE c.COST_CCY WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE c.COST_CCY END)
-WHERE   c.PC_NO = @PC_NO
-UPDATE  t
-SET     PC_AMT_RATE = ISNULL(r.Exchange_Rate, 1), PC_AMT_RMB = ISNULL(t.PC_AMT, 0) * ISNULL(r.Exchange_Rate, 1),
-        PC_TOTAL_AMT_RMB = ISNULL(t.PC_AMT, 0) * ISNULL(r.Exchange_Rate, 1)
+UPDATE  dbo.TB_TransTruck_Cost
+SET     COST_Rate = dbo.getRateMoney_V2(COST_CCY, 'RMB', @month, 1),
+        COST_AMT_RMB = dbo.getRateMoney_V2(COST_CCY, 'RMB', @month, ISNULL(COST_AMT, 0))
+WHERE   PC_NO = @PC_NO
+UPDATE  dbo.TB_TransTruckInfo
+SET     PC_AMT_RATE = dbo.getRateMoney_V2(PC_AMT_CCY, 'RMB', @month, 1),
+        PC_AMT_RMB = dbo.getRateMoney_V2(PC_AMT_CCY, 'RMB', @month, ISNULL(PC_AMT, 0)),
+        PC_TOTAL_AMT_RMB = dbo.getRateMoney_V2(PC_AMT_CCY, 'RMB', @month, ISNULL(PC_AMT, 0))
             + ISNULL((SELECT SUM(COST_AMT_RMB) FROM dbo.TB_TransTruck_Cost WHERE PC_NO = @PC_NO AND COST_Type < '4'), 0)
-FROM    dbo.TB_TransTruckInfo t
-        LEFT JOIN dbo.T_baseBalanceExchange_Rate r ON r.Rate_Date = @month AND r.Balance_Currency = N'人民币'
-            AND r.Contract_Currency = (CASE t.PC_AMT_CCY WHEN 'RMB' THEN N'人民币' WHEN 'HKD' THEN N'港币' WHEN 'USD' THEN N'美元' ELSE t.PC_AMT_CCY END)
-WHERE   t.PC_NO = @PC_NO
+WHERE   PC_NO = @PC_NO
 GO
 -- the schema keeps no core-line column and nothing reads one: the call has nothing to set
 CREATE PROCEDURE dbo.P_TransTruckInfoSetCoreLine
@@ -885,7 +881,7 @@ CREATE PROCEDURE dbo.P_TransTruckInfoSetCoreLine
 AS
 RETURN
 GO
--- the schema keeps no operation-selection value for it and nothing reads one: the call has nothing to set
+-- TC_WB_OptSel is only handed on to callers, and nothing in the code says what this call would record in it: it sets nothing
 CREATE PROCEDURE dbo.P_UpdateWbOptSelByPc
     @PC_NO VARCHAR(30)
 AS
