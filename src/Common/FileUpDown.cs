@@ -32,7 +32,7 @@ namespace Services.DAL.Common
         /// </summary>
         private static bool IsInsideBaseFolder(string filePath)
         {
-            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(path) ? ".\\" : path);
+            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(path) ? "." + Path.DirectorySeparatorChar : path);
             return Path.GetFullPath(filePath).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -46,7 +46,7 @@ namespace Services.DAL.Common
             FileStream fs = null;
             try
             {
-                if (!IsInsideBaseFolder(path + sign + "\\") || !IsInsideBaseFolder(path + sign + "\\" + fileName))
+                if (!IsInsideBaseFolder(path + sign + Path.DirectorySeparatorChar) || !IsInsideBaseFolder(path + sign + Path.DirectorySeparatorChar + fileName))
                 {
                     return "文件路径无效。";
                 }
@@ -54,12 +54,12 @@ namespace Services.DAL.Common
                 {
                     Directory.CreateDirectory(path);
                 }
-                if (!Directory.Exists(path + sign + "\\"))
+                if (!Directory.Exists(path + sign + Path.DirectorySeparatorChar))
                 {
-                    Directory.CreateDirectory(path + sign + "\\");
+                    Directory.CreateDirectory(path + sign + Path.DirectorySeparatorChar);
                 }
                 mStream = new MemoryStream(bytes);
-                fs = new FileStream(path + sign + "\\" + fileName, FileMode.Create);
+                fs = new FileStream(path + sign + Path.DirectorySeparatorChar + fileName, FileMode.Create);
                 mStream.WriteTo(fs);
             }
             catch (Exception ex)
@@ -90,19 +90,19 @@ namespace Services.DAL.Common
             string err = "";
             try
             {
-                if (!Directory.Exists(path + sign + "\\"))
+                if (!Directory.Exists(path + sign + Path.DirectorySeparatorChar))
                 {
                     return err;
                 }
-                if (!File.Exists(path + sign + "\\" + fileName))
+                if (!File.Exists(path + sign + Path.DirectorySeparatorChar + fileName))
                 {
                     return err;
                 }
-                if (!IsInsideBaseFolder(path + sign + "\\" + fileName))
+                if (!IsInsideBaseFolder(path + sign + Path.DirectorySeparatorChar + fileName))
                 {
                     return "文件路径无效。";
                 }
-                File.Delete(path + sign + "\\" + fileName);
+                File.Delete(path + sign + Path.DirectorySeparatorChar + fileName);
             }
             catch (Exception ex)
             {
@@ -122,17 +122,17 @@ namespace Services.DAL.Common
             FileStream fs = null;
             try
             {
-                string fpath = path + sign + "\\" + fileName;
+                string fpath = path + sign + Path.DirectorySeparatorChar + fileName;
                 if (!File.Exists(fpath))
                 {
                     fileName = fileName.Replace("?", "\xA0");
-                    fpath = path + sign + "\\" + fileName;
+                    fpath = path + sign + Path.DirectorySeparatorChar + fileName;
                 }
 
                 if (!File.Exists(fpath)) { return new byte[0]; }
                 if (!IsInsideBaseFolder(fpath)) { return new byte[0]; }
 
-                fs = new FileStream(path + sign + "\\" + fileName, FileMode.Open);
+                fs = new FileStream(path + sign + Path.DirectorySeparatorChar + fileName, FileMode.Open);
                 byte[] bytes = new Byte[fs.Length];
                 fs.Read(bytes, 0, bytes.Length);
                 return bytes;
@@ -159,15 +159,15 @@ namespace Services.DAL.Common
             string rstr = "";
             try
             {
-                if (!Directory.Exists(path + sign + "\\"))
+                if (!Directory.Exists(path + sign + Path.DirectorySeparatorChar))
                 {
                     return rstr;
                 }
-                if (!IsInsideBaseFolder(path + sign + "\\"))
+                if (!IsInsideBaseFolder(path + sign + Path.DirectorySeparatorChar))
                 {
                     return rstr;
                 }
-                DirectoryInfo d = new DirectoryInfo(path + sign + "\\");
+                DirectoryInfo d = new DirectoryInfo(path + sign + Path.DirectorySeparatorChar);
                 FileInfo[] fileNameList = d.GetFiles();
                 if (null != fileNameList && fileNameList.Length > 0)
                 {
@@ -205,6 +205,7 @@ namespace Services.DAL.Common
                 {
                     Directory.CreateDirectory(svP);
                 }
+                aFileInf.F_Name = aFileInf.F_Name.Replace("\xA0", "_").Replace(" ", "_");
                 int posn;
                 if (aFileInf.F_Name.Contains("."))
                 {
@@ -218,15 +219,14 @@ namespace Services.DAL.Common
                 }
                 int i = 1;
                 string fNs = aFileInf.F_Name + "-";
-                while (File.Exists(svP + "\\" + aFileInf.F_Name + "." + aFileInf.F_Type))
+                while (File.Exists(svP + Path.DirectorySeparatorChar + aFileInf.F_Name + "." + aFileInf.F_Type))
                 {
                     aFileInf.F_Name = fNs + i;
                     i++;
                     if (i > 10) return "后台系统发生错误，请与管理员联系。";
                 }
                 aFileInf.F_Name = aFileInf.F_Name + "." + aFileInf.F_Type;
-                aFileInf.F_Name = aFileInf.F_Name.Replace("\xA0", "_").Replace(" ", "_");
-                aFileInf.F_Path = svP = svP + "\\" + aFileInf.F_Name;
+                aFileInf.F_Path = svP = svP + Path.DirectorySeparatorChar + aFileInf.F_Name;
                 if (!IsInsideBaseFolder(aFileInf.F_Path)) return "文件路径无效。";
                 #endregion
                 #region ========== 保存文件
@@ -286,7 +286,7 @@ END"
             Mdl_AttachFileInfo aFileInf = JSonMethod.Deserialize<Mdl_AttachFileInfo>(strMdl);
             try
             {
-                if (string.IsNullOrEmpty(aFileInf.F_Path)) aFileInf.F_Path = path + aFileInf.getSavePath() + "\\" + aFileInf.F_Name;
+                if (string.IsNullOrEmpty(aFileInf.F_Path)) aFileInf.F_Path = path + aFileInf.getSavePath() + Path.DirectorySeparatorChar + aFileInf.F_Name;
                 if (!IsInsideBaseFolder(aFileInf.F_Path)) return "文件路径无效。";
                 if (File.Exists(aFileInf.F_Path))
                 {
@@ -360,13 +360,13 @@ END"
             Mdl_AttachFileInfo aFileInf = JSonMethod.Deserialize<Mdl_AttachFileInfo>(strMdl);
             try
             {
-                if (string.IsNullOrEmpty(aFileInf.F_Path)) aFileInf.F_Path = path + aFileInf.getSavePath() + "\\" + aFileInf.F_Name;
+                if (string.IsNullOrEmpty(aFileInf.F_Path)) aFileInf.F_Path = path + aFileInf.getSavePath() + Path.DirectorySeparatorChar + aFileInf.F_Name;
                 if (!File.Exists(aFileInf.F_Path))
                 {
                     aFileInf.F_Path = aFileInf.F_Path.Replace("?", "\xA0");
                     if (!File.Exists(aFileInf.F_Path))
                     {
-                        aFileInf.F_Path = path + aFileInf.getSavePath() + "\\" + aFileInf.F_Name;
+                        aFileInf.F_Path = path + aFileInf.getSavePath() + Path.DirectorySeparatorChar + aFileInf.F_Name;
                         aFileInf.F_Path = aFileInf.F_Path.Replace("?", "\xA0");
                     }
                 }

@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace Services.MODEL.Models
 {
     /// <summary>
@@ -21,7 +23,7 @@ namespace Services.MODEL.Models
         /// </summary>
         public string getSavePath()
         {
-            return F_Class + "\\" + F_Key + (string.IsNullOrEmpty(F_Key2) ? "" : "\\" + F_Key2);
+            return F_Class + Path.DirectorySeparatorChar + F_Key + (string.IsNullOrEmpty(F_Key2) ? "" : Path.DirectorySeparatorChar + F_Key2);
         }
 
         /// <summary>
