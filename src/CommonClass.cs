@@ -690,7 +690,7 @@ namespace Services.DAL
         public static int getQueryResultCount(string TableName, string QryWhere)
         {
             StringBuilder sqlStr = new StringBuilder();
-            sqlStr.Append("SELECT COUNT(*) FROM " + TableName);
+            sqlStr.Append("SELECT COUNT(*) FROM " + TableName + " ");
             if (!string.IsNullOrEmpty(QryWhere))
             {
                 if (!QryWhere.ToLower().Trim().StartsWith("where"))
@@ -1122,7 +1122,7 @@ namespace Services.DAL
         /// <returns>地区编码-地区名称</returns>
         public static string getCityAddrInfoFrmWH(string warehouseCode)
         {
-            if (warehouseCode.Contains("-"))
+            if (!string.IsNullOrEmpty(warehouseCode) && warehouseCode.Contains("-"))
                 warehouseCode = StringMethod.ParseDelemeter(warehouseCode, true);
 
             if (string.IsNullOrEmpty(warehouseCode))

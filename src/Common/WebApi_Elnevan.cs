@@ -80,6 +80,7 @@ namespace Services.DAL.Common
 				{
 					// This is only started when no worker is marked as running. The worker clears
 					// the flag when it exits.
+					_running = true;
 					ThreadMethod.ThreadStart(new WebApi_Elnevan().DisposeTask, true);
 				}
 			}

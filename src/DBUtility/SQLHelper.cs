@@ -26,11 +26,12 @@ namespace DBUtility
         }
 
         /// <summary>
-        /// 本对象的连接（每次返回同一个）
+        /// 本对象的连接（每次返回同一个，已释放时换新的）
         /// </summary>
         public SqlConnection GetSqlConnection()
         {
-            if (null == _conn) _conn = new SqlConnection(DbHelper.connectionString);
+            // a disposed SqlConnection has lost its connection string
+            if (null == _conn || string.IsNullOrEmpty(_conn.ConnectionString)) _conn = new SqlConnection(DbHelper.connectionString);
             return _conn;
         }
 

@@ -30,7 +30,7 @@ namespace Services.DAL.Receivable
 
             if (!DBMethod.IsNullOrEmpty(ds))
             {
-                string sql = CommonClass.GetListByPageQuery(ViewName, strWhere, pageNum, rowCounts, OrderBy, "BK_WB_NO");
+                string sql = CommonClass.GetListByPageQuery(ViewName, strWhere, (int)ds.ExtendedProperties["CurrentPage"], rowCounts, OrderBy, "BK_WB_NO");
 
                 sql = string.Format("SELECT fee.* FROM TB_BillReceiptForDetailAll fee WHERE fee.BK_NO IN ( {0}) ORDER BY BK_TaxRate DESC,BK_Rec_Code DESC,BK_CcyCode ,BK_NO", sql);
 

@@ -1039,8 +1039,6 @@ SELECT  '{0}' PC_NO ,
                             cmd.ExecuteNonQuery();
                         }
                     });
-                cmd.CommandText = string.Format("EXEC dbo.P_Goods_FreshPcGoodsFrmPcNo @PC_NO = '{0}'", nPcNo);
-                cmd.ExecuteNonQuery();
 
 
                 cmd.CommandText = string.Format("DELETE dbo.TB_TransTruckDet WHERE PC_NO='{0}'", pcNo);
@@ -1052,6 +1050,8 @@ SELECT  '{0}' PC_NO ,
                         cmd.ExecuteNonQuery();
                     });
                 cmd.CommandText = string.Format("EXEC dbo.P_Goods_FreshPcGoodsFrmPcNo @PC_NO = '{0}'", pcNo);
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = string.Format("EXEC dbo.P_Goods_FreshPcGoodsFrmPcNo @PC_NO = '{0}'", nPcNo);
                 cmd.ExecuteNonQuery();
                 //更新派车单上下园
                 cmd.CommandText = string.Format("UPDATE dbo.TB_TransTruckInfo SET PC_Next_NO='{0}' WHERE PC_NO IN ('{0}','{1}')", pcNo, nPcNo);

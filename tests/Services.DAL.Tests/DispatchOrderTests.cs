@@ -111,6 +111,7 @@ public class DispatchOrderTests
     {
         DbHelper.ExecuteSql("INSERT INTO TB_TransTruckInfo (PC_NO, PC_OPT_TYPE, PC_STATUS, PC_CAR_NO) VALUES ('SHA240612001', 'PS', '1', '沪A12345')");
         DbHelper.ExecuteSql("INSERT INTO TB_TransTruckDet (PC_NO, TC_NO, PC_WB_NO, PC_PCS) VALUES ('SHA240612001', 'TC1', '9000-1234', 4), ('SHA240612001', 'TC1', '9000-1235', 6)");
+        DbHelper.ExecuteSql("INSERT INTO TB_CustPlan_TruckDetail (TC_NO, TC_WB_NO, TC_PCS) VALUES ('TC1', '9000-1234', 4), ('TC1', '9000-1235', 6)");
         var ds = new DataSetTB_TransTruckInfo();
         ds.TB_TransTruckInfo.Merge(DbHelper.Query("SELECT * FROM TB_TransTruckInfo WHERE PC_NO='SHA240612001'", "TB_TransTruckInfo").Tables[0]);
         Lines(ds, "SHA240612001", "9000-1235");
@@ -123,6 +124,7 @@ public class DispatchOrderTests
         Assert.Equal("SHA240612001-1", rvc.Message);
         Assert.Equal("SHA240612001:9000-1234,SHA240612001-1:9000-1235,", One("SELECT (SELECT PC_NO+':'+PC_WB_NO+',' FROM TB_TransTruckDet WHERE PC_NO LIKE 'SHA240612001%' ORDER BY PC_NO FOR XML PATH(''))"));
         Assert.Equal("SHA240612001", One("SELECT PC_Next_NO FROM TB_TransTruckInfo WHERE PC_NO='SHA240612001-1'"));
+        Assert.Equal("0,0,", One("SELECT (SELECT CONVERT(VARCHAR(10),TC_Bal_PCS)+',' FROM TB_CustPlan_TruckDetail WHERE TC_NO='TC1' ORDER BY TC_WB_NO FOR XML PATH(''))"));
 
         ds = new DataSetTB_TransTruckInfo();
         ds.TB_TransTruckInfo.Merge(DbHelper.Query("SELECT * FROM TB_TransTruckInfo WHERE PC_NO='SHA240612001-1'", "TB_TransTruckInfo").Tables[0]);

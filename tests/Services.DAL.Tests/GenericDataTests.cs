@@ -24,6 +24,7 @@ public class GenericDataTests
     {
         Assert.Equal(2, CommonClass.GetList("TB_LoansAudit", " AND PC_NO<>'W2'").Tables["TB_LoansAudit"].Rows.Count);
         Assert.Equal("W3", CommonClass.GetListWithOrderBy("TB_LoansAudit", "", "PC_NO DESC").Tables[0].Rows[0]["PC_NO"]);
+        Assert.Equal(1, CommonClass.getQueryResultCount("TB_LoansAudit", "WHERE PC_NO='W2'"));
 
         DataSet ds = CommonClass.GetListByPage("(SELECT PC_NO, Auditor FROM TB_LoansAudit) S", " AND Auditor<>'a'", 1, 10, "PC_NO", "PC_NO");
         Assert.Equal(new object[] { "W2", "W3" }, Column(ds.Tables["S"]));

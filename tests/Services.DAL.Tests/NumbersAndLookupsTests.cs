@@ -71,6 +71,8 @@ INSERT INTO T_baseAttem_Area (Area_Code, Area_Name, Area_ParentCode) VALUES ('31
         Assert.False(CommonClass.addrIsInHongKong("SHA"));
         Assert.Equal("HKG", CommonClass.getAddrParentCode("Kowloon"));
         Assert.Equal("SHA-上海市", CommonClass.getCityAddrInfoFrmWH("SHWH-上海软通仓"));
+        Assert.Equal("", CommonClass.getCityAddrInfoFrmWH(""));
+        Assert.Equal("", CommonClass.getCityAddrInfoFrmWH(null));
         Assert.Equal("SH", CommonClass.getStockNameFrmCode("SHWH"));
         Assert.Equal("HKWH-HK", CommonClass.getStockNameFrmAddrInfo("KLN-Kowloon"));
         Assert.Equal("", CommonClass.getStockNameFrmAddrInfo("XXX"));
@@ -97,7 +99,9 @@ INSERT INTO TB_InStockLabelList (BK_WB_NO, BK_SCAN_INTIME) VALUES ('9000-1234', 
     [Fact]
     public void ImportData_BulkCopiesRows()
     {
-        Assert.True(new CommonClass().ImportData(Table(new DataSet(), "TB_BaseWareHouseInfo", "STK_CODE,STK_DESC", "SZWH", "SZ", "HNWH", "HN").Tables[0]));
+        var cc = new CommonClass();
+        Assert.True(cc.ImportData(Table(new DataSet(), "TB_BaseWareHouseInfo", "STK_CODE,STK_DESC", "SZWH", "SZ", "HNWH", "HN").Tables[0]));
+        Assert.Equal(2, cc.GetDataSetbysql("SELECT STK_DESC FROM TB_BaseWareHouseInfo").Tables[0].Rows.Count);
         Assert.Equal("SZ", CommonClass.getStockNameFrmCode("SZWH"));
         Assert.Equal("HN", CommonClass.getStockNameFrmCode("HNWH"));
     }

@@ -37,14 +37,14 @@ namespace Services.DAL.Tests
             Assert.Equal(2, fee.Rows.Count);
             Assert.Equal("MISC", fee.Rows[0]["BK_Rec_Code"]);   // highest tax rate first
 
-            // page 2 of size 1 holds the second waybill; a page past the end: header clamped, no fee lines
+            // page 2 of size 1 holds the second waybill; a page past the end is clamped to the last page, fee lines too
             ds = DAL_ReceivAbleTrafficFee.Get_V_TB_AR_Info("V_TB_AR_Info_B0809", "", 2, 1);
             Assert.Equal("9000-1235", ds.Tables[0].Rows[0]["BK_WB_NO"]);
             Assert.Equal("TRK", ds.Tables["TB_BillReceiptForDetailAll"].Rows[0]["BK_Rec_Code"]);
             ds = DAL_ReceivAbleTrafficFee.Get_V_TB_AR_Info_B0809("", 5, 1);
             Assert.Equal(2, ds.ExtendedProperties["CurrentPage"]);
             Assert.Equal("9000-1235", ds.Tables[0].Rows[0]["BK_WB_NO"]);
-            Assert.Empty(ds.Tables["TB_BillReceiptForDetailAll"].Rows);
+            Assert.Equal("TRK", ds.Tables["TB_BillReceiptForDetailAll"].Rows[0]["BK_Rec_Code"]);
         }
 
         [Fact]
