@@ -29,17 +29,17 @@ namespace Services.DAL.Tests
             Assert.Equal("", FileUpDown.fileUpload(new byte[] { 4 }, Mdl("packing list.xlsx")));
             Assert.Equal("", FileUpDown.fileUpload(new byte[] { 5 }, Mdl("packing list.xlsx")));
             Assert.Equal(new[] { "invoice.pdf", "packing_list-1.xlsx", "packing_list.xlsx" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
-            Assert.Equal(3L, Convert.ToInt64(One("SELECT COUNT(DISTINCT F_Name) FROM TB_AttachFileInfo WHERE F_Key='9000-3101'")));
+            Assert.Equal(3, One("SELECT COUNT(DISTINCT F_Name) FROM TB_AttachFileInfo WHERE F_Key='9000-3101'"));
 
             Assert.Equal(new byte[] { 1, 2, 3 }, FileUpDown.fileDownload(Mdl("invoice.pdf")));
             Assert.Equal("", FileUpDown.fileDelete(Mdl("packing_list.xlsx")));
             Assert.False(File.Exists(Path.Combine(dir, "packing_list.xlsx")));
-            Assert.Equal(2L, Convert.ToInt64(One("SELECT COUNT(*) FROM TB_AttachFileInfo")));
+            Assert.Equal(2, One("SELECT COUNT(*) FROM TB_AttachFileInfo"));
             FileUpDown.fileDeleteByKey("9000-3101", "order");
             Assert.Empty(Directory.GetFiles(dir));
-            Assert.Equal(0L, Convert.ToInt64(One("SELECT COUNT(*) FROM TB_AttachFileInfo")));
-            Assert.Equal(1L, Convert.ToInt64(One("SELECT COUNT(*) FROM TB_CustOrderMessage WHERE BK_Act_Type='DOWNLOAD' AND BK_FileList='invoice.pdf'")));
-            Assert.Equal(3L, Convert.ToInt64(One("SELECT COUNT(DISTINCT BK_FileList) FROM TB_CustOrderMessage WHERE BK_No='9000-3101' AND BK_InOut_Type='O' AND BK_Act_Type='DELETE'")));
+            Assert.Equal(0, One("SELECT COUNT(*) FROM TB_AttachFileInfo"));
+            Assert.Equal(1, One("SELECT COUNT(*) FROM TB_CustOrderMessage WHERE BK_Act_Type='DOWNLOAD' AND BK_FileList='invoice.pdf'"));
+            Assert.Equal(3, One("SELECT COUNT(DISTINCT BK_FileList) FROM TB_CustOrderMessage WHERE BK_No='9000-3101' AND BK_InOut_Type='O' AND BK_Act_Type='DELETE'"));
 
             Assert.Equal("", FileUpDown.fileUpload(new byte[] { 6 }, "manifest.txt", "exports"));
             Assert.Equal("", FileUpDown.fileUpload(new byte[] { 7, 8 }, "route.csv", "exports"));
