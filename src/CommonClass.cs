@@ -468,6 +468,14 @@ namespace Services.DAL
             return null == value ? null : value.Replace("'", "''");
         }
 
+        /// <summary>
+        /// SQL数值常量：DBNull 写 NULL，小数点固定为“.”
+        /// </summary>
+        internal static string sqlNumValue(object value)
+        {
+            return Convert.IsDBNull(value) ? "NULL" : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
 
         /// <summary>
         /// 生成更新语句,update rows except exceptions

@@ -227,7 +227,7 @@ namespace DAL
         /// </summary>
         public static DataSet GetListByPager(string strWhere, int pageNum, int rowCounts, string selectColumns)
         {
-            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", "*");
+            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", selectColumns);
         }
 
         #endregion  BasicMethod

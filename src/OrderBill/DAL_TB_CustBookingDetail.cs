@@ -38,22 +38,22 @@ namespace Services.DAL.OrderBill
             StringBuilder strSql = new StringBuilder();
             strSql.Append("EXEC dbo.P_" + TableName + "_ADD");
             strSql.Append(" @BK_WB_NO ='" + EscapeSql(dr["BK_WB_NO"]) + "',");
-            strSql.Append(" @BK_LINENO =" + dr["BK_LINENO"] + ",");
+            strSql.Append(" @BK_LINENO =" + CommonClass.sqlNumValue(dr["BK_LINENO"]) + ",");
             strSql.Append(" @BK_OLD_NO ='" + EscapeSql(dr["BK_OLD_NO"]) + "',");
             strSql.Append(" @BK_ITM_NO ='" + EscapeSql(dr["BK_ITM_NO"]) + "',");
             strSql.Append(" @BK_ITM_NAME ='" + EscapeSql(dr["BK_ITM_NAME"]) + "',");
             strSql.Append(" @BK_PO_NO ='" + EscapeSql(dr["BK_PO_NO"]) + "',");
             strSql.Append(" @BK_INV_NO ='" + EscapeSql(dr["BK_INV_NO"]) + "',");
-            strSql.Append(" @BK_ITM_QTY =" + dr["BK_ITM_QTY"] + ",");
+            strSql.Append(" @BK_ITM_QTY =" + CommonClass.sqlNumValue(dr["BK_ITM_QTY"]) + ",");
             strSql.Append(" @BK_ITM_QTY_UNIT ='" + EscapeSql(dr["BK_ITM_QTY_UNIT"]) + "',");
-            strSql.Append(" @BK_ITM_PRICE =" + dr["BK_ITM_PRICE"] + ",");
-            strSql.Append(" @BK_ITM_AMT =" + dr["BK_ITM_AMT"] + ",");
+            strSql.Append(" @BK_ITM_PRICE =" + CommonClass.sqlNumValue(dr["BK_ITM_PRICE"]) + ",");
+            strSql.Append(" @BK_ITM_AMT =" + CommonClass.sqlNumValue(dr["BK_ITM_AMT"]) + ",");
             strSql.Append(" @BK_ITM_CcyCode ='" + EscapeSql(dr["BK_ITM_CcyCode"]) + "',");
-            strSql.Append(" @BK_ITM_PLT =" + dr["BK_ITM_PLT"] + ",");
-            strSql.Append(" @BK_ITM_CTN =" + dr["BK_ITM_CTN"] + ",");
-            strSql.Append(" @BK_ITM_WT =" + dr["BK_ITM_WT"] + ",");
-            strSql.Append(" @BK_ITM_NT =" + dr["BK_ITM_NT"] + ",");
-            strSql.Append(" @BK_ITM_VOL =" + dr["BK_ITM_VOL"] + "");
+            strSql.Append(" @BK_ITM_PLT =" + CommonClass.sqlNumValue(dr["BK_ITM_PLT"]) + ",");
+            strSql.Append(" @BK_ITM_CTN =" + CommonClass.sqlNumValue(dr["BK_ITM_CTN"]) + ",");
+            strSql.Append(" @BK_ITM_WT =" + CommonClass.sqlNumValue(dr["BK_ITM_WT"]) + ",");
+            strSql.Append(" @BK_ITM_NT =" + CommonClass.sqlNumValue(dr["BK_ITM_NT"]) + ",");
+            strSql.Append(" @BK_ITM_VOL =" + CommonClass.sqlNumValue(dr["BK_ITM_VOL"]) + "");
             return strSql.ToString();
         }
 
@@ -103,22 +103,22 @@ namespace Services.DAL.OrderBill
             StringBuilder strSql = new StringBuilder();
             strSql.Append("EXEC dbo.P_" + TableName + "_Update");
             strSql.Append(" @BK_WB_NO ='" + EscapeSql(dr["BK_WB_NO"]) + "',");
-            strSql.Append(" @BK_LINENO =" + dr["BK_LINENO"] + ",");
+            strSql.Append(" @BK_LINENO =" + CommonClass.sqlNumValue(dr["BK_LINENO"]) + ",");
             strSql.Append(" @BK_OLD_NO ='" + EscapeSql(dr["BK_OLD_NO"]) + "',");
             strSql.Append(" @BK_ITM_NO ='" + EscapeSql(dr["BK_ITM_NO"]) + "',");
             strSql.Append(" @BK_ITM_NAME ='" + EscapeSql(dr["BK_ITM_NAME"]) + "',");
             strSql.Append(" @BK_PO_NO ='" + EscapeSql(dr["BK_PO_NO"]) + "',");
             strSql.Append(" @BK_INV_NO ='" + EscapeSql(dr["BK_INV_NO"]) + "',");
-            strSql.Append(" @BK_ITM_QTY =" + dr["BK_ITM_QTY"] + ",");
+            strSql.Append(" @BK_ITM_QTY =" + CommonClass.sqlNumValue(dr["BK_ITM_QTY"]) + ",");
             strSql.Append(" @BK_ITM_QTY_UNIT ='" + EscapeSql(dr["BK_ITM_QTY_UNIT"]) + "',");
-            strSql.Append(" @BK_ITM_PRICE =" + dr["BK_ITM_PRICE"] + ",");
-            strSql.Append(" @BK_ITM_AMT =" + dr["BK_ITM_AMT"] + ",");
+            strSql.Append(" @BK_ITM_PRICE =" + CommonClass.sqlNumValue(dr["BK_ITM_PRICE"]) + ",");
+            strSql.Append(" @BK_ITM_AMT =" + CommonClass.sqlNumValue(dr["BK_ITM_AMT"]) + ",");
             strSql.Append(" @BK_ITM_CcyCode ='" + EscapeSql(dr["BK_ITM_CcyCode"]) + "',");
-            strSql.Append(" @BK_ITM_PLT =" + dr["BK_ITM_PLT"] + ",");
-            strSql.Append(" @BK_ITM_CTN =" + dr["BK_ITM_CTN"] + ",");
-            strSql.Append(" @BK_ITM_WT =" + dr["BK_ITM_WT"] + ",");
-            strSql.Append(" @BK_ITM_NT =" + dr["BK_ITM_NT"] + ",");
-            strSql.Append(" @BK_ITM_VOL =" + dr["BK_ITM_VOL"] + "");
+            strSql.Append(" @BK_ITM_PLT =" + CommonClass.sqlNumValue(dr["BK_ITM_PLT"]) + ",");
+            strSql.Append(" @BK_ITM_CTN =" + CommonClass.sqlNumValue(dr["BK_ITM_CTN"]) + ",");
+            strSql.Append(" @BK_ITM_WT =" + CommonClass.sqlNumValue(dr["BK_ITM_WT"]) + ",");
+            strSql.Append(" @BK_ITM_NT =" + CommonClass.sqlNumValue(dr["BK_ITM_NT"]) + ",");
+            strSql.Append(" @BK_ITM_VOL =" + CommonClass.sqlNumValue(dr["BK_ITM_VOL"]) + "");
             return strSql.ToString();
         }
 

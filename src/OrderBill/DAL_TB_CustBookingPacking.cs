@@ -64,14 +64,14 @@ namespace Services.DAL.OrderBill
             StringBuilder strSql = new StringBuilder();
             strSql.Append("EXEC dbo.P_" + TableName + "_ADD");
             strSql.Append(" @BK_WB_NO ='" + SqlStr(dr["BK_WB_NO"]) + "',");
-            strSql.Append(" @BK_Line =" + dr["BK_Line"] + ",");
+            strSql.Append(" @BK_Line =" + CommonClass.sqlNumValue(dr["BK_Line"]) + ",");
             strSql.Append(" @BK_PK_TYPE ='" + SqlStr(dr["BK_PK_TYPE"]) + "',");
             strSql.Append(" @BK_PLT_NO ='" + SqlStr(dr["BK_PLT_NO"]) + "',");
-            strSql.Append(" @BK_PK_LH =" + dr["BK_PK_LH"] + ",");
-            strSql.Append(" @BK_PK_WH =" + dr["BK_PK_WH"] + ",");
-            strSql.Append(" @BK_PK_HH =" + dr["BK_PK_HH"] + ",");
-            strSql.Append(" @BK_PK_QTY =" + dr["BK_PK_QTY"] + ",");
-            strSql.Append(" @BK_PK_VOL =" + dr["BK_PK_VOL"] + "");
+            strSql.Append(" @BK_PK_LH =" + CommonClass.sqlNumValue(dr["BK_PK_LH"]) + ",");
+            strSql.Append(" @BK_PK_WH =" + CommonClass.sqlNumValue(dr["BK_PK_WH"]) + ",");
+            strSql.Append(" @BK_PK_HH =" + CommonClass.sqlNumValue(dr["BK_PK_HH"]) + ",");
+            strSql.Append(" @BK_PK_QTY =" + CommonClass.sqlNumValue(dr["BK_PK_QTY"]) + ",");
+            strSql.Append(" @BK_PK_VOL =" + CommonClass.sqlNumValue(dr["BK_PK_VOL"]) + "");
             return strSql.ToString();
         }
         #endregion
@@ -119,14 +119,14 @@ namespace Services.DAL.OrderBill
             StringBuilder strSql = new StringBuilder();
             strSql.Append("EXEC dbo.P_" + TableName + "_Update");
             strSql.Append(" @BK_WB_NO ='" + SqlStr(dr["BK_WB_NO"]) + "',");
-            strSql.Append(" @BK_Line =" + dr["BK_Line"] + ",");
+            strSql.Append(" @BK_Line =" + CommonClass.sqlNumValue(dr["BK_Line"]) + ",");
             strSql.Append(" @BK_PK_TYPE ='" + SqlStr(dr["BK_PK_TYPE"]) + "',");
             strSql.Append(" @BK_PLT_NO ='" + SqlStr(dr["BK_PLT_NO"]) + "',");
-            strSql.Append(" @BK_PK_LH =" + dr["BK_PK_LH"] + ",");
-            strSql.Append(" @BK_PK_WH =" + dr["BK_PK_WH"] + ",");
-            strSql.Append(" @BK_PK_HH =" + dr["BK_PK_HH"] + ",");
-            strSql.Append(" @BK_PK_QTY =" + dr["BK_PK_QTY"] + ",");
-            strSql.Append(" @BK_PK_VOL =" + dr["BK_PK_VOL"] + "");
+            strSql.Append(" @BK_PK_LH =" + CommonClass.sqlNumValue(dr["BK_PK_LH"]) + ",");
+            strSql.Append(" @BK_PK_WH =" + CommonClass.sqlNumValue(dr["BK_PK_WH"]) + ",");
+            strSql.Append(" @BK_PK_HH =" + CommonClass.sqlNumValue(dr["BK_PK_HH"]) + ",");
+            strSql.Append(" @BK_PK_QTY =" + CommonClass.sqlNumValue(dr["BK_PK_QTY"]) + ",");
+            strSql.Append(" @BK_PK_VOL =" + CommonClass.sqlNumValue(dr["BK_PK_VOL"]) + "");
             return strSql.ToString();
         }
 

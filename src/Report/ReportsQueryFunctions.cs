@@ -251,9 +251,11 @@ FROM
 
 	GROUP BY t.PC_CAR_NO,tv.Vehicle_Manage_Type,Vehicle_Type,Vehicle_Kind,tv.vehicle_LineOrShort
 	) t LEFT JOIN (
+	SELECT Landmass_Mark,SUM(Oil_Num) Oil_Num,SUM(Oil_Money) Oil_Money FROM (
 	SELECT Landmass_Mark,SUM(Oil_Num) Oil_Num,SUM(dbo.getRateMoney_V2(Oil_CurrencyType,'RMB',CONVERT(VARCHAR(10),AddOil_Date,120), Oil_Money)) Oil_Money FROM dbo.TB_transVehicleOil WHERE YEAR(AddOil_Date)={0} {7} GROUP BY Landmass_Mark
 	UNION ALL
 	select Car_No Landmass_Mark,SUM(Oil_QTY) Oil_Num,SUM(Oil_AMT) Oil_Money from TB_OilInfo WHERE YEAR(Oil_Date)={0} {8} GROUP BY Car_No
+	) oil GROUP BY Landmass_Mark
 	) o ON t.PC_CAR_NO=o.Landmass_Mark
 	
 ORDER BY t.AtmSum DESC", year, Vehicle_Manage_Type, PC_OPT_TYPE, Vehicle_Kind, Vehicle_Type, PC_CAR_NO, MONTH, sOil, sOila);

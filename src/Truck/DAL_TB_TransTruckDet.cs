@@ -317,7 +317,7 @@ namespace Services.DAL.Truck
         /// </summary>
         public static DataSet GetListByPager(string strWhere, int pageNum, int rowCounts, string selectColumns)
         {
-            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", "*");
+            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", selectColumns);
         }
 
 

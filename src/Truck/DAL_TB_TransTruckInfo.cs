@@ -315,12 +315,12 @@ AND (TC_NO) IN  (SELECT TC_NO FROM dbo.TB_TransTruckDet WHERE PC_NO='{0}' AND PC
         public static DataSet GetListByPager(string strWhere, int pageNum, int rowCounts, string selectColumns)
         {
 
-            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", "*");
+            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", selectColumns);
         }
         public static DataSet GetVisitedListByPager(string strWhere, int pageNum, int rowCounts, string selectColumns)
         {
 
-            var dsRes= CommonClass.GetListByPage("V_TransTruckInfo_Visited", strWhere, pageNum, rowCounts, OrderBy + " DESC", "*");
+            var dsRes= CommonClass.GetListByPage("V_TransTruckInfo_Visited", strWhere, pageNum, rowCounts, OrderBy + " DESC", selectColumns);
            if(!DBMethod.IsNullOrEmpty(dsRes)) dsRes.Tables[0].TableName = TableName;
            return dsRes;
         }
@@ -2539,7 +2539,7 @@ VALUES  ( '{0}' ,
                 res = CommonClass.getSingleStringFrmSqlQry(string.Format("SELECT TOP 1 PC_NO FROM dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", enty.TB_TransTruckInfo.Rows[0]["PC_NO"]));
                 if (StringMethod.IsNullOrEmpty(res))
                 {
-                    return new ReturnValuesClass("修改失败，派车单号不存在：" + res, false);
+                    return new ReturnValuesClass("修改失败，派车单号不存在：" + enty.TB_TransTruckInfo.Rows[0]["PC_NO"], false);
                 }
             }
             string tcNos = "";
@@ -3223,8 +3223,9 @@ UPDATE dbo.TB_InvitTruckInfo SET PC_STATUS='0' WHERE ID={0}", id);
         {
             return CommonClass.HelpExecSql(cmd =>
             {
-                cmd.CommandText =
-                    string.Format("UPDATE dbo.TB_TransTruckInfo SET PC_OperatTeam='{1}' WHERE PC_NO='{0}'", PC_NO,team);
+                cmd.CommandText = "UPDATE dbo.TB_TransTruckInfo SET PC_OperatTeam=@team WHERE PC_NO=@PC_NO";
+                cmd.Parameters.AddWithValue("@PC_NO", PC_NO);
+                cmd.Parameters.AddWithValue("@team", team);
                 cmd.ExecuteNonQuery();
             }); 
 
@@ -3293,6 +3294,7 @@ UPDATE dbo.TB_InvitTruckInfo SET PC_STATUS='0' WHERE ID={0}", id);
                 try
                 {
                     cmd.CommandText = DeleteQuery(PC_NO);
+                    cmd.Parameters.AddWithValue("@PC_NO", PC_NO);
                     cmd.ExecuteNonQuery();
                      trans.Commit();
                 }
@@ -3313,7 +3315,7 @@ UPDATE dbo.TB_InvitTruckInfo SET PC_STATUS='0' WHERE ID={0}", id);
         {
             StringBuilder strSql = new StringBuilder();
             strSql.Append("delete from " + TableName);
-            strSql.Append(string.Format(" where PC_NO='{0}'", PC_NO));
+            strSql.Append(" where PC_NO=@PC_NO");
 
 
 

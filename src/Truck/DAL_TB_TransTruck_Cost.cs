@@ -38,10 +38,10 @@ namespace Services.DAL.Truck
             strSql.Append(" @COST_CODE ='" + EscapeSql(dr["COST_CODE"]) + "',");
             strSql.Append(" @COST_Name ='" + EscapeSql(dr["COST_Name"]) + "',");
             strSql.Append(" @COST_Type ='" + EscapeSql(dr["COST_Type"]) + "',");
-            strSql.Append(" @COST_AMT =" + dr["COST_AMT"] + ",");
+            strSql.Append(" @COST_AMT =" + CommonClass.sqlNumValue(dr["COST_AMT"]) + ",");
             strSql.Append(" @COST_CCY ='" + EscapeSql(dr["COST_CCY"]) + "',");
-            strSql.Append(" @COST_Rate =" + dr["COST_Rate"] + ",");
-            strSql.Append(" @COST_AMT_RMB =" + dr["COST_AMT_RMB"] + ",");
+            strSql.Append(" @COST_Rate =" + CommonClass.sqlNumValue(dr["COST_Rate"]) + ",");
+            strSql.Append(" @COST_AMT_RMB =" + CommonClass.sqlNumValue(dr["COST_AMT_RMB"]) + ",");
             strSql.Append(" @COST_RMK ='" + EscapeSql(dr["COST_RMK"]) + "',");
             strSql.Append(" @COST_OPT_CODE ='" + EscapeSql(dr["COST_OPT_CODE"]) + "',");
             strSql.Append(" @Recorder ='" + EscapeSql(dr["Recorder"]) + "',");
@@ -96,10 +96,10 @@ namespace Services.DAL.Truck
             strSql.Append(" [COST_CODE] ='" + EscapeSql(dr["COST_CODE"]) + "',");
             strSql.Append(" [COST_Name] ='" + EscapeSql(dr["COST_Name"]) + "',");
             strSql.Append(" [COST_Type] ='" + EscapeSql(dr["COST_Type"]) + "',");
-            strSql.Append(" [COST_AMT] =" + dr["COST_AMT"] + ",");
+            strSql.Append(" [COST_AMT] =" + CommonClass.sqlNumValue(dr["COST_AMT"]) + ",");
             strSql.Append(" [COST_CCY] ='" + EscapeSql(dr["COST_CCY"]) + "',");
-            strSql.Append(" [COST_Rate] =" + dr["COST_Rate"] + ",");
-            strSql.Append(" [COST_AMT_RMB] =" + dr["COST_AMT_RMB"] + ",");
+            strSql.Append(" [COST_Rate] =" + CommonClass.sqlNumValue(dr["COST_Rate"]) + ",");
+            strSql.Append(" [COST_AMT_RMB] =" + CommonClass.sqlNumValue(dr["COST_AMT_RMB"]) + ",");
             strSql.Append(" [COST_RMK] ='" + EscapeSql(dr["COST_RMK"]) + "',");
             strSql.Append(" [COST_OPT_CODE] ='" + EscapeSql(dr["COST_OPT_CODE"]) + "',");
             strSql.Append(" [Recorder] ='" + EscapeSql(dr["Recorder"]) + "',");
@@ -118,10 +118,10 @@ namespace Services.DAL.Truck
             strSql.Append(" @COST_CODE ='" + EscapeSql(dr["COST_CODE"]) + "',");
             strSql.Append(" @COST_Name ='" + EscapeSql(dr["COST_Name"]) + "',");
             strSql.Append(" @COST_Type ='" + EscapeSql(dr["COST_Type"]) + "',");
-            strSql.Append(" @COST_AMT =" + dr["COST_AMT"] + ",");
+            strSql.Append(" @COST_AMT =" + CommonClass.sqlNumValue(dr["COST_AMT"]) + ",");
             strSql.Append(" @COST_CCY ='" + EscapeSql(dr["COST_CCY"]) + "',");
-            strSql.Append(" @COST_Rate =" + dr["COST_Rate"] + ",");
-            strSql.Append(" @COST_AMT_RMB =" + dr["COST_AMT_RMB"] + ",");
+            strSql.Append(" @COST_Rate =" + CommonClass.sqlNumValue(dr["COST_Rate"]) + ",");
+            strSql.Append(" @COST_AMT_RMB =" + CommonClass.sqlNumValue(dr["COST_AMT_RMB"]) + ",");
             strSql.Append(" @COST_RMK ='" + EscapeSql(dr["COST_RMK"]) + "',");
             strSql.Append(" @COST_OPT_CODE ='" + EscapeSql(dr["COST_OPT_CODE"]) + "',");
             strSql.Append(" @Recorder ='" + EscapeSql(dr["Recorder"]) + "',");
@@ -233,7 +233,7 @@ namespace Services.DAL.Truck
 
         public static DataSet GetListByPager(string strWhere, int pageNum, int rowCounts, string selectColumns)
         {
-            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", "*");
+            return CommonClass.GetListByPage(TableName, strWhere, pageNum, rowCounts, OrderBy + " DESC", selectColumns);
         }
         #endregion  GetList
 

@@ -171,6 +171,12 @@ public class DispatchTripTests
         Assert.True(DAL_TB_TransTruck_Cost.DeleteByProc(P));
         Assert.False(DAL_TB_TransTruck_Cost.Exists(P));
         Assert.True(DAL_TB_TransTruck_Cost.Delete(P));
+
+        r["COST_Rate"] = DBNull.Value; r["COST_AMT_RMB"] = DBNull.Value;   // a cost row without rate writes NULL
+        DAL_TB_TransTruck_Cost.AddByProc(ds);
+        Assert.True(DAL_TB_TransTruck_Cost.UpdateByProc(ds));
+        Assert.True(DAL_TB_TransTruck_Cost.Update(ds));
+        Assert.Equal("F01:55.00:-", One("SELECT COST_CODE+':'+CONVERT(VARCHAR(20),COST_AMT)+':'+ISNULL(CONVERT(VARCHAR(20),COST_Rate),'-') FROM TB_TransTruck_Cost"));
     }
 
     [Fact]
@@ -182,13 +188,17 @@ public class DispatchTripTests
         Assert.Equal("OK", DAL_TB_TransTruckInfo.SetContNo(ds));
         Assert.Equal("CONT1234567|800.00|-", One("SELECT PC_ContNo+'|'+CONVERT(VARCHAR(20),PC_AMT)+'|'+ISNULL(PC_RETURN_AddGood, '-') FROM TB_TransTruckInfo"));
         DAL_TB_TransTruckInfo.InStock(ds);
-        Assert.True(DAL_TB_TransTruckInfo.ChangeOperatTeam(P, "调度A组").IsOK);
-        Assert.Equal("Y|SHWH-上海软通仓|调度A组|800.00", One("SELECT PC_RETURN_AddGood+'|'+PC_OUT_STOCK+'|'+PC_OperatTeam+'|'+CONVERT(VARCHAR(20),PC_AMT) FROM TB_TransTruckInfo"));
+        Assert.True(DAL_TB_TransTruckInfo.ChangeOperatTeam(P, "Joe's 调度A组").IsOK);
+        Assert.Equal("Y|SHWH-上海软通仓|Joe's 调度A组|800.00", One("SELECT PC_RETURN_AddGood+'|'+PC_OUT_STOCK+'|'+PC_OperatTeam+'|'+CONVERT(VARCHAR(20),PC_AMT) FROM TB_TransTruckInfo"));
         Assert.Equal("DataSet is null,SaveStartArrveTime", Assert.Throws<Exception>(() => DAL_TB_TransTruckInfo.InStock(new DataSet())).Message);
         ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = "SHA240612002";
         DAL_TB_TransTruckInfo.Add(ds);
         Assert.Equal(2, One("SELECT COUNT(*) FROM TB_TransTruckInfo"));
         Assert.True(DAL_TB_TransTruckInfo.Delete("SHA240612002"));
+        Assert.Equal(1, One("SELECT COUNT(*) FROM TB_TransTruckInfo"));
+        ds.TB_TransTruckInfo.Rows[0]["PC_NO"] = "SHA'0612003";
+        DAL_TB_TransTruckInfo.Add(ds);
+        Assert.True(DAL_TB_TransTruckInfo.Delete("SHA'0612003"));
         Assert.Equal(1, One("SELECT COUNT(*) FROM TB_TransTruckInfo"));
 
         Table(ds, "TB_TransTruckDet", "PC_NO,TC_NO,PC_WB_NO,PC_PCS,PC_PLT,PC_CTN,PC_QTY,PC_VOL,PC_VOL_WT,PC_WT,PC_NT,PC_CHG_WT,PC_Value",

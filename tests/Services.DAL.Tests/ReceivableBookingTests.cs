@@ -85,6 +85,11 @@ namespace Services.DAL.Tests
             DataTable dt = DAL_TB_CustBookingDetail.GetListByPage(" AND BK_WB_NO='9000-1234'", "BK_LINENO", 1, 10, "").Tables[0];
             Assert.Equal(new object[] { "平板电脑", "键盘" }, new[] { dt.Rows[0]["BK_ITM_NAME"], dt.Rows[1]["BK_ITM_NAME"] });
             Assert.Equal(120.5m, dt.Rows[1]["BK_ITM_WT"]);
+            DataSet noPlt = line(3, "鼠标");
+            noPlt.Tables[0].Rows[0]["BK_ITM_PLT"] = DBNull.Value;   // a line without pallets writes NULL
+            DAL_TB_CustBookingDetail.AddByProc(noPlt);
+            Assert.True(DAL_TB_CustBookingDetail.UpdateByProc(noPlt));
+            Assert.Equal(1, One("SELECT COUNT(*) FROM TB_CustBookingDetail WHERE BK_LINENO=3 AND BK_ITM_PLT IS NULL"));
 
             Assert.True(DAL_TB_CustBookingDetail.Delete("9000-1234"));
             Assert.Empty(DAL_TB_CustBookingDetail.GetList(" AND BK_WB_NO='9000-1234'").Tables[0].Rows);
@@ -109,6 +114,11 @@ namespace Services.DAL.Tests
             DataTable dt = DAL_TB_CustBookingPacking.GetListByPage("", "", 1, 1, "BK_Line,BK_PK_TYPE").Tables[0];
             Assert.Equal("托盘", ((DataRow)Assert.Single(dt.Rows))["BK_PK_TYPE"]);   // default order RowID desc
             Assert.Equal(2, DAL_TB_CustBookingPacking.GetList(" AND BK_PK_TYPE IN ('铁架','托盘')").Tables[0].Rows.Count);
+            DataSet noVol = line(3, "散货");
+            noVol.Tables[0].Rows[0]["BK_PK_VOL"] = DBNull.Value;   // a package without volume writes NULL
+            DAL_TB_CustBookingPacking.AddByProc(noVol);
+            Assert.True(DAL_TB_CustBookingPacking.UpdateByProc(noVol));
+            Assert.Equal(1, One("SELECT COUNT(*) FROM TB_CustBookingPacking WHERE BK_Line=3 AND BK_PK_VOL IS NULL"));
 
             Assert.True(DAL_TB_CustBookingPacking.DeleteByProc("9000-1234"));
             Assert.False(DAL_TB_CustBookingPacking.Exists("9000-1234"));

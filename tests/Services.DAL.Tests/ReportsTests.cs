@@ -68,6 +68,10 @@ INSERT INTO TB_transVehicleOil (Landmass_Mark, AddOil_Date, Oil_Num, Oil_Money, 
             " AND tv.Vehicle_Kind='厢式'", " AND tv.Vehicle_Type='9.6T'", " AND t.PC_CAR_NO='沪A12345'", "3").Tables[0];
         Assert.Equal(new object[] { 1, "沪A12345", 3990m, 100m, 900m }, new[] { t.Rows.Count, t.Rows[0]["PC_CAR_NO"], t.Rows[0]["AtmSum"], t.Rows[0]["Oil_Num"], t.Rows[0]["Oil_Money"] });
 
+        DbHelper.ExecuteSql("INSERT INTO TB_OilInfo (Car_No, Oil_Date, Oil_QTY, Oil_AMT) VALUES (N'沪A12345', '2023-03-15', 20, 200)");
+        t = ReportsQueryFunctions.VechileOutputValueAnalyze("2023", "", "", "", "", "", "").Tables[0];   // fuel in both tables: one row
+        Assert.Equal(new object[] { 2, 170m, 1500m }, new[] { t.Rows.Count, t.Rows[1]["Oil_Num"], t.Rows[1]["Oil_Money"] });
+
         t = ReportsQueryFunctions.VechileOutputValueAnalyze_BySupplier("2023", "", "", "", "", " AND com.Company_Name LIKE '%运输%'", "3, 4").Tables[0];
         Assert.Equal(new object[] { 1, "V01", "上海运输", 3990m, 2 }, new[] { t.Rows.Count, t.Rows[0]["Company_Code"], t.Rows[0]["Company_Name"], t.Rows[0]["Atm03"], t.Rows[0]["CtsSum"] });
     }
