@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
@@ -17,7 +18,7 @@ namespace Services.DAL
         public static readonly string _websvsConnPasswd = "PLACEHOLDER_PASSWORD";
 
         private static Dictionary<string, string> _configs = null;
-        private static Dictionary<string, List<TableDataModel>> _tbDict = new Dictionary<string, List<TableDataModel>>();
+        private static ConcurrentDictionary<string, List<TableDataModel>> _tbDict = new ConcurrentDictionary<string, List<TableDataModel>>();
         public static string GetSeqNoWithTrans(SqlTransaction sqlTrans, string DH_TYPE)
         {
             SqlConnection conn = sqlTrans.Connection;
@@ -255,40 +256,52 @@ namespace Services.DAL
                 command.Transaction = sqlTrans;
             }
 
-            command.CommandText = string.Format(sqlqryDate, escapeSqlValue(DH_TYPE));
-            object obj = command.ExecuteScalar();
-
-            if (null == obj)
+            try
             {
-                retSeqNo += "001";
-                if (!readOnly)
+                command.CommandText = string.Format(sqlqryDate, escapeSqlValue(DH_TYPE));
+                object obj = command.ExecuteScalar();
+
+                if (null == obj)
                 {
-                    command.CommandText = string.Format(sqlInsert, escapeSqlValue(DH_TYPE), newDate);
-                    command.ExecuteNonQuery();
+                    retSeqNo += "001";
+                    if (!readOnly)
+                    {
+                        command.CommandText = string.Format(sqlInsert, escapeSqlValue(DH_TYPE), newDate);
+                        command.ExecuteNonQuery();
+                    }
+                }
+                else
+                {
+                    int seqCount = 0;
+                    if (obj.ToString().Equals(newDate))
+                    {
+                        command.CommandText = string.Format(sqlqry, escapeSqlValue(DH_TYPE), newDate);
+                        obj = command.ExecuteScalar();
+                        int.TryParse(obj.ToString(), out seqCount);
+                    }
+                    seqCount++;
+                    retSeqNo += seqCount.ToString("d3");
+                    if (!readOnly)
+                    {
+                        command.CommandText = string.Format(sqlUpdate, escapeSqlValue(DH_TYPE), newDate, seqCount);
+                        command.ExecuteNonQuery();
+                    }
+                }
+
+                if (blnHelpTrans)
+                {
+                    if (null != sqlTrans) sqlTrans.Commit();
+                    if (null != conn) conn.Close();
                 }
             }
-            else
+            catch
             {
-                int seqCount = 0;
-                if (obj.ToString().Equals(newDate))
+                if (blnHelpTrans)
                 {
-                    command.CommandText = string.Format(sqlqry, escapeSqlValue(DH_TYPE), newDate);
-                    obj = command.ExecuteScalar();
-                    int.TryParse(obj.ToString(), out seqCount);
+                    if (null != sqlTrans) sqlTrans.Rollback();
+                    if (null != conn) conn.Close();
                 }
-                seqCount++;
-                retSeqNo += seqCount.ToString("d3");
-                if (!readOnly)
-                {
-                    command.CommandText = string.Format(sqlUpdate, escapeSqlValue(DH_TYPE), newDate, seqCount);
-                    command.ExecuteNonQuery();
-                }
-            }
-
-            if (blnHelpTrans)
-            {
-                if (null != sqlTrans) sqlTrans.Commit();
-                if (null != conn) conn.Close();
+                throw;
             }
 
             return retSeqNo;
@@ -439,6 +452,10 @@ namespace Services.DAL
                         throw new Exception("字段：" + dc.ColumnName + "太长，允许最大" + dc.MaxLength + "个英文字符，实际存储字符数：" + fv.Length);
                     }
                     fv = "'" + escapeSqlValue(fv) + "'";
+                }
+                else if (dtName.Contains("bool"))
+                {
+                    fv = (bool)dr[cName] ? "1" : "0";
                 }
                 else if (dtName.Contains("date"))
                 {
@@ -1459,12 +1476,13 @@ WHERE Addr_Code='{0}' OR Addr_Name='{0}' OR Addr_Code+'-'+Addr_Name='{0}'", esca
             {
                 if (null == _configs)
                 {
-                    _configs = new Dictionary<string, string>();
+                    var cfgs = new Dictionary<string, string>();
                     var appkeys = ConfigurationManager.AppSettings.AllKeys;
                     foreach (var key in appkeys)
                     {
-                        _configs.Add(key, ConfigurationManager.AppSettings.Get(key));
+                        cfgs.Add(key, ConfigurationManager.AppSettings.Get(key));
                     }
+                    _configs = cfgs;
                 }
 
                 return _configs;
@@ -1494,7 +1512,7 @@ WHERE Addr_Code='{0}' OR Addr_Name='{0}' OR Addr_Code+'-'+Addr_Name='{0}'", esca
         private static List<TableDataModel> getTblData(string TableName)
         {
             List<TableDataModel> tbDataMdls = null;
-            var flts = from d in _tbDict where d.Key.StartsWith(TableName) select d;
+            var flts = from d in _tbDict where d.Key.Remove(d.Key.LastIndexOf('_')) == TableName select d;
             if (null == flts || flts.Count() < 1)
             {
                 tbDataMdls = AddTblData(TableName);
@@ -1560,7 +1578,7 @@ ORDER BY col.colorder ;", escapeSqlValue(TableName));
                     tbDataMdls.Add(DBMethod.LoadModeValue<TableDataModel>(dr));
                 }
 
-                _tbDict.Add(TableName + "_" + DateTime.Now.ToLongDateString(), tbDataMdls);
+                _tbDict[TableName + "_" + DateTime.Now.ToLongDateString()] = tbDataMdls;
                 return tbDataMdls;
             }
         }

@@ -71,9 +71,12 @@ namespace Services.DAL.Common
             // disable原因干支线合一，调度中心查询和调度信息系统查询内容一致 20160722
             if (dept.Equals("调度中心") || dept.Equals("行政IT"))
             {
-                if (_MSGs.ContainsKey("调度中心"))
+                lock (_MSGs)
                 {
-                    msg += _MSGs["调度中心"];
+                    if (_MSGs.ContainsKey("调度中心"))
+                    {
+                        msg += _MSGs["调度中心"];
+                    }
                 }
             }
             return msg;
@@ -104,8 +107,11 @@ SELECT COUNT(*) cts FROM dbo.TB_TransTruckInfo WHERE PC_STATUS='2' AND PC_OPT_TY
                             ochr = CommonClass.getSingleRowValuesFrmSqlQry(sql);
                             if (ochr.Length > 0)
                             {
-                                if (_MSGs.ContainsKey(item.ToString())) _MSGs.Remove(item.ToString());
-                                _MSGs.Add(item.ToString(), String.Format("干线未派车数量：{0}；干线已派车未发车数量：{1}；干线已发车未到达数量：{2}。", ochr[0], ochr[1], ochr[2]));
+                                lock (_MSGs)
+                                {
+                                    if (_MSGs.ContainsKey(item.ToString())) _MSGs.Remove(item.ToString());
+                                    _MSGs.Add(item.ToString(), String.Format("干线未派车数量：{0}；干线已派车未发车数量：{1}；干线已发车未到达数量：{2}。", ochr[0], ochr[1], ochr[2]));
+                                }
                             }
                             break;
                             #endregion

@@ -29,6 +29,7 @@ namespace Services.DAL.Common
 
             FileStream fs = null;
             StreamWriter sw = null;
+            string err = "";
             int x = 0;
             while (x < 10)
             {
@@ -45,10 +46,12 @@ namespace Services.DAL.Common
                     // Setting x to 10 ends the loop after a successful write; failures increment
                     // x, so at most ten attempts are made, three seconds apart.
                     x = 10;
+                    err = "";
                 }
                 catch (Exception ex)
                 {
                     log("写入文件时发生错误：" + uploadFile + "  " + ex.Message);
+                    err = ex.Message;
                     x++;
                     Thread.Sleep(3000);
                 }
@@ -67,8 +70,8 @@ namespace Services.DAL.Common
                     }
                 }
             }
-            // Always returns an empty string, even when all ten attempts fail.
-            return "";
+            // Returns an empty string once the line is written, else the last attempt's error.
+            return err;
         }
 
         public DateTime DelayOneSecond()

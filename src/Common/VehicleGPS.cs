@@ -25,44 +25,47 @@ namespace Services.DAL.Common
             
             #region 查询次数控制
             //一分钟没有查询的从库中清除掉
-            if (_QryStore.Count > 1000)
+            lock (_QryStore)
             {
-                Dictionary<String, DateTime>.KeyCollection qKeys = _QryStore.Keys;
-
-                foreach (String qKey in new List<String>(qKeys))
+                if (_QryStore.Count > 1000)
                 {
-                    DateTime qDt = DateTime.MinValue;
-                    _QryStore.TryGetValue(qKey, out qDt);
+                    Dictionary<String, DateTime>.KeyCollection qKeys = _QryStore.Keys;
 
-                    if (qDt.AddMinutes(1) < DateTime.Now) _QryStore.Remove(qKey);
-                }
-            }
-
-            //被查询的车辆10秒钟之内不能再被查询
-            if (!string.IsNullOrEmpty(carNo))
-            {
-                //被查询过的
-                if (_QryStore.ContainsKey(carNo))
-                {
-                    DateTime dt = DateTime.MinValue;
-                    _QryStore.TryGetValue(carNo, out dt);
-
-                    //已经被查询，10秒之内
-                    if (dt.AddSeconds(10) > DateTime.Now)
+                    foreach (String qKey in new List<String>(qKeys))
                     {
-                        rtnCl = new ReturnValuesClass<GpsRecorder>("同一车牌10秒钟之内只能查询一次。");
-                        return JSonMethod.Serialize<ReturnValuesClass<GpsRecorder>>(rtnCl);
+                        DateTime qDt = DateTime.MinValue;
+                        _QryStore.TryGetValue(qKey, out qDt);
+
+                        if (qDt.AddMinutes(1) < DateTime.Now) _QryStore.Remove(qKey);
                     }
-                    //10秒之外
+                }
+
+                //被查询的车辆10秒钟之内不能再被查询
+                if (!string.IsNullOrEmpty(carNo))
+                {
+                    //被查询过的
+                    if (_QryStore.ContainsKey(carNo))
+                    {
+                        DateTime dt = DateTime.MinValue;
+                        _QryStore.TryGetValue(carNo, out dt);
+
+                        //已经被查询，10秒之内
+                        if (dt.AddSeconds(10) > DateTime.Now)
+                        {
+                            rtnCl = new ReturnValuesClass<GpsRecorder>("同一车牌10秒钟之内只能查询一次。");
+                            return JSonMethod.Serialize<ReturnValuesClass<GpsRecorder>>(rtnCl);
+                        }
+                        //10秒之外
+                        else
+                        {
+                            _QryStore.Remove(carNo);
+                            _QryStore.Add(carNo, DateTime.Now);
+                        }
+                    }
                     else
                     {
-                        _QryStore.Remove(carNo);
                         _QryStore.Add(carNo, DateTime.Now);
                     }
-                }
-                else
-                {
-                    _QryStore.Add(carNo, DateTime.Now);
                 }
             }
             #endregion

@@ -97,14 +97,15 @@ namespace Services.DAL.Common
 			{
 				do
 				{
-					// The loop only ends through this return once the queue is empty. An exception
-					// ends the worker early, and any tasks still queued wait until the next
-					// AddElnevanTask call starts a new worker.
+					// The loop only ends through this return once the queue is empty; the flag is
+					// cleared under the queue's lock, so a task queued after this starts a new worker.
+					// An exception ends the worker early, and any tasks still queued wait until the
+					// next AddElnevanTask call starts a new worker.
 					lock (_task)
 					{
 						if (_task.Count > 0)
 							task = _task.Dequeue();
-						else return;
+						else { lock (lockObj) { _running = false; } return; }
 					}
 					List<ElnevanPostClass> list = TransTask(task);
 					list.ForEach(elnevan =>
@@ -119,9 +120,6 @@ namespace Services.DAL.Common
 			catch (Exception ex)
 			{
 				log(ex.Message);
-			}
-			finally
-			{
 				lock (lockObj)
 				{
 					_running = false;

@@ -50,6 +50,13 @@ public class GenericDataTests
         Assert.Equal(1, DbHelper.ExecuteSql(CommonClass.getMdlUpdateQry(l)));
         Assert.Equal("carl|2024-06-12 08:30", CommonClass.getSingleStringFrmSqlQry(
             "SELECT Auditor + '|' + CONVERT(VARCHAR(16), AuditDate, 120) FROM TB_LoansAudit WHERE PC_NO='W2'"));
+
+        DataTable t = new DataTable("TB_LoansAudit");
+        t.Columns.Add("PC_NO", typeof(string));
+        t.Columns.Add("Auditor", typeof(bool));
+        t.Rows.Add("W9", true);
+        Assert.Equal(1, DbHelper.ExecuteSql(CommonClass.getInsertQry(t.Rows[0])));   // a boolean is written as 1 or 0
+        Assert.Equal("1", CommonClass.getSingleStringFrmSqlQry("SELECT Auditor FROM TB_LoansAudit WHERE PC_NO='W9'"));
     }
 
     [Fact]
