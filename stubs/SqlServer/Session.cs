@@ -5,8 +5,8 @@ using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SqlServerStandIn;
 
-sealed class Var { public T T; public object V; }
-sealed class Arg { public string Name, BoundTo; public object V; public bool Out, Default; }
+sealed class Var { public SqlType Type; public object Value; }
+sealed class Arg { public string Name, BoundTo; public object Value; public bool Out, Default; }
 sealed class Cursor { public SelectStatement Sel; public List<object[]> Rows; public int Pos; }
 
 sealed class Frame
@@ -23,7 +23,7 @@ enum Flow { Next, Break, Continue, Return }
 sealed class Session
 {
     public readonly Schema Sch; public readonly SqliteConnection Db; readonly string Catalog;
-    public TdsOut O = new();
+    public TdsOut Out = new();
     public readonly Dictionary<string, Tbl> Temp = new(StringComparer.OrdinalIgnoreCase);
     public string IdentityInsert;
     bool NoCount, FmtOnly;
@@ -37,10 +37,10 @@ sealed class Session
     public Session(Schema sch, string catalog, SqliteConnection db)
     {
         Sch = sch; Catalog = catalog; Db = db;
-        Fn.Register(db);
+        SqliteFunctions.Register(db);
         db.CreateCollation("NOCASE", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase));
         foreach (var fn in sch.Funcs.Values.Where(f => f.ReturnType is ScalarFunctionReturnType))
-            db.CreateFunction("udf_" + fn.Name.BaseIdentifier.Value, (object[] a) => V.Bind(CallFunc(fn, a)), false);
+            db.CreateFunction("udf_" + fn.Name.BaseIdentifier.Value, (object[] a) => Values.Bind(CallFunc(fn, a)), false);
         Exec("PRAGMA busy_timeout=10000");
     }
 
@@ -56,24 +56,24 @@ sealed class Session
     {
         using var c = Db.CreateCommand();
         c.CommandText = sql;
-        for (int i = 0; i < args.Length; i++) c.Parameters.AddWithValue("@a" + i, V.Bind(args[i]));
+        for (int i = 0; i < args.Length; i++) c.Parameters.AddWithValue("@a" + i, Values.Bind(args[i]));
         Sql(() => c.ExecuteNonQuery());
     }
 
     static readonly bool Trace = Environment.GetEnvironmentVariable("STANDIN_TRACE") == "1";
 
-    SqliteCommand Cmd(string sql, Tr tr, Frame f)
+    SqliteCommand Cmd(string sql, Translator tr, Frame f)
     {
         if (Trace) Console.Error.WriteLine("  sqlite> " + sql);
         var c = Db.CreateCommand();
         c.CommandText = sql;
-        for (int i = 0; i < tr.Params.Count; i++) c.Parameters.AddWithValue("@p" + i, V.Bind(Get(tr.Params[i], f)));
+        for (int i = 0; i < tr.Params.Count; i++) c.Parameters.AddWithValue("@p" + i, Values.Bind(Get(tr.Params[i], f)));
         return c;
     }
 
     object Get(string name, Frame f)
     {
-        if (!name.StartsWith("@@")) return f.Vars.TryGetValue(name, out var v) ? v.V : throw new SqlErr(137, $"Must declare the scalar variable \"{name}\".");
+        if (!name.StartsWith("@@")) return f.Vars.TryGetValue(name, out var v) ? v.Value : throw new SqlErr(137, $"Must declare the scalar variable \"{name}\".");
         return name.ToUpperInvariant() switch
         {
             "@@IDENTITY" => Identity, "@@ROWCOUNT" => RowCount, "@@FETCH_STATUS" => FetchStatus, "@@TRANCOUNT" => (long)TranCount,
@@ -100,7 +100,7 @@ sealed class Session
         return new SqlErr(8180, "SQLite: " + e.Message);
     }
 
-    object Scalar(string sql, Tr tr, Frame f) => Sql(() => { using var c = Cmd(sql, tr, f); return V.N(c.ExecuteScalar()); });
+    object Scalar(string sql, Translator tr, Frame f) => Sql(() => { using var c = Cmd(sql, tr, f); return Values.NullIfDbNull(c.ExecuteScalar()); });
 
     // ---------- requests ----------
 
@@ -115,27 +115,27 @@ sealed class Session
     public void Guard(Action a)
     {
         try { a(); }
-        catch (SqlErr e) { O.Msg(true, e.Num, 1, e.Class, e.Message); }
-        catch (SqliteException e) { var x = Map(e); O.Msg(true, x.Num, 1, x.Class, x.Message); }
+        catch (SqlErr e) { Out.Msg(true, e.Num, 1, e.Class, e.Message); }
+        catch (SqliteException e) { var x = Map(e); Out.Msg(true, x.Num, 1, x.Class, x.Message); }
         catch (Exception e) when (e is not IOException)
         {
             Console.Error.WriteLine(e);
-            O.Msg(true, 50000, 1, 16, "SQL Server stand-in internal error: " + e.Message);
+            Out.Msg(true, 50000, 1, 16, "SQL Server stand-in internal error: " + e.Message);
         }
     }
 
     public void SqlBatch(byte[] p)
     {
-        var r = new Rd(p);
+        var r = new TdsReader(p);
         r.SkipAllHeaders();
-        string sql = Encoding.Unicode.GetString(p, r.P, p.Length - r.P);
+        string sql = Encoding.Unicode.GetString(p, r.Pos, p.Length - r.Pos);
         Guard(() => Batch(sql, new Frame()));
-        O.FinishBatch();
+        Out.FinishBatch();
     }
 
-    public void Tm(byte[] p)
+    public void TransactionManager(byte[] p)
     {
-        var r = new Rd(p);
+        var r = new TdsReader(p);
         r.SkipAllHeaders();
         int t = r.U16();
         Guard(() =>
@@ -143,19 +143,19 @@ sealed class Session
             if (t == 5) Begin(); else if (t == 7) Commit(); else if (t == 8) Rollback();
             else throw new SqlErr(40000, $"The SQL Server stand-in does not support transaction manager request {t}.");
         });
-        O.FinishBatch();
+        Out.FinishBatch();
     }
 
     void Begin()
     {
-        if (TranCount == 0) { Exec("BEGIN IMMEDIATE"); tranId++; O.Env(8, BitConverter.GetBytes(tranId), Array.Empty<byte>()); }
+        if (TranCount == 0) { Exec("BEGIN IMMEDIATE"); tranId++; Out.Env(8, BitConverter.GetBytes(tranId), Array.Empty<byte>()); }
         TranCount++;
     }
 
     void Commit()
     {
         if (TranCount == 0) throw new SqlErr(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-        if (--TranCount == 0) { Exec("COMMIT"); O.Env(9, Array.Empty<byte>(), BitConverter.GetBytes(tranId)); }
+        if (--TranCount == 0) { Exec("COMMIT"); Out.Env(9, Array.Empty<byte>(), BitConverter.GetBytes(tranId)); }
     }
 
     void Rollback()
@@ -163,12 +163,12 @@ sealed class Session
         if (TranCount == 0) throw new SqlErr(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
         TranCount = 0;
         Exec("ROLLBACK");
-        O.Env(10, Array.Empty<byte>(), BitConverter.GetBytes(tranId));
+        Out.Env(10, Array.Empty<byte>(), BitConverter.GetBytes(tranId));
     }
 
     public void Rpc(byte[] p)
     {
-        var r = new Rd(p);
+        var r = new TdsReader(p);
         r.SkipAllHeaders();
         while (r.More)
         {
@@ -177,44 +177,44 @@ sealed class Session
             if (nl == 0xFFFF) id = r.U16(); else name = r.Chars(nl);
             r.U16();
             var ps = new List<(string Name, byte Status, object V)>();
-            while (r.More && r.B[r.P] != 0xFF && r.B[r.P] != 0x80)
+            while (r.More && r.Buf[r.Pos] != 0xFF && r.Buf[r.Pos] != 0x80)
             {
                 string pn = r.BVar();
                 byte st = r.U8();
                 ps.Add((pn, st, r.Value(r.TypeInfo(false))));
             }
-            if (r.More) r.P++;
+            if (r.More) r.Pos++;
             int rs = 0;
-            var outs = new List<(int, string, T, object)>();
+            var outs = new List<(int, string, SqlType, object)>();
             bool ok = false;
             Guard(() =>
             {
                 Frame f;
-                if (id == 10 || name != null && Tr.Eq(Base(name), "sp_executesql"))
+                if (id == 10 || name != null && Translator.Eq(Base(name), "sp_executesql"))
                 {
                     if (ps.Count == 0) throw new SqlErr(201, "Procedure or function 'sp_executesql' expects parameter '@statement', which was not supplied.");
-                    var rest = ps.Skip(2).Select(x => new Arg { Name = x.Name, V = x.V }).ToList();
-                    f = ExecSql(V.Str(ps[0].V), ps.Count > 1 ? V.Str(ps[1].V) : null, rest, 1);
+                    var rest = ps.Skip(2).Select(x => new Arg { Name = x.Name, Value = x.V }).ToList();
+                    f = ExecSql(Values.Str(ps[0].V), ps.Count > 1 ? Values.Str(ps[1].V) : null, rest, 1);
                     for (int i = 2; i < ps.Count; i++)
-                        if ((ps[i].Status & 1) != 0) { var v = f.Vars[ps[i].Name]; outs.Add((i, ps[i].Name, v.T, v.V)); }
+                        if ((ps[i].Status & 1) != 0) { var v = f.Vars[ps[i].Name]; outs.Add((i, ps[i].Name, v.Type, v.Value)); }
                 }
                 else
                 {
                     if (name == null) throw new SqlErr(40000, $"The SQL Server stand-in does not support system procedure id {id}.");
                     var proc = Sch.Procs.GetValueOrDefault(Base(name)) ?? throw new SqlErr(2812, $"Could not find stored procedure '{name}'.");
-                    var args = ps.Select(x => new Arg { Name = x.Name == "" ? null : x.Name, V = x.V, Out = (x.Status & 1) != 0, Default = (x.Status & 2) != 0 }).ToList();
+                    var args = ps.Select(x => new Arg { Name = x.Name == "" ? null : x.Name, Value = x.V, Out = (x.Status & 1) != 0, Default = (x.Status & 2) != 0 }).ToList();
                     rs = Call(proc, args, 1, out f);
                     for (int i = 0; i < args.Count; i++)
-                        if (args[i].Out && args[i].BoundTo != null) { var v = f.Vars[args[i].BoundTo]; outs.Add((i, ps[i].Name, v.T, v.V)); }
+                        if (args[i].Out && args[i].BoundTo != null) { var v = f.Vars[args[i].BoundTo]; outs.Add((i, ps[i].Name, v.Type, v.Value)); }
                 }
                 ok = true;
             });
             if (ok)
             {
-                O.ReturnStatus(rs);
-                foreach (var (i, n, t, v) in outs) O.ReturnValue(i, n, t, v);
+                Out.ReturnStatus(rs);
+                foreach (var (i, n, t, v) in outs) Out.ReturnValue(i, n, t, v);
             }
-            O.Done(TdsOut.DONEPROC, (ushort)((r.More ? 1 : 0) | (O.Errors ? 2 : 0)), 0xE0, 0);
+            Out.Done(TdsOut.DONEPROC, (ushort)((r.More ? 1 : 0) | (Out.Errors ? 2 : 0)), 0xE0, 0);
         }
     }
 
@@ -230,7 +230,7 @@ sealed class Session
             var script = Schema.Parse("DECLARE " + Regex.Replace(decl, @"\b(OUTPUT|OUT|READONLY)\b", "", RegexOptions.IgnoreCase));
             foreach (var e in ((DeclareVariableStatement)script.Batches[0].Statements[0]).Declarations)
             {
-                f.Vars[e.VariableName.Value] = new Var { T = T.From(e.DataType) };
+                f.Vars[e.VariableName.Value] = new Var { Type = SqlType.From(e.DataType) };
                 names.Add(e.VariableName.Value);
             }
         }
@@ -238,7 +238,7 @@ sealed class Session
         {
             string n = args[i].Name is null or "" ? (i < names.Count ? names[i] : null) : args[i].Name;
             if (n == null || !f.Vars.TryGetValue(n, out var v)) throw new SqlErr(8145, $"{n} is not a parameter for procedure sp_executesql.");
-            v.V = V.To(args[i].V, v.T);
+            v.Value = Values.To(args[i].Value, v.Type);
             args[i].BoundTo = n;
         }
         if (stmt != null) Batch(stmt, f);
@@ -252,9 +252,9 @@ sealed class Session
             if (bulk == null) throw new SqlErr(4804, "While reading current row from host, a premature end-of-message was encountered.");
             var (tb, cols) = bulk.Value;
             bulk = null;
-            var r = new Rd(p);
+            var r = new TdsReader(p);
             if (r.U8() != 0x81) throw new SqlErr(4804, "Bulk load data was expected but not sent.");
-            var tis = new TI[r.U16()];
+            var tis = new TdsTypeInfo[r.U16()];
             for (int i = 0; i < tis.Length; i++) { r.I32(); r.U16(); tis[i] = r.TypeInfo(true); r.BVar(); }
             if (tis.Length != cols.Count) throw new SqlErr(4804, "The column count of the bulk load data does not match the insert bulk statement.");
             bool own = TranCount == 0;
@@ -266,24 +266,24 @@ sealed class Session
                 while (r.More)
                 {
                     byte tok = r.U8();
-                    if (tok == 0xFD) break;
+                    if (tok == TdsOut.DONE) break;
                     if (tok != 0xD1) throw new SqlErr(4804, $"Unexpected token 0x{tok:X2} in bulk load data.");
                     // NULLs are left out, so that the columns' defaults apply (no KEEP_NULLS)
-                    var vals = tis.Select((t, i) => V.To(r.Value(t), cols[i].T)).ToList();
+                    var vals = tis.Select((t, i) => Values.To(r.Value(t), cols[i].Type)).ToList();
                     var use = Enumerable.Range(0, vals.Count).Where(i => vals[i] != null).ToList();
                     c.CommandText = use.Count == 0 ? $"INSERT INTO {tb.Sql} DEFAULT VALUES"
-                        : $"INSERT INTO {tb.Sql} ({string.Join(", ", use.Select(i => Tr.Qn(cols[i].Name)))}) VALUES ({string.Join(", ", use.Select(i => "@a" + i))})";
+                        : $"INSERT INTO {tb.Sql} ({string.Join(", ", use.Select(i => Translator.Quote(cols[i].Name)))}) VALUES ({string.Join(", ", use.Select(i => "@a" + i))})";
                     c.Parameters.Clear();
-                    foreach (int i in use) c.Parameters.AddWithValue("@a" + i, V.Bind(vals[i]));
+                    foreach (int i in use) c.Parameters.AddWithValue("@a" + i, Values.Bind(vals[i]));
                     Sql(() => c.ExecuteNonQuery());
                     n++;
                 }
                 if (own) Exec("COMMIT");
             }
             catch { if (own) Exec("ROLLBACK"); throw; }
-            O.Done(TdsOut.DONE, 0x10, 0xF0, n);
+            Out.Done(TdsOut.DONE, 0x10, 0xF0, n);
         });
-        O.FinishBatch();
+        Out.FinishBatch();
     }
 
     // ---------- the interpreter ----------
@@ -328,7 +328,7 @@ sealed class Session
         }
     }
 
-    Tr NewTr(Frame f) => new(Sch, this, f);
+    Translator NewTr(Frame f) => new(Sch, this, f);
 
     Flow Exec(TSqlStatement st, Frame f)
     {
@@ -341,16 +341,16 @@ sealed class Session
             case DeclareVariableStatement d:
                 foreach (var e in d.Declarations)
                 {
-                    if (e.DataType is SqlDataTypeReference { SqlDataTypeOption: SqlDataTypeOption.Cursor }) throw Tr.NotSupported(e);
-                    var t = T.From(e.DataType);
+                    if (e.DataType is SqlDataTypeReference { SqlDataTypeOption: SqlDataTypeOption.Cursor }) throw Translator.NotSupported(e);
+                    var t = SqlType.From(e.DataType);
                     if (e.Value != null || !f.Vars.ContainsKey(e.VariableName.Value))
-                        f.Vars[e.VariableName.Value] = new Var { T = t, V = e.Value == null ? null : V.To(Eval(e.Value, f), t) };
+                        f.Vars[e.VariableName.Value] = new Var { Type = t, Value = e.Value == null ? null : Values.To(Eval(e.Value, f), t) };
                 }
                 break;
             case DeclareTableVariableStatement dt: TableVar(dt.Body, f); break;
             case SetVariableStatement sv:
-                if (sv.CursorDefinition != null || sv.Expression == null) throw Tr.NotSupported(sv);
-                Assign(f, sv.Variable.Name, Eval(sv.AssignmentKind == AssignmentKind.Equals ? sv.Expression : Tr.Compound(sv.Variable, sv.AssignmentKind, sv.Expression), f));
+                if (sv.CursorDefinition != null || sv.Expression == null) throw Translator.NotSupported(sv);
+                Assign(f, sv.Variable.Name, Eval(sv.AssignmentKind == AssignmentKind.Equals ? sv.Expression : Translator.Compound(sv.Variable, sv.AssignmentKind, sv.Expression), f));
                 RowCount = 1L;
                 break;
             case IfStatement i:
@@ -391,7 +391,7 @@ sealed class Session
             {
                 var c = GetCursor(fc.Cursor);
                 if (c.Rows == null) throw new SqlErr(16917, "Cursor is not open.");
-                if (fc.FetchType != null && fc.FetchType.Orientation is not (FetchOrientation.Next or FetchOrientation.None)) throw Tr.NotSupported(fc.FetchType);
+                if (fc.FetchType != null && fc.FetchType.Orientation is not (FetchOrientation.Next or FetchOrientation.None)) throw Translator.NotSupported(fc.FetchType);
                 if (c.Pos < c.Rows.Count)
                 {
                     var row = c.Rows[c.Pos++];
@@ -409,17 +409,17 @@ sealed class Session
             case RaiseErrorStatement re:
             {
                 object m = Eval(re.FirstParameter, f);
-                int sev = (int)V.Lng(Eval(re.SecondParameter, f)), state = (int)V.Lng(Eval(re.ThirdParameter, f));
+                int sev = (int)Values.Lng(Eval(re.SecondParameter, f)), state = (int)Values.Lng(Eval(re.ThirdParameter, f));
                 var args = re.OptionalParameters.Select(p => Eval(p, f)).ToList();
                 int ai = 0;
-                string msg = Regex.Replace(V.Str(m) ?? "", @"%%|%[-+ 0#]*(\d+|\*)?(\.(\d+|\*))?(h|l|I64)?[dioxXsu]",
-                    x => x.Value == "%%" ? "%" : ai < args.Count ? V.Str(args[ai++]) ?? "(null)" : "(null)");
+                string msg = Regex.Replace(Values.Str(m) ?? "", @"%%|%[-+ 0#]*(\d+|\*)?(\.(\d+|\*))?(h|l|I64)?[dioxXsu]",
+                    x => x.Value == "%%" ? "%" : ai < args.Count ? Values.Str(args[ai++]) ?? "(null)" : "(null)");
                 int num = m is long l ? (int)l : 50000;
-                O.Msg(sev > 10, num, state, sev, msg, f.Proc, re.StartLine);
+                Out.Msg(sev > 10, num, state, sev, msg, f.Proc, re.StartLine);
                 if (sev > 10) Error = (long)num;
                 break;
             }
-            case PrintStatement pr: O.Msg(false, 0, 1, 0, V.Str(Eval(pr.Expression, f)) ?? "", f.Proc, pr.StartLine); break;
+            case PrintStatement pr: Out.Msg(false, 0, 1, 0, Values.Str(Eval(pr.Expression, f)) ?? "", f.Proc, pr.StartLine); break;
             case PredicateSetStatement ps:
                 if (ps.Options.HasFlag(SetOptions.NoCount)) NoCount = ps.IsOn;
                 if (ps.Options.HasFlag(SetOptions.FmtOnly)) FmtOnly = ps.IsOn;
@@ -441,7 +441,7 @@ sealed class Session
                 string n = ct.SchemaObjectName.BaseIdentifier.Value;
                 if (Temp.ContainsKey(n)) throw new SqlErr(2714, $"There is already an object named '{n}' in the database.");
                 var ddl = new List<string>();
-                Temp[n] = NewTr(f).CreateTable(n, "temp." + Tr.Qn(n), ct.Definition, ddl);
+                Temp[n] = NewTr(f).CreateTable(n, "temp." + Translator.Quote(n), ct.Definition, ddl);
                 foreach (var s in ddl) Exec(s);
                 break;
             }
@@ -453,7 +453,7 @@ sealed class Session
                     Exec("DROP TABLE " + t.Sql);
                 }
                 break;
-            default: throw Tr.NotSupported(st);
+            default: throw Translator.NotSupported(st);
         }
         return Flow.Next;
     }
@@ -463,12 +463,12 @@ sealed class Session
 
     void Done(Frame f, ushort cmd, long n)
     {
-        O.Done(f.Depth == 0 ? TdsOut.DONE : TdsOut.DONEINPROC, (ushort)(1 | (NoCount ? 0 : 0x10)), cmd, n);
+        Out.Done(f.Depth == 0 ? TdsOut.DONE : TdsOut.DONEINPROC, (ushort)(1 | (NoCount ? 0 : 0x10)), cmd, n);
     }
 
     void Select(SelectStatement s, Frame f)
     {
-        if (s.Into != null || s.WithCtesAndXmlNamespaces != null || s.ComputeClauses?.Count > 0) throw Tr.NotSupported(s);
+        if (s.Into != null || s.WithCtesAndXmlNamespaces != null || s.ComputeClauses?.Count > 0) throw Translator.NotSupported(s);
         var tr = NewTr(f);
         var q = tr.Query(s.QueryExpression, null);
         if (q.Sets.Count > 0)
@@ -486,20 +486,20 @@ sealed class Session
             });
             return;
         }
-        O.ColMeta(q.Cols);
+        Out.ColMeta(q.Cols);
         long rows = FmtOnly ? 0 : Sql(() =>
         {
             long n = 0;
             using var r = Cmd(q.Sql, tr, f).ExecuteReader();
             var vals = new object[q.Cols.Count];
-            while (r.Read()) { r.GetValues(vals); O.Row(q.Cols, vals); n++; }
+            while (r.Read()) { r.GetValues(vals); Out.Row(q.Cols, vals); n++; }
             return n;
         });
         RowCount = rows;
         Done(f, 0xC1, rows);
     }
 
-    void Dml(Frame f, ushort cmd, Func<Tr, (string, Tbl)> make)
+    void Dml(Frame f, ushort cmd, Func<Translator, (string, Tbl)> make)
     {
         var tr = NewTr(f);
         var (sql, tb) = make(tr);
@@ -513,7 +513,7 @@ sealed class Session
     void Assign(Frame f, string name, object v)
     {
         if (!f.Vars.TryGetValue(name, out var x)) throw new SqlErr(137, $"Must declare the scalar variable \"{name}\".");
-        x.V = V.To(v, x.T);
+        x.Value = Values.To(v, x.Type);
     }
 
     object Eval(ScalarExpression e, Frame f)
@@ -526,7 +526,7 @@ sealed class Session
             case VariableReference v: return Get(v.Name, f);
         }
         var tr = NewTr(f);
-        return Scalar("SELECT " + tr.Ex(e, new Scope()).S, tr, f);
+        return Scalar("SELECT " + tr.Ex(e, new Scope()).Sql, tr, f);
     }
 
     bool Cond(BooleanExpression b, Frame f)
@@ -551,11 +551,11 @@ sealed class Session
         var spec = ex.ExecuteSpecification;
         if (spec.ExecutableEntity is ExecutableStringList sl)
         {
-            if (sl.Parameters.Count > 0) throw Tr.NotSupported(sl);
+            if (sl.Parameters.Count > 0) throw Translator.NotSupported(sl);
             var sb = new StringBuilder();
             foreach (var v in sl.Strings)
             {
-                string x = V.Str(Eval(v, f));
+                string x = Values.Str(Eval(v, f));
                 if (x == null) return;
                 sb.Append(x);
             }
@@ -563,30 +563,30 @@ sealed class Session
             return;
         }
         var pr = (ExecutableProcedureReference)spec.ExecutableEntity;
-        if (pr.ProcedureReference.ProcedureReference == null) throw Tr.NotSupported(pr);
+        if (pr.ProcedureReference.ProcedureReference == null) throw Translator.NotSupported(pr);
         string name = pr.ProcedureReference.ProcedureReference.Name.BaseIdentifier.Value;
         var args = pr.Parameters.Select(p => new Arg
         {
             Name = p.Variable?.Name, Out = p.IsOutput, Default = p.ParameterValue is DefaultLiteral,
-            V = p.ParameterValue is DefaultLiteral ? null : Eval(p.ParameterValue, f)
+            Value = p.ParameterValue is DefaultLiteral ? null : Eval(p.ParameterValue, f)
         }).ToList();
-        if (Tr.Eq(name, "sp_executesql"))
+        if (Translator.Eq(name, "sp_executesql"))
         {
             if (args.Count == 0) throw new SqlErr(201, "Procedure or function 'sp_executesql' expects parameter '@statement', which was not supplied.");
-            var ef = ExecSql(V.Str(args[0].V), args.Count > 1 ? V.Str(args[1].V) : null, args.Skip(2).ToList(), f.Depth + 1);
+            var ef = ExecSql(Values.Str(args[0].Value), args.Count > 1 ? Values.Str(args[1].Value) : null, args.Skip(2).ToList(), f.Depth + 1);
             for (int i = 2; i < args.Count; i++)
-                if (args[i].Out && pr.Parameters[i].ParameterValue is VariableReference vr) Assign(f, vr.Name, ef.Vars[args[i].BoundTo].V);
+                if (args[i].Out && pr.Parameters[i].ParameterValue is VariableReference vr) Assign(f, vr.Name, ef.Vars[args[i].BoundTo].Value);
             return;
         }
-        if (Tr.Eq(name, "sp_tablecollations_100") || Tr.Eq(name, "sp_tablecollations_90"))
+        if (Translator.Eq(name, "sp_tablecollations_100") || Translator.Eq(name, "sp_tablecollations_90"))
         {
-            TableCollations(V.Str(args[0].V), f);
+            TableCollations(Values.Str(args[0].Value), f);
             return;
         }
         var proc = Sch.Procs.GetValueOrDefault(name) ?? throw new SqlErr(2812, $"Could not find stored procedure '{name}'.");
         int rs = Call(proc, args, f.Depth + 1, out var pf);
         for (int i = 0; i < args.Count; i++)
-            if (args[i].Out && args[i].BoundTo != null && pr.Parameters[i].ParameterValue is VariableReference vr) Assign(f, vr.Name, pf.Vars[args[i].BoundTo].V);
+            if (args[i].Out && args[i].BoundTo != null && pr.Parameters[i].ParameterValue is VariableReference vr) Assign(f, vr.Name, pf.Vars[args[i].BoundTo].Value);
         if (spec.Variable != null) Assign(f, spec.Variable.Name, (long)rs);
     }
 
@@ -599,15 +599,15 @@ sealed class Session
         {
             var prm = prms[i];
             string n = prm.VariableName.Value;
-            var t = T.From(prm.DataType);
-            int k = args.FindIndex(a => a.Name != null && Tr.Eq(a.Name, n));
+            var t = SqlType.From(prm.DataType);
+            int k = args.FindIndex(a => a.Name != null && Translator.Eq(a.Name, n));
             if (k < 0 && i < args.Count && args[i].Name == null) k = i;
             if (k >= 0) { used[k] = true; args[k].BoundTo = n; }
             object v;
-            if (k >= 0 && !args[k].Default) v = args[k].V;
+            if (k >= 0 && !args[k].Default) v = args[k].Value;
             else if (prm.Value != null) v = Eval(prm.Value, pf);
             else throw new SqlErr(201, $"Procedure or function '{name}' expects parameter '{n}', which was not supplied.");
-            pf.Vars[n] = new Var { T = t, V = V.To(v, t) };
+            pf.Vars[n] = new Var { Type = t, Value = Values.To(v, t) };
         }
         int bad = Array.IndexOf(used, false);
         if (bad >= 0)
@@ -620,9 +620,9 @@ sealed class Session
     {
         pf = Bind(p.ProcedureReference.Name.BaseIdentifier.Value, p.Parameters, args, depth);
         bool nc = NoCount;
-        try { Run(p.StatementList?.Statements ?? (IEnumerable<TSqlStatement>)Array.Empty<TSqlStatement>(), pf); }
+        try { Run(p.StatementList?.Statements ?? Array.Empty<TSqlStatement>(), pf); }
         finally { NoCount = nc; EndFrame(pf); }
-        return pf.Ret == null ? 0 : (int)V.Lng(pf.Ret);
+        return pf.Ret == null ? 0 : (int)Values.Lng(pf.Ret);
     }
 
     // runs a function body; nothing it does is sent to the client
@@ -630,24 +630,24 @@ sealed class Session
     {
         string name = fn.Name.BaseIdentifier.Value;
         if (args.Count != fn.Parameters.Count) throw new SqlErr(313, $"An insufficient number of arguments were supplied for the procedure or function {name}.");
-        var f = Bind(name, fn.Parameters, args.Select(a => new Arg { V = a }).ToList(), 99);
+        var f = Bind(name, fn.Parameters, args.Select(a => new Arg { Value = a }).ToList(), 99);
         before?.Invoke(f);
-        var o = O;
-        O = new TdsOut();
-        try { Run(fn.StatementList?.Statements ?? (IEnumerable<TSqlStatement>)Array.Empty<TSqlStatement>(), f); }
-        finally { O = o; }
+        var o = Out;
+        Out = new TdsOut();
+        try { Run(fn.StatementList?.Statements ?? Array.Empty<TSqlStatement>(), f); }
+        finally { Out = o; }
         return f;
     }
 
     object CallFunc(FunctionStatementBody fn, object[] args)
     {
-        var f = RunFunc(fn, args.Select(V.N).ToList(), null);
+        var f = RunFunc(fn, args.Select(Values.NullIfDbNull).ToList(), null);
         EndFrame(f);
-        return V.To(f.Ret, T.From(((ScalarFunctionReturnType)fn.ReturnType).DataType));
+        return Values.To(f.Ret, SqlType.From(((ScalarFunctionReturnType)fn.ReturnType).DataType));
     }
 
     // a table-valued function in FROM: its rows are put in a temp table for the statement
-    public Tbl Tvf(SchemaObjectFunctionTableReference r, Tr tr, Scope sc, Frame caller)
+    public Tbl Tvf(SchemaObjectFunctionTableReference r, Translator tr, Scope sc, Frame caller)
     {
         string name = r.SchemaObject.BaseIdentifier.Value;
         var fn = Sch.Funcs.GetValueOrDefault(name);
@@ -656,11 +656,11 @@ sealed class Session
         Tbl tb;
         if (fn.ReturnType is SelectFunctionReturnType inl)
         {
-            var f = Bind(name, fn.Parameters, args.Select(a => new Arg { V = a }).ToList(), 99);
+            var f = Bind(name, fn.Parameters, args.Select(a => new Arg { Value = a }).ToList(), 99);
             var t2 = NewTr(f);
             var q = t2.Query(inl.SelectStatement.QueryExpression, null);
-            tb = new Tbl { Name = name, Sql = $"temp.\"_tv{++tmp}\"", Cols = q.Cols.Select(c => new Col(c.Name, c.T)).ToList() };
-            Exec($"CREATE TABLE {tb.Sql} ({string.Join(", ", tb.Cols.Select(c => Tr.Qn(c.Name) + " " + c.T.Affinity))})");
+            tb = new Tbl { Name = name, Sql = $"temp.\"_tv{++tmp}\"", Cols = q.Cols.Select(c => new Col(c.Name, c.Type)).ToList() };
+            Exec($"CREATE TABLE {tb.Sql} ({string.Join(", ", tb.Cols.Select(c => Translator.Quote(c.Name) + " " + c.Type.Affinity))})");
             drop.Add(tb.Sql);
             Sql(() => { using var c = Cmd($"INSERT INTO {tb.Sql} {q.Sql}", t2, f); return c.ExecuteNonQuery(); });
         }
@@ -679,12 +679,12 @@ sealed class Session
     {
         string name = Base(arg ?? "");
         var tb = (name.StartsWith('#') ? Temp.GetValueOrDefault(name) : Sch.Tables.GetValueOrDefault(name)) ?? throw new SqlErr(208, $"Invalid object name '{name}'.");
-        var cols = new List<Col> { new("colid", T.Int), new("name", T.Str(128, "nvarchar")), new("tds_collation", new T(K.Bin, "binary", 5)), new("collation", T.Str(128, "nvarchar")) };
-        O.ColMeta(cols);
+        var cols = new List<Col> { new("colid", SqlType.Int), new("name", SqlType.Str(128, "nvarchar")), new("tds_collation", new SqlType(TypeKind.Bin, "binary", 5)), new("collation", SqlType.Str(128, "nvarchar")) };
+        Out.ColMeta(cols);
         for (int i = 0; i < tb.Cols.Count; i++)
         {
-            bool s = tb.Cols[i].T.IsStr;
-            O.Row(cols, new object[] { (long)(i + 1), tb.Cols[i].Name, s ? TdsOut.Collation : null, s ? "Chinese_PRC_CI_AS" : null });
+            bool s = tb.Cols[i].Type.IsStr;
+            Out.Row(cols, new object[] { (long)(i + 1), tb.Cols[i].Name, s ? TdsOut.Collation : null, s ? "Chinese_PRC_CI_AS" : null });
         }
         Done(f, 0xC1, tb.Cols.Count);
     }

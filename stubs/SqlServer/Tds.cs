@@ -66,7 +66,7 @@ sealed class TdsOut
 
     public void ReturnStatus(int v) { W.Write((byte)0x79); W.Write(v); }
 
-    public void ReturnValue(int ord, string name, T t, object v)
+    public void ReturnValue(int ord, string name, SqlType t, object v)
     {
         W.Write((byte)0xAC); W.Write((ushort)ord); BVar(name); W.Write((byte)1); W.Write(0u); W.Write((ushort)1);
         TypeInfo(t); Val(t, v);
@@ -79,41 +79,41 @@ sealed class TdsOut
         {
             W.Write(0u);
             W.Write((ushort)(1 | 0x08 | (c.Ident ? 0x10 : 0)));
-            TypeInfo(c.T); BVar(c.Name ?? "");
+            TypeInfo(c.Type); BVar(c.Name ?? "");
         }
     }
 
     public void Row(List<Col> cols, object[] vals)
     {
         W.Write((byte)0xD1);
-        for (int i = 0; i < cols.Count; i++) Val(cols[i].T, vals[i]);
+        for (int i = 0; i < cols.Count; i++) Val(cols[i].Type, vals[i]);
     }
 
-    static bool Plp(T t) => t.Len < 0 || t.K == K.Str && t.Len > 4000 || t.K == K.Bin && t.Len > 8000;
+    static bool Plp(SqlType t) => t.Len < 0 || t.Kind == TypeKind.Str && t.Len > 4000 || t.Kind == TypeKind.Bin && t.Len > 8000;
 
-    void TypeInfo(T t)
+    void TypeInfo(SqlType t)
     {
-        switch (t.K)
+        switch (t.Kind)
         {
-            case K.Bit: W.Write((byte)0x68); W.Write((byte)1); break;
-            case K.TinyInt: W.Write((byte)0x26); W.Write((byte)1); break;
-            case K.SmallInt: W.Write((byte)0x26); W.Write((byte)2); break;
-            case K.BigInt: W.Write((byte)0x26); W.Write((byte)8); break;
-            case K.Dec: W.Write((byte)0x6A); W.Write((byte)17); W.Write((byte)(t.P == 0 ? 18 : t.P)); W.Write((byte)t.S); break;
-            case K.Float: W.Write((byte)0x6D); W.Write((byte)8); break;
-            case K.Date: W.Write((byte)0x6F); W.Write((byte)8); break;
-            case K.Str: W.Write((byte)0xE7); W.Write(Plp(t) ? (ushort)0xFFFF : (ushort)(Math.Max(1, t.Len) * 2)); W.Write(Collation); break;
-            case K.Bin: W.Write((byte)0xA5); W.Write(Plp(t) ? (ushort)0xFFFF : (ushort)Math.Max(1, t.Len)); break;
+            case TypeKind.Bit: W.Write((byte)0x68); W.Write((byte)1); break;
+            case TypeKind.TinyInt: W.Write((byte)0x26); W.Write((byte)1); break;
+            case TypeKind.SmallInt: W.Write((byte)0x26); W.Write((byte)2); break;
+            case TypeKind.BigInt: W.Write((byte)0x26); W.Write((byte)8); break;
+            case TypeKind.Dec: W.Write((byte)0x6A); W.Write((byte)17); W.Write((byte)(t.Precision == 0 ? 18 : t.Precision)); W.Write((byte)t.Scale); break;
+            case TypeKind.Float: W.Write((byte)0x6D); W.Write((byte)8); break;
+            case TypeKind.Date: W.Write((byte)0x6F); W.Write((byte)8); break;
+            case TypeKind.Str: W.Write((byte)0xE7); W.Write(Plp(t) ? (ushort)0xFFFF : (ushort)(Math.Max(1, t.Len) * 2)); W.Write(Collation); break;
+            case TypeKind.Bin: W.Write((byte)0xA5); W.Write(Plp(t) ? (ushort)0xFFFF : (ushort)Math.Max(1, t.Len)); break;
             default: W.Write((byte)0x26); W.Write((byte)4); break;
         }
     }
 
-    void Val(T t, object v)
+    void Val(SqlType t, object v)
     {
-        v = V.N(v);
-        if (t.K is K.Str or K.Bin)
+        v = Values.NullIfDbNull(v);
+        if (t.Kind is TypeKind.Str or TypeKind.Bin)
         {
-            byte[] b = v == null ? null : t.K == K.Str ? Encoding.Unicode.GetBytes(V.Str(v)) : v as byte[] ?? Encoding.Unicode.GetBytes(V.Str(v));
+            byte[] b = v == null ? null : t.Kind == TypeKind.Str ? Encoding.Unicode.GetBytes(Values.Str(v)) : v as byte[] ?? Encoding.Unicode.GetBytes(Values.Str(v));
             if (!Plp(t)) { W.Write(b == null ? (ushort)0xFFFF : (ushort)b.Length); if (b != null) W.Write(b); return; }
             if (b == null) { W.Write(ulong.MaxValue); return; }
             W.Write((ulong)b.Length);
@@ -122,29 +122,29 @@ sealed class TdsOut
             return;
         }
         if (v == null) { W.Write((byte)0); return; }
-        switch (t.K)
+        switch (t.Kind)
         {
-            case K.Bit: W.Write((byte)1); W.Write((byte)(V.To(v, T.Bit) is 1L ? 1 : 0)); break;
-            case K.TinyInt: W.Write((byte)1); W.Write((byte)V.Lng(V.To(v, t))); break;
-            case K.SmallInt: W.Write((byte)2); W.Write((short)V.Lng(V.To(v, t))); break;
-            case K.BigInt: W.Write((byte)8); W.Write(V.Lng(V.To(v, t))); break;
-            case K.Float: W.Write((byte)8); W.Write(V.Dbl(v)); break;
-            case K.Dec:
-                decimal m = Math.Round(V.Dec(v), t.S, MidpointRounding.AwayFromZero);
-                var mant = (BigInteger)(Math.Abs(m) * (decimal)Math.Pow(10, t.S));
+            case TypeKind.Bit: W.Write((byte)1); W.Write((byte)(Values.To(v, SqlType.Bit) is 1L ? 1 : 0)); break;
+            case TypeKind.TinyInt: W.Write((byte)1); W.Write((byte)Values.Lng(Values.To(v, t))); break;
+            case TypeKind.SmallInt: W.Write((byte)2); W.Write((short)Values.Lng(Values.To(v, t))); break;
+            case TypeKind.BigInt: W.Write((byte)8); W.Write(Values.Lng(Values.To(v, t))); break;
+            case TypeKind.Float: W.Write((byte)8); W.Write(Values.Dbl(v)); break;
+            case TypeKind.Dec:
+                decimal m = Math.Round(Values.Dec(v), t.Scale, MidpointRounding.AwayFromZero);
+                var mant = (BigInteger)(Math.Abs(m) * (decimal)Math.Pow(10, t.Scale));
                 var bytes = new byte[16];
                 mant.TryWriteBytes(bytes, out _, true);
                 W.Write((byte)17); W.Write((byte)(m < 0 ? 0 : 1)); W.Write(bytes);
                 break;
-            case K.Date:
-                var d = DateTime.ParseExact(V.Dt(v), V.DF, V.Inv);
+            case TypeKind.Date:
+                var d = DateTime.ParseExact(Values.DateText(v), Values.DateFormat, Values.Invariant);
                 int days = (d.Date - new DateTime(1900, 1, 1)).Days;
                 long ticks = (long)Math.Round(d.TimeOfDay.Ticks / 10000.0 * 0.3);
                 if (ticks >= 25920000) { days++; ticks = 0; }
                 W.Write((byte)8); W.Write(days); W.Write((uint)ticks);
                 break;
             default:
-                long l = V.Lng(V.To(v, T.Int));
+                long l = Values.Lng(Values.To(v, SqlType.Int));
                 if (l < int.MinValue || l > int.MaxValue) throw new SqlErr(8115, "Arithmetic overflow error converting expression to data type int.");
                 W.Write((byte)4); W.Write((int)l); break;
         }
@@ -166,24 +166,24 @@ sealed class TdsOut
 }
 
 // reads a request's payload
-sealed class Rd
+sealed class TdsReader
 {
-    public byte[] B; public int P;
-    public Rd(byte[] b, int p = 0) { B = b; P = p; }
-    public bool More => P < B.Length;
-    public byte U8() => B[P++];
-    public ushort U16() { P += 2; return BitConverter.ToUInt16(B, P - 2); }
-    public int I32() { P += 4; return BitConverter.ToInt32(B, P - 4); }
-    public long I64() { P += 8; return BitConverter.ToInt64(B, P - 8); }
-    public byte[] Bytes(int n) { var r = B.AsSpan(P, n).ToArray(); P += n; return r; }
-    public string Chars(int n) { P += n * 2; return Encoding.Unicode.GetString(B, P - n * 2, n * 2); }
+    public byte[] Buf; public int Pos;
+    public TdsReader(byte[] b, int p = 0) { Buf = b; Pos = p; }
+    public bool More => Pos < Buf.Length;
+    public byte U8() => Buf[Pos++];
+    public ushort U16() { Pos += 2; return BitConverter.ToUInt16(Buf, Pos - 2); }
+    public int I32() { Pos += 4; return BitConverter.ToInt32(Buf, Pos - 4); }
+    public long I64() { Pos += 8; return BitConverter.ToInt64(Buf, Pos - 8); }
+    public byte[] Bytes(int n) { var r = Buf.AsSpan(Pos, n).ToArray(); Pos += n; return r; }
+    public string Chars(int n) { Pos += n * 2; return Encoding.Unicode.GetString(Buf, Pos - n * 2, n * 2); }
     public string BVar() => Chars(U8());
-    public void SkipAllHeaders() { if (B.Length >= 4) P = Math.Max(P, BitConverter.ToInt32(B, 0)); }
+    public void SkipAllHeaders() { if (Buf.Length >= 4) Pos = Math.Max(Pos, BitConverter.ToInt32(Buf, 0)); }
 
     // TYPE_INFO of an RPC parameter or a bulk-load column
-    public TI TypeInfo(bool meta)
+    public TdsTypeInfo TypeInfo(bool meta)
     {
-        var t = new TI { Type = U8() };
+        var t = new TdsTypeInfo { Type = U8() };
         switch (t.Type)
         {
             case 0x30: case 0x32: t.Len = 1; break;
@@ -217,7 +217,7 @@ sealed class Rd
     }
 
     // a value in the stand-in's storage form
-    public object Value(TI t)
+    public object Value(TdsTypeInfo t)
     {
         byte[] raw;
         switch (t.Type)
@@ -229,7 +229,7 @@ sealed class Rd
             case 0x23: case 0x63: case 0x22:
                 int tp = U8();
                 if (tp == 0) return null;
-                P += tp + 8; raw = Bytes(I32());
+                Pos += tp + 8; raw = Bytes(I32());
                 break;
             default:
                 int len = t.Var ? U8() : t.Len;
@@ -258,13 +258,13 @@ sealed class Rd
                 var d = raw.Length == 4
                     ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(raw)).AddMinutes(BitConverter.ToUInt16(raw, 2))
                     : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(raw)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(raw, 4) / 0.3));
-                return d.ToString(V.DF, V.Inv);
+                return d.ToString(Values.DateFormat, Values.Invariant);
             case 0x28: case 0x2A: case 0x2B:
                 int dl = t.Type == 0x28 ? 0 : raw.Length - 3 - (t.Type == 0x2B ? 2 : 0);
                 long tt = 0;
                 for (int i = dl - 1; i >= 0; i--) tt = tt << 8 | raw[i];
                 int dd = raw[dl] | raw[dl + 1] << 8 | raw[dl + 2] << 16;
-                return new DateTime(1, 1, 1).AddDays(dd).AddTicks(tt * (long)Math.Pow(10, 7 - t.Scale)).ToString(V.DF, V.Inv);
+                return new DateTime(1, 1, 1).AddDays(dd).AddTicks(tt * (long)Math.Pow(10, 7 - t.Scale)).ToString(Values.DateFormat, Values.Invariant);
             case 0x24: return new Guid(raw).ToString().ToUpperInvariant();
         }
         return null;
@@ -277,4 +277,4 @@ sealed class Rd
     }
 }
 
-sealed class TI { public byte Type, Prec, Scale; public int Len; public bool Var; public byte[] Coll; }
+sealed class TdsTypeInfo { public byte Type, Prec, Scale; public int Len; public bool Var; public byte[] Coll; }
