@@ -704,7 +704,7 @@ FROM    dbo.T_Balance_PayableInfoOfTrans p
 WHERE   p.PayDate IS NOT NULL
 GO
 
--- procedures: issue 3 (cost items, numbers, lookups)
+-- procedures: cost items, numbers, lookups
 CREATE PROCEDURE dbo.P_TB_BaseCostItemInfo_ADD
     @CostCode VARCHAR(20), @CostName NVARCHAR(20), @CostTypeName NVARCHAR(50), @CostType VARCHAR(10),
     @CostActType VARCHAR(10), @CostCcyCode VARCHAR(10), @CostClass VARCHAR(10)
@@ -762,9 +762,7 @@ BEGIN
 END
 GO
 
--- procedures: issue 4 (read/list orders)
-
--- procedures: issue 5 (standard orders, shared goods procedures)
+-- procedures: standard orders, shared goods procedures
 -- a PC detail line from a booking line: the quantities still open (TC_Bal_* when partly dispatched, else TC_*)
 CREATE PROCEDURE dbo.P_Goods_AddPcDtlFrmTc
     @PC_NO VARCHAR(30), @TC_NO VARCHAR(30), @BK_WB_NO VARCHAR(30), @PC_IN_STOCK NVARCHAR(50)
@@ -914,9 +912,7 @@ EXEC dbo.P_Goods_DeleteSchedule_ForUpdate @PC_NO = @PC_NO
 DELETE dbo.TB_TransTruck_Cost WHERE PC_NO = @PC_NO
 GO
 
--- procedures: issue 6
-
--- procedures: issue 7
+-- procedures: trips, next leg, quote to plan, lines and costs
 -- a TC (booking) line for a waybill: its goods from the waybill, stock as given or the waybill's, not yet on a PC
 CREATE PROCEDURE dbo.P_Goods_AddDcDtlFrmWb
     @TC_NO VARCHAR(30), @BK_WB_NO VARCHAR(30), @TC_IN_STOCK NVARCHAR(50) = NULL
@@ -1037,7 +1033,7 @@ AS
 DELETE FROM dbo.TB_TransTruck_Cost WHERE PC_NO = @PC_NO
 GO
 
--- procedures: issue 8 (payables)
+-- procedures: payables
 CREATE PROCEDURE dbo.P_T_AttemBlanceBill_AfterAudit
     @Bill_Code VARCHAR(20)
 AS
@@ -1070,7 +1066,7 @@ GROUP BY CCY
 HAVING  SUM(AMT) <> 0
 GO
 
--- procedures: issue 9 (receivables, bookings)
+-- procedures: receivables, bookings
 CREATE PROCEDURE dbo.P_TB_CustBookingDetail_ADD
     @BK_WB_NO VARCHAR(30),
     @BK_LINENO INT,
@@ -1176,7 +1172,7 @@ AS
 DELETE FROM dbo.TB_CustBookingPacking WHERE BK_WB_NO = @BK_WB_NO
 GO
 
--- procedures: issue 10 (fleet, GPS)
+-- procedures: fleet, GPS
 CREATE PROCEDURE dbo.P_TransVehicleInsuranceAudit @rowID INT, @userName NVARCHAR(30)
 AS
 UPDATE dbo.TB_TransVehicleInsurance SET Audit_Status = 'Y', Auditor = @userName, AuditDate = GETDATE() WHERE RowID = @rowID
@@ -1186,11 +1182,7 @@ AS
 UPDATE dbo.TB_TransVehicleInsurance SET Audit_Status = 'N', Auditor = @userName, AuditDate = GETDATE() WHERE RowID = @rowID
 GO
 
--- procedures: issue 11 (attachments, message)
-
--- procedures: issue 12 (partner push)
-
--- procedures: issue 13 (reports)
+-- procedures: reports
 -- money converted from one currency to another (RMB/HKD/USD or 人民币/港币/美元) at the month's rate, else the latest earlier one, else 1
 CREATE FUNCTION dbo.getRateMoney_V2 (@FromCcy NVARCHAR(10), @ToCcy NVARCHAR(10), @Date VARCHAR(10), @Money DECIMAL(18,4))
 RETURNS DECIMAL(18,4)
@@ -1207,7 +1199,7 @@ BEGIN
 END
 GO
 
--- procedures: issue 14 (generic)
+-- procedures: generic
 -- one page of a table or view, ordered by @OrderColumns; page count and row count out
 CREATE PROCEDURE dbo.p_pagee
     @PageNo INT,

@@ -21,7 +21,7 @@ namespace Services.DAL.Tests
         }
 
         [Fact]
-        public void J34_Attachments_UploadDownloadDelete()
+        public void Attachments_UploadDownloadDelete()
         {
             if (Directory.Exists("AttachFiles")) Directory.Delete("AttachFiles", true);
             string dir = Path.Combine("AttachFiles", "order", "9000-3101", "O");
@@ -50,14 +50,14 @@ namespace Services.DAL.Tests
         }
 
         [Fact]
-        public void J34_UploadRefusesAModelWithoutClassOrKey()
+        public void UploadRefusesAModelWithoutClassOrKey()
         {
             Assert.Equal("【fileUpload】参数错误，无附件分类或业务主键等。", FileUpDown.fileUpload(new byte[1], "{\"F_Class\":\"order\",\"F_Name\":\"a.pdf\"}"));
             Assert.Equal("【fileUpload】参数错误，无附件分类或业务主键等。", FileUpDown.fileUpload(new byte[1], "{\"F_Key\":\"9000-1\",\"F_Name\":\"a.pdf\"}"));
         }
 
         [Fact]
-        public void J35_LorsaRexUploadFiles_AppendsTheTaskLine()
+        public void LorsaRexUploadFiles_AppendsTheTaskLine()
         {
             Directory.CreateDirectory("LorsaRexUpload");
             File.Delete(Path.Combine("LorsaRexUpload", "task.txt"));
@@ -68,7 +68,7 @@ namespace Services.DAL.Tests
         }
 
         [Fact]
-        public void J36_DispatchCentreMessage_CountsTrunkOrdersByStatus()
+        public void DispatchCentreMessage_CountsTrunkOrdersByStatus()
         {
             DbHelper.ExecuteSql(@"INSERT INTO TB_TransTruckInfo (PC_NO, PC_OPT_TYPE, PC_STATUS) VALUES
  ('PC1', 'TL', '0'), ('PC2', 'TS', '0'), ('PC3', 'TP', '1'), ('PC4', 'TL', '2'), ('PC5', 'PS', '0'), ('PC6', 'TL', '3')");

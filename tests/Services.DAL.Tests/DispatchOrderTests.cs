@@ -6,7 +6,7 @@ using Services.MODEL.Truck;
 using Xunit;
 using static Services.DAL.Tests.StandIn;
 
-// Issue 5: standard dispatch orders (DP), bulk creation from a sheet, split.
+// Standard dispatch orders (DP), bulk creation from a sheet, split.
 [Collection("db")]
 public class DispatchOrderTests
 {

@@ -6,7 +6,7 @@ using Services.MODEL.Truck;
 using Xunit;
 using static Services.DAL.Tests.StandIn;
 
-// Issue 6: Hong Kong trucks (CnHk), route packs (Cn / Cn_N), help dispatch, joint trips, supplier invitations.
+// Hong Kong trucks (CnHk), route packs (Cn / Cn_N), help dispatch, joint trips, supplier invitations.
 [Collection("db")]
 public class DispatchRouteTests
 {

@@ -8,7 +8,7 @@ using Services.MODEL.Truck;
 using Xunit;
 using static Services.DAL.Tests.StandIn;
 
-// Issue 7: trip times, next leg, added goods, quote to plan, costs, single fields and raw rows.
+// Trip times, next leg, added goods, quote to plan, costs, single fields and raw rows.
 [Collection("db")]
 public class DispatchTripTests
 {

@@ -18,7 +18,7 @@ using Services.MODEL.Truck;
 using Xunit;
 using static Services.DAL.Tests.StandIn;
 
-// Issue 12: order-status posts to the partner API (J33), received by the stand-in stubs/ElnevanApi.
+// Order-status posts to the partner API, received by the stand-in stubs/ElnevanApi.
 [Collection("db")]
 public class ElnevanPushTests : IDisposable
 {

@@ -24,7 +24,7 @@ namespace Services.DAL.Tests
         static int Int(string sql) { return Convert.ToInt32(One(sql)); }
 
         [Fact]
-        public void J29_OilAndRepairRecords_SaveUpdateDelete()
+        public void OilAndRepairRecords_SaveUpdateDelete()
         {
             Assert.True(DAL_OwnerVehicleManage.SaveTB_transVehicleOil(Row("TB_transVehicleOil", null, "Landmass_Mark,AddOil_Date,Oil_Num,Oil_Money,Oil_CurrencyType",
                 "沪A12345", new DateTime(2024, 6, 10), 200m, 1500m, "RMB")).IsOK);
@@ -53,7 +53,7 @@ namespace Services.DAL.Tests
         }
 
         [Fact]
-        public void J30_InsurancePolicies_RefuseWrongOrOverlappingDates_AuditAndReAudit()
+        public void InsurancePolicies_RefuseWrongOrOverlappingDates_AuditAndReAudit()
         {
             DateTime jan = new DateTime(2024, 1, 1), dec = new DateTime(2024, 12, 31);
             Assert.True(DAL_OwnerVehicleManage.SaveTB_TransVehicleInsurance(Policy(0, jan, dec)).IsOK);
@@ -91,7 +91,7 @@ namespace Services.DAL.Tests
         }
 
         [Fact]
-        public void J32_TrackingWindows_InsertBatchUpdateDelete_RefuseOverlap()
+        public void TrackingWindows_InsertBatchUpdateDelete_RefuseOverlap()
         {
             Assert.True(VehicleGPS.InsertTB_GpsRecorderForQunZhi(Win("沪B10001", "粤Z1001港")).IsOK);
             int id = Int("SELECT ID FROM TB_GpsRecorderForQunZhi WHERE VehicleNo=N'沪B10001'");
@@ -115,7 +115,7 @@ namespace Services.DAL.Tests
         }
 
         [Fact]
-        public void J31_LatestGpsPosition_InsideTheWindow_ByPlateOrBinding()
+        public void LatestGpsPosition_InsideTheWindow_ByPlateOrBinding()
         {
             DbHelper.ExecuteSql(@"INSERT INTO T_TransVehicle_Info (Landmass_Mark, GpsCarNO) VALUES (N'沪A12345', 'GPS12345')
 INSERT INTO T_VehicleGPSRecorder (Vehicle, GPSTime, Speed, Lat, Lon, PlaceName) VALUES

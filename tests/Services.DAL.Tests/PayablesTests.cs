@@ -7,7 +7,7 @@ using Services.DAL.Truck;
 using Xunit;
 using static Services.DAL.Tests.StandIn;
 
-// Carrier payables (issue 8): freight review, payment bills, bill audit, driver loans.
+// Carrier payables: freight review, payment bills, bill audit, driver loans.
 [Collection("db")]
 public class PayablesTests
 {
@@ -29,7 +29,7 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
     }
 
     [Fact]
-    public void J20_ReviewFreightPagesPivotsCostsAndSignsOff()
+    public void ReviewFreightPagesPivotsCostsAndSignsOff()
     {
         Seed("F");
         DataSet p1 = DAL_PayForFee.GetTrafficPayForFee(" AND PC_VENCODE='FV'", 1, 2);
@@ -56,7 +56,7 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
     }
 
     [Fact]
-    public void J21_MakeBillOfOrdersThenDeleteIt()
+    public void MakeBillOfOrdersThenDeleteIt()
     {
         Seed("B");
         DataSet ds = CommonClass.GetList("V_TransTruckInfo_PayForFee", " AND PC_NO='B1'");
@@ -78,7 +78,7 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
     }
 
     [Fact]
-    public void J21_MakeOneBillPerTruckWithManagementFeesThenDeleteIt()
+    public void MakeOneBillPerTruckWithManagementFeesThenDeleteIt()
     {
         Seed("S");
         DataSet fees = DAL_PayForFee.GetTB_TruckManageFee("'SA','SC'", "'2024-06'");
@@ -105,7 +105,7 @@ INSERT INTO TB_TruckManageFee (COST_CODE, COST_YYMM, Car_Name, COST_AMT, COST_CC
     }
 
     [Fact]
-    public void J22_AuditFillsFollowUpUnAuditRefusedOnceRequestedAdjustSetsDeduction()
+    public void AuditFillsFollowUpUnAuditRefusedOnceRequestedAdjustSetsDeduction()
     {
         Seed("A");
         DbHelper.ExecuteSql(@"INSERT INTO T_AttemBlanceBill (Bill_Code, Bill_Year, Bill_Month, WayB_Audit) VALUES ('ACA', '2024', '06', 'N')
@@ -141,7 +141,7 @@ UPDATE TB_TruckManageFee SET Bill_Code='ACA' WHERE Car_Name='AA' AND COST_CODE='
     }
 
     [Fact]
-    public void J23_ApproveAndWithdrawDriverLoan()
+    public void ApproveAndWithdrawDriverLoan()
     {
         Seed("L");
         var rv = Frm_LoansAudit.Audit("[{\"PC_NO\":\"L1\",\"Auditor\":\"李四\",\"AuditDate\":\"2024-06-12 10:00:00\"}]");

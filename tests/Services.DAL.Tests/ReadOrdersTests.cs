@@ -6,7 +6,7 @@ using Services.MODEL.Truck;
 using Services.DAL.Tests;
 using Xunit;
 
-// Issue 4: reading, listing and paging dispatch orders, the waybill pool, labels and audit state (J1-J3, J18, J19)
+// Reading, listing and paging dispatch orders, the waybill pool, labels and audit state.
 [Collection("db")]
 public class ReadOrdersTests
 {

@@ -7,14 +7,14 @@ using Services.DAL.Report;
 using Services.MODEL.Reports;
 using Xunit;
 
-// Management reports (issue 13); each test seeds its own year (or future dates) in the class's catalog.
+// Management reports; each test seeds its own year (or future dates) in the class's catalog.
 [Collection("db")]
 public class ReportsTests
 {
     public ReportsTests(Services.DAL.Tests.StandIn db) { db.Use("ReportsTests"); }
 
     [Fact]
-    public void J37_HkInOutByMonthAndCustomer_MonthWithOnlyOutboundKeepsItsMonth()
+    public void HkInOutByMonthAndCustomer_MonthWithOnlyOutboundKeepsItsMonth()
     {
         DbHelper.ExecuteSql(@"
 INSERT INTO TB_BaseAddressInfo (Addr_Code, Addr_CodeName, BussinArea) VALUES ('HKG', N'HKG-香港', N'华南'), ('SZX', N'SZX-深圳市', N'华南')
@@ -45,7 +45,7 @@ INSERT INTO TB_TransTruckDet (PC_NO, PC_WB_NO) VALUES ('HK1', '9000-1234'), ('HK
     }
 
     [Fact]
-    public void J38_TrucksAndSuppliersRankedByOutputInRmbWithFuel()
+    public void TrucksAndSuppliersRankedByOutputInRmbWithFuel()
     {
         DbHelper.ExecuteSql(@"
 INSERT INTO T_TransVehicle_Info (Landmass_Mark, Vehicle_Manage_Type, Vehicle_Type, Vehicle_Kind, SystemState) VALUES (N'沪A12345', N'自营', '9.6T', N'厢式', 'Y')
@@ -77,7 +77,7 @@ INSERT INTO TB_transVehicleOil (Landmass_Mark, AddOil_Date, Oil_Num, Oil_Money, 
     }
 
     [Fact]
-    public void J39_TrunkDeparturesAndArrivalsByAreaAndCityWithTotalLast()
+    public void TrunkDeparturesAndArrivalsByAreaAndCityWithTotalLast()
     {
         string d1 = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), d2 = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
         DbHelper.ExecuteSql(string.Format(@"
@@ -102,7 +102,7 @@ INSERT INTO TB_TransTruckInfo (PC_NO, PC_LONG_SHORT, PC_STATUS, PC_BussinType, P
     }
 
     [Fact]
-    public void J40_ReceivablePayableAndBalanceByMonthInTenThousands()
+    public void ReceivablePayableAndBalanceByMonthInTenThousands()
     {
         DbHelper.ExecuteSql(@"
 INSERT INTO T_baseBalanceExchange_Rate VALUES ('2022-03', N'人民币', N'港币', 0.9)
