@@ -1418,8 +1418,7 @@ WHERE Addr_Code='{0}' OR Addr_Name='{0}' OR Addr_Code+'-'+Addr_Name='{0}'", esca
         public string DBUpdate(SqlCommand sqlComm, string strOutParaName)
         {
             //增仓
-            string rtnValue = DBOperation.ExecuteNonQuery(sqlComm, strOutParaName);
-            return rtnValue;
+            return DBOperation.ExecuteNonQuery(sqlComm, strOutParaName);
         }
 
         /// <summary>

@@ -132,9 +132,9 @@ namespace Services.DAL.Common
 			List<ElnevanPostClass> list = new List<ElnevanPostClass>();
 			Func<ElnevanPostClass> func = () =>
 			{
-				// The default status 5 acts as the baseline that ResetElnevanOrderStatus compares
+				// The default status RegSuc acts as the baseline that ResetElnevanOrderStatus compares
 				// against.
-				return new ElnevanPostClass() { bkWbNo = task.BK_WB_NO, orderStatus = 5, actionTime = task.ActionTime, lineNumber = 0};
+				return new ElnevanPostClass() { bkWbNo = task.BK_WB_NO, orderStatus = (int)ElnevanActionType.RegSuc, actionTime = task.ActionTime, lineNumber = 0};
 			};
 			ElnevanPostClass elnevan = null;
 			switch (task.sopAction)

@@ -53,15 +53,15 @@ namespace DBUtility
         public int ExecuteNonQuery(SqlCommand cmd)
         {
             Attach(cmd);
-            bool open = cmd.Connection.State != ConnectionState.Open;
-            if (open) cmd.Connection.Open();
+            bool openedHere = cmd.Connection.State != ConnectionState.Open;
+            if (openedHere) cmd.Connection.Open();
             try
             {
                 return cmd.ExecuteNonQuery();
             }
             finally
             {
-                if (open) cmd.Connection.Close();
+                if (openedHere) cmd.Connection.Close();
             }
         }
 

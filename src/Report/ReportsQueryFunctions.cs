@@ -260,8 +260,7 @@ FROM
 	
 ORDER BY t.AtmSum DESC", year, Vehicle_Manage_Type, PC_OPT_TYPE, Vehicle_Kind, Vehicle_Type, PC_CAR_NO, MONTH, sOil, sOila);
 
-            DataSet ds = CommonClass.GetListNoneTableName(sSql, "VechileOutputValueAnalyze");
-            return ds;
+            return CommonClass.GetListNoneTableName(sSql, "VechileOutputValueAnalyze");
         }
 
         public static DataSet VechileOutputValueAnalyze_BySupplier(
@@ -330,8 +329,7 @@ FROM
 ORDER BY t.AtmSum DESC
 	", year, Vehicle_Manage_Type, PC_OPT_TYPE, Vehicle_Kind, Vehicle_Type, Company_Name, MONTH);
 
-            DataSet ds = CommonClass.GetListNoneTableName(sSql, "VechileOutputValueAnalyze");
-            return ds;
+            return CommonClass.GetListNoneTableName(sSql, "VechileOutputValueAnalyze");
         }
 
         private static string JoinMonths(string months)
@@ -440,13 +438,13 @@ ORDER BY tbl.sumT+ tbl.sumC + tbl2.sumT + tbl2.sumC DESC", PC_TRUCK_TYPE);
                 if (null == mDtl)
                 {
                     mDtl = new Mdl_CustPlanVehicleDtl { bussinArea= m.bussinArea ,city = m.city,dateTile=tle.ToArray() };
-                    ((Mdl_CustPlanVehicleSum)mSum).dtlList.Add(mDtl);
+                    mSum.dtlList.Add(mDtl);
                 }
 
-                (mDtl as Mdl_CustPlanVehicleSum).addSums(m.pDate, "T", m.bgSumT);
-                (mDtl as Mdl_CustPlanVehicleSum).addSums(m.pDate, "C", m.bgSumC);
-                (mDtl as Mdl_CustPlanVehicleSum).addSums(m.pDate, "aT", m.arrSumT);
-                (mDtl as Mdl_CustPlanVehicleSum).addSums(m.pDate, "aC", m.arrSumC);
+                mDtl.addSums(m.pDate, "T", m.bgSumT);
+                mDtl.addSums(m.pDate, "C", m.bgSumC);
+                mDtl.addSums(m.pDate, "aT", m.arrSumT);
+                mDtl.addSums(m.pDate, "aC", m.arrSumC);
 
                 mSum.addSums(m.pDate, "T", m.bgSumT);
                 mSum.addSums(m.pDate, "C", m.bgSumC);

@@ -69,7 +69,7 @@ namespace Services.DAL.Truck
         {
             DataSetTB_TransTruckInfo dsRes = new DataSetTB_TransTruckInfo();
             dsRes.Merge(GetList(string.Format(" And PC_NO='{0}'", PC_NO)));
-            if (DBMethod.IsNullOrEmpty((DataSet)dsRes)) return dsRes;
+            if (DBMethod.IsNullOrEmpty(dsRes)) return dsRes;
 
             dsRes.Merge(DAL_TB_TransTruck_Cost.GetList(string.Format(" And PC_NO='{0}'", PC_NO)));
             string PC_LONG_SHORT = dsRes.TB_TransTruckInfo.Rows[0]["PC_LONG_SHORT"].ToString();
@@ -353,8 +353,7 @@ FROM    dbo.TB_TransTruckInfo t
 LEFT JOIN dbo.T_TransVehicle_Info vcl ON t.PC_CAR_SYS_CODE=CONVERT(VARCHAR(10),vcl.RowID)
         LEFT JOIN dbo.TB_BaseAddressInfo a ON t.PC_EndName = a.Addr_CodeName
 WHERE t.PC_STATUS IN ('0','1','2','3','6')  OR LEFT(PC_NO,3)='PC-' )" + TableName;
-            var ds = CommonClass.GetListByPage(sqlQry, strWhere, pageNum, rowCounts, " PC_DATE DESC", "*");
-            return ds;
+            return CommonClass.GetListByPage(sqlQry, strWhere, pageNum, rowCounts, " PC_DATE DESC", "*");
         }
 
         /// <summary>
@@ -488,15 +487,15 @@ GROUP BY CONVERT(VARCHAR(10), m.TC_Date, 120) ,
             dsRes.LoadDataSetFrmDS(CommonClass.GetListNoneTableName(sql), "TV_DC_Summary");
             for (int i = 0; i < dsRes.Tables["TV_DC_Summary"].Rows.Count; i++)
             {
-                DataRow rowCost = dsRes.Tables["TV_DC_Summary"].Rows[i];
-                rowCost["Classes"] = i;
+                DataRow rowSum = dsRes.Tables["TV_DC_Summary"].Rows[i];
+                rowSum["Classes"] = i;
                 bool canCmp;
                 foreach (DataRow row in dsRes.Tables["TB_CustPlan_TruckDetail"].Rows)
                 {
                     canCmp = true;
-                    if (DateTimeMethod.IsSameDate(row["TC_WB_BeginDate"], rowCost["TC_WB_BeginDate"])) canCmp = true; else canCmp = false;
-                    if (canCmp && row["TC_DestCity_Name"].Equals(rowCost["TC_DestCity_Name"])) canCmp = true; else canCmp = false;
-                    if (canCmp && row["TC_OUT_STOCK"].Equals(rowCost["TC_OUT_STOCK"]) && row["TC_IN_STOCK"].Equals(rowCost["TC_IN_STOCK"])) canCmp = true; else canCmp = false;
+                    if (DateTimeMethod.IsSameDate(row["TC_WB_BeginDate"], rowSum["TC_WB_BeginDate"])) canCmp = true; else canCmp = false;
+                    if (canCmp && row["TC_DestCity_Name"].Equals(rowSum["TC_DestCity_Name"])) canCmp = true; else canCmp = false;
+                    if (canCmp && row["TC_OUT_STOCK"].Equals(rowSum["TC_OUT_STOCK"]) && row["TC_IN_STOCK"].Equals(rowSum["TC_IN_STOCK"])) canCmp = true; else canCmp = false;
 
                     if (canCmp)
                     {
@@ -774,7 +773,7 @@ WHERE PC_NO='{0}'";
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty))
+            if (DBMethod.IsNullOrEmpty(enty))
                 throw new Exception("DataSet is null.");
 
             DataRow rowM = enty.TB_TransTruckInfo.Rows[0];
@@ -1015,8 +1014,8 @@ SELECT  '{0}' PC_NO ,
         {
             object pcNo = ds.Tables["TB_TransTruckInfo"].Rows[0]["PC_NO"];
             string nPcNo;
-            string sql = CommonClass.getSingleStringFrmSqlQry(string.Format("SELECT TOP 1 PC_NO FROM dbo.TB_TransTruckInfo WHERE PC_NO LIKE '{0}%' ORDER BY PC_NO DESC", pcNo));
-            var items = sql.Split('-');
+            string lastPcNo = CommonClass.getSingleStringFrmSqlQry(string.Format("SELECT TOP 1 PC_NO FROM dbo.TB_TransTruckInfo WHERE PC_NO LIKE '{0}%' ORDER BY PC_NO DESC", pcNo));
+            var items = lastPcNo.Split('-');
             int iNo = 0;
             if (items.Length > 1)
             {
@@ -1573,10 +1572,9 @@ UPDATE dbo.TB_InvitTruck_Quote SET Qstatus='1' WHERE ID={1}", pcNo, ID);
 
         public static ReturnValuesClass AddByEntity_Help(DataSet ds)
         {
-            ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            rvc = CommonClass.HelpExecSql(new Func< SqlCommand, ReturnValuesClass>(cmd=>
+            return CommonClass.HelpExecSql(cmd=>
                 {
                     DataRow rMain = enty.TB_TransTruckInfo.Rows[0];
                     string prefix = "Un";
@@ -1619,21 +1617,18 @@ UPDATE dbo.TB_InvitTruck_Quote SET Qstatus='1' WHERE ID={1}", pcNo, ID);
                     cmd.CommandText = string.Format("EXEC dbo.P_TransTruckInfoSetCoreLine @PC_NO = '{0}' ", pcNo);
                     cmd.ExecuteNonQuery();
                     return new ReturnValuesClass(pcNo);
-                }));
-
-            return rvc;
+                });
         }
 
         public static ReturnValuesClass UpdByEntity_Help(DataSet ds)
         {
-            ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
 
             string pcNo = "";
             DataRow rowMain = enty.TB_TransTruckInfo.Rows[0];
             string carNo = rowMain["PC_CAR_NO"].ToString();
-            rvc = CommonClass.HelpExecSql(new Func<SqlCommand, ReturnValuesClass>(cmd =>
+            return CommonClass.HelpExecSql(cmd =>
             {
                 DataRow rMain = enty.TB_TransTruckInfo.Rows[0];
                 pcNo = rMain["PC_NO"].ToString();
@@ -1665,15 +1660,13 @@ UPDATE dbo.TB_InvitTruck_Quote SET Qstatus='1' WHERE ID={1}", pcNo, ID);
                 cmd.CommandText = string.Format("EXEC dbo.P_ReCaculatePC_TOTAL_AMT_RMB @PC_NO = '{0}'", pcNo);
                 cmd.ExecuteNonQuery();
                 return new ReturnValuesClass(pcNo);
-            }));
-
-            return rvc;
+            });
         }
 
         public static ReturnValuesClass DeleteByEntity_Help(string PC_NO)
         {
        
-            ReturnValuesClass rvc = CommonClass.HelpExecSql(new Func<SqlCommand, ReturnValuesClass>(cmd =>
+            return CommonClass.HelpExecSql(cmd =>
             {
                 string sql = string.Format(@"
 DELETE dbo.TB_TransTruckDet WHERE PC_NO='{0}'
@@ -1683,9 +1676,7 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", PC_NO);
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
                 return new ReturnValuesClass();
-            }));
-
-            return rvc;
+            });
         }
 
         #endregion
@@ -1696,7 +1687,7 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", PC_NO);
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
 
             using (var conn = new SqlConnection(DbHelper.connectionString))
             {
@@ -1732,7 +1723,7 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", PC_NO);
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
 
             DataRow rowM = enty.TB_TransTruckInfo.Rows[0];
             using (var conn = new SqlConnection(DbHelper.connectionString))
@@ -1812,12 +1803,11 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", PC_NO);
             cmd.Transaction = trans;
             try
             {
-                string pcNo = PC_NO;
                 string sql = string.Format(@"UPDATE  dbo.TB_CustPlan_TruckDetail SET PC_STATUS='N' WHERE TC_NO IN (SELECT TC_NO FROM dbo.TB_CustPlan_TruckInfo WHERE TC_PC_NO='{0}')
 UPDATE dbo.TB_CustPlan_TruckInfo SET TC_PC_NO='',TC_PC_CAR_NO='',TC_PC_CAR_TYPE='',TC_STATUS='N' WHERE TC_PC_NO='{0}'
 DELETE dbo.TB_TransTruckDet WHERE PC_NO='{0}'
 DELETE dbo.TB_TruckForPlt WHERE PC_NO='{0}'
-DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", pcNo);
+DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", PC_NO);
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
                 rvc = new ReturnValuesClass();
@@ -1944,7 +1934,7 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", pcNo);
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
 
             using (var conn = new SqlConnection(DbHelper.connectionString))
             {
@@ -1984,7 +1974,7 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", pcNo);
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) return new ReturnValuesClass("DataSet is null.",false);
+            if (DBMethod.IsNullOrEmpty(enty)) return new ReturnValuesClass("DataSet is null.",false);
 
             using (var conn = new SqlConnection(DbHelper.connectionString))
             {
@@ -2020,7 +2010,7 @@ DELETE dbo.TB_TransTruckInfo WHERE PC_NO='{0}'", pcNo);
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
 
             DataRow rowM = enty.TB_TransTruckInfo.Rows[0];
             using (var conn = new SqlConnection(DbHelper.connectionString))
@@ -2478,7 +2468,7 @@ VALUES  ( '{0}' ,
             ReturnValuesClass rvc;
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
 
             string pcNo = enty.TB_TransTruckInfo.Rows[0]["PC_NO"].ToString();
             using (var conn = new SqlConnection(DbHelper.connectionString))
@@ -2532,7 +2522,7 @@ VALUES  ( '{0}' ,
         /// <returns></returns>
         public static ReturnValuesClass CheckSaving(DataSetTB_TransTruckInfo enty, bool isUpt)
         {
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) return new ReturnValuesClass("数据集为空。", false);
+            if (DBMethod.IsNullOrEmpty(enty)) return new ReturnValuesClass("数据集为空。", false);
             string res;
             if (isUpt)
             {
@@ -2692,7 +2682,7 @@ WHERE PC_NO='{0}'", pcNo);
         {
             DataSet_CustPlan_Lable enty = new DataSet_CustPlan_Lable();
             DBMethod.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) return new ReturnValuesClass("DataSet is null.", false);
+            if (DBMethod.IsNullOrEmpty(enty)) return new ReturnValuesClass("DataSet is null.", false);
             if (enty.TB_CustBookingInfo.Rows.Count < 1) return new ReturnValuesClass("TB_CustBookingInfo.Rows.Count !=1", false);
 
             transTcToPc(enty);
@@ -2815,7 +2805,7 @@ WHERE PC_NO='{0}'", pcNo);
         }
         private static DataSet_CustPlan_Lable transTcToPc(DataSet_CustPlan_Lable ds)
         {
-            if (DBMethod.IsNullOrEmpty((DataSet)ds)) return ds;
+            if (DBMethod.IsNullOrEmpty(ds)) return ds;
             var rowTc = DBMethod.DisposeRowDBNullValue<DataSet_CustPlan_Lable.TB_CustPlan_TruckInfoRow>(ds.TB_CustPlan_TruckInfo.Rows[0]);
             var rowPc = DBMethod.DisposeRowDBNullValue<DataSet_CustPlan_Lable.TB_TransTruckInfoRow>(ds.TB_TransTruckInfo.NewRow());
             transTcToPcByRow(rowTc, rowPc);
@@ -2914,7 +2904,7 @@ WHERE PC_NO='{0}'", pcNo);
         }
         private static DataSet_CustPlan_Lable.TB_CustPlan_TruckInfoRow transPcToTc(DataSet_CustPlan_Lable ds)
         {
-            if (DBMethod.IsNullOrEmpty((DataSet)ds)) return null;            
+            if (DBMethod.IsNullOrEmpty(ds)) return null;            
             var rowTc = DBMethod.DisposeRowDBNullValue<DataSet_CustPlan_Lable.TB_CustPlan_TruckInfoRow>(ds.TB_CustPlan_TruckInfo.NewRow());
             var rowPc = DBMethod.DisposeRowDBNullValue<DataSet_CustPlan_Lable.TB_TransTruckInfoRow>(ds.TB_TransTruckInfo.Rows[0]);
             rowTc.TC_Date = rowPc.PC_DATE;
@@ -2974,7 +2964,7 @@ WHERE PC_NO='{0}'", pcNo);
         {
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             CommonClass.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
 
             DataRow rowM = enty.TB_TransTruckInfo.Rows[0];
             bool costMod = false;
@@ -3120,13 +3110,12 @@ WHERE   t.PC_NO = '{0}'
         {
             DataSetTB_TransTruckInfo enty = new DataSetTB_TransTruckInfo();
             DBMethod.LoadDataSetFrmDS(enty, ds);
-            if (DBMethod.IsNullOrEmpty((DataSet)enty)) throw new Exception("DataSet is null.");
+            if (DBMethod.IsNullOrEmpty(enty)) throw new Exception("DataSet is null.");
             string sql = CommonClass.getUpdateQry(enty.TB_TransTruckInfo.Rows[0], new[] { "PC_ContNo" });
-            string errMsg = "OK";
             try
             {
                 DbHelper.ExecuteSql(sql);
-                return errMsg;
+                return "OK";
             }
             catch (Exception er)
             {
@@ -3344,8 +3333,7 @@ UPDATE dbo.TB_InvitTruckInfo SET PC_STATUS='0' WHERE ID={0}", id);
         /// <returns></returns>
         public static System.Data.DataSet GetListNoneTableName(string sqlQry)
         {
-            var dsRes = CommonClass.GetListNoneTableName(sqlQry);
-            return dsRes;
+            return CommonClass.GetListNoneTableName(sqlQry);
         }
         #endregion
 
